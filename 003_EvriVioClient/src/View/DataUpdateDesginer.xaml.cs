@@ -1,0 +1,20 @@
+using EvriVio.Client.ViewModel;
+using MessageBox;
+using System.Windows.Controls;
+
+namespace EvriVio.Client.View
+{
+    /// <summary>
+    /// DataUpdateDesginer.xaml 的交互逻辑
+    /// </summary>
+    public partial class DataUpdateDesginer : UserControl
+    {
+        public DataUpdateDesginer()
+        {
+            InitializeComponent();
+            // Must follow InitializeComponent, which sets MyNotifier; the label selects this
+            // view's category.
+            this.DataContext = new DataUpdateViewModel(MyNotifier, "设计师");
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace EvriVio.Client.ViewModel
+{
+    /// <summary>
+    /// Holds no state or behaviour; its constructor does nothing.
+    /// </summary>
+    class RecommandViewModel
+    {
+        public RecommandViewModel()
+        {
+        }
+    }
+}

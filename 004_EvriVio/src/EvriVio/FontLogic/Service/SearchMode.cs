@@ -1,0 +1,29 @@
+namespace EvriVio.FontLogic.Service
+{
+    /// <summary>
+    /// 搜索模式
+    /// </summary>
+    public enum SearchMode
+    {
+        /// <summary>
+        /// 默认差异搜索
+        /// </summary>
+        Default = 0,
+        /// <summary>
+        /// 精准搜索
+        /// </summary>
+        Heat = 1,
+        /// <summary>
+        /// 单字搜索
+        /// </summary>
+        Letter = 2,
+        /// <summary>
+        /// 关键词搜索
+        /// </summary>
+        Keyword = 3,
+        /// <summary>
+        /// 分类搜索
+        /// </summary>
+        Condition = 4
+    }
+}

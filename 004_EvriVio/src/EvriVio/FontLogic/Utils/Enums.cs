@@ -1,0 +1,43 @@
+namespace EvriVio.FontLogic.Utils
+{
+    /// <summary>
+    /// 业务处理类型
+    /// </summary>
+    public enum E_SoftType { SI_Null, SI_Word, SI_PowerPoint, SI_Illustrator, SI_PhotoShop, SI_CorelDraw, SI_AfterEffect, SI_FeiXiang }
+    /// <summary>
+    /// 外部操作对于客户端产生的操作
+    /// </summary>
+    public enum InfoBehavior { Default, OpenClient, Login, Logout, CloseClient, FontDownload, FontReplace, FontReplaceBySystem, FontCollect, SearchByKeyword, SearchByCondition, Aggregation, Concern, Update, LocalCollect, FontCustom, RecentlyFont, FontTagCreate, FontTagEdit, FontTagDelete }
+    /// <summary>
+    /// 日志类型
+    /// </summary>
+    public enum LogType { Error, Behavior }
+    /// <summary>
+    /// 操作软件调用方法的反馈
+    /// </summary>
+    public enum E_ReturnValue
+    {
+        /// <summary>
+        /// Values are implicit: RV_Success is 0 and each later member adds one, so RV_Fail is 30.
+        /// Inserting or reordering members renumbers every later one, which breaks any integer that
+        /// was stored or compared.
+        /// </summary>
+        RV_Success, RV_WordNotExist, RV_WordNotInstall, RV_WordCreateFail, RV_WordFail,
+        RV_PptNotExist, RV_PptNotInstall, RV_PptCreateFail, RV_PptFail,
+        RV_IllustratorNotExist, RV_IllustratorNotInstall, RV_IllustratorCreateFail, RV_IllustratorFail,
+        RV_PhotoShopNotExist, RV_PhotoShopNotInstall, RV_PhotoShopCreateFail, RV_PhotoShopFail,
+        RV_CorelDrawNotExist, RV_CorelDrawNotInstall, RV_CorelDrawCreateFail, RV_CorelDrawFail,
+        RV_FeiXiangNotExist, RV_FeiXiangNotInstall, RV_FeiXiangCreateFail, RV_FeiXiangFail,
+        RV_EveryNotExist, RV_FontNameNull, RV_SubFontNameNull, RV_PSFontNameNull, RV_DonotInteract,
+        RV_Fail
+    }
+    /// <summary>
+    /// 日志类型
+    /// </summary>
+    public enum ErrorLevel { Error, Warn, Info }
+
+    /// <summary>
+    /// 字体语言类型
+    /// </summary>
+    public enum FontLanguageType { Chinese, Western = 2, None = 99 }
+}
