@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using EvriVio.FontLogic.Utils;
 using System.Windows.Forms;
 
 namespace EvriVio.Update.Entity

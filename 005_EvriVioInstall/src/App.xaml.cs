@@ -1,5 +1,5 @@
-using EvriVio.Core.Utils;
-using EvriVio.Tools.StaticMethod;
+using EvriVio.FontLogic.Utils;
+using EvriVio.GeneralTools.StaticMethod;
 using System;
 using System.Linq;
 using System.Windows;

@@ -1,4 +1,3 @@
-using Telronex.DataLog.DatalogManager;
 using System.IO;
 using System.Xml;
 

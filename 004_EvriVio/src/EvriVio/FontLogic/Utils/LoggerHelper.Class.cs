@@ -1,4 +1,3 @@
-using Telronex.DataLog.DatalogManager;
 using EvriVio.GeneralTools.StaticMethod;
 using System;
 using System.Collections.Generic;

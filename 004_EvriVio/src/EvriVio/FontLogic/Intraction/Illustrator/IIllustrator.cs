@@ -25,6 +25,15 @@ namespace EvriVio.FontLogic.Intraction.Illustrator
         TextFonts TextFonts { get; }
     }
 
+    /// <summary>
+    /// The application object the host hands out (GetActiveObject("Illustrator.Application")); its members are those of _Application.
+    /// </summary>
+    [Guid("95CD20AA-AD72-11D3-B086-0010A4F5C335"),
+    InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface Application : _Application
+    {
+    }
+
     //Guid: Adobe Illustrator CS4 Obj 文档库的入口 95CD20AB-AD72-11D3-B086-0010A4F5C335
     [Guid("95CD20AB-AD72-11D3-B086-0010A4F5C335"),
     InterfaceType(ComInterfaceType.InterfaceIsIDispatch),
