@@ -7,11 +7,15 @@ namespace EvriVio.FontLogic.Utils
     /// <summary>
     /// 外部操作对于客户端产生的操作
     /// </summary>
-    public enum InfoBehavior { Default, OpenClient, Login, Logout, CloseClient, FontDownload, FontReplace, FontReplaceBySystem, FontCollect, SearchByKeyword, SearchByCondition, Aggregation, Concern, Update, LocalCollect, FontCustom, RecentlyFont, FontTagCreate, FontTagEdit, FontTagDelete }
+    public enum InfoBehavior { Default, OpenClient, Login, Logout, CloseClient, FontDownload, FontReplace, FontReplaceBySystem, FontCollect, SearchByKeyword, SearchByCondition, Aggregation, Concern, Update, LocalCollect, FontCustom, RecentlyFont, FontTagCreate, FontTagEdit, FontTagDelete,
+        RecentlyCommonUse, Search, AriseFontPreview, BI_COLLECTLOCALFONT, DataUpdating, SystemUse, 添加本地标签,
+        Alternative, LocalAlternative, InstallFont, AllUpdate, FullDownloadFontLib, FeaturedFirstUpdate, HomeDataSyncFromEncrypt,
+        Fetch_Draft, FontCopy, member_out,
+        AggregationConcern = Concern, TagAdd = FontTagCreate, 新建本地标签 = FontTagCreate, TagChangeName = FontTagEdit, 本地编辑标签 = FontTagEdit }
     /// <summary>
     /// 日志类型
     /// </summary>
-    public enum LogType { Error, Behavior }
+    public enum LogType { Error, Behavior, UserUsed }
     /// <summary>
     /// 操作软件调用方法的反馈
     /// </summary>
@@ -34,7 +38,16 @@ namespace EvriVio.FontLogic.Utils
     /// <summary>
     /// 日志类型
     /// </summary>
-    public enum ErrorLevel { Error, Warn, Info }
+    public enum ErrorLevel
+    {
+        Error, Warn, Info,
+        // The callers' other names for the three levels.
+        Serious = Error, Tragedy = Error, Errors = Error, 一级错误 = Error, Critical = Error, ERROR = Error, HIGH = Error,
+        Important = Error, Crucial = Error, HighLevelError = Error, 严重 = Error, 顶级 = Error, System = Error,
+        Normal = Warn, Middle = Warn, General = Warn, 一般 = Warn, general = Warn, Default = Warn, Medium = Warn, MIDDLE = Warn,
+        Warning = Warn, Common = Warn, 可能错误 = Warn, 普通 = Warn, GeneralError = Warn,
+        Information = Info, Low = Info, OnlyLog = Info, Debug = Info, Minor = Info, Infomation = Info, Filter = Info, Ignore = Info
+    }
 
     /// <summary>
     /// 字体语言类型

@@ -48,6 +48,13 @@ namespace EvriVio.FontLogic.Utils
             ThreadPool.QueueUserWorkItem(callBack);
         }
 		/// <summary>
+		/// 错误日志，不分模块
+		/// </summary>
+        public static void WriteError(string errorMsg, string error_tag)
+        {
+            WriteError(errorMsg, error_tag, "", ErrorLevel.Error);
+        }
+		/// <summary>
 		/// 行为日志
 		/// </summary>
 		/// <param name="behavior"></param>
