@@ -34,7 +34,7 @@ namespace EvriVio.FontLogic.Service
         {
             // A configured BaseUrl is stored DES-encrypted and is decrypted here. When the key is
             // absent, the built-in default is kept.
-            BaseUrl = AppConfig.GetValue("BaseUrl") != null ? Utils.Encrypt.DecryptDES(AppConfig.GetValue("BaseUrl")) : BaseUrl;
+            BaseUrl = !string.IsNullOrEmpty(AppConfig.GetValue("BaseUrl")) ? Utils.Encrypt.DecryptDES(AppConfig.GetValue("BaseUrl")) : BaseUrl;
             ChangeBaseUrl();
 
             // Device id fallback order: disk PNP id, then motherboard serial, then network adapter
