@@ -1,9 +1,13 @@
 using EvriVio.FontLogic.Utils;
 using EvriVio.GeneralTools.StaticMethod;
+using Microsoft.Win32;
+using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows;
+using System.Windows.Interop;
 using System.Windows.Threading;
 
 namespace EvriVio.Install
@@ -27,11 +31,45 @@ namespace EvriVio.Install
         {   //延迟等待文件复制
             // The window stays hidden from load onward, and all work runs from the timer on the UI
             // thread.
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(WndProc);
             Hide();
             Visibility = Visibility.Hidden;
             _timer.Tick += ReadDataTimer_Tick;
             _timer.Interval = new TimeSpan(0, 0, 0, 2);//持续检测延迟时间
             _timer.Start();
+        }
+
+        /// <summary>
+        /// 接收客户端的 WM_COPYDATA 消息（"@@Founder@@" + JSON）
+        /// </summary>
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg != 0x004A)
+                return IntPtr.Zero;
+            try
+            {
+                var cds = (FontReplacer.CopyDataStruct)Marshal.PtrToStructure(lParam, typeof(FontReplacer.CopyDataStruct));
+                if (cds.lpData == null || !cds.lpData.StartsWith("@@Founder@@"))
+                    return IntPtr.Zero;
+                var copyData = JsonConvert.DeserializeObject<FontReplacer.CopyDataMessageClass>(cds.lpData.Replace("@@Founder@@", ""));
+                if (copyData.CopyDataMessageType == FontReplacer.CopyDataMessageType.RegForceBootUpStartType)
+                {
+                    // 空字符串代表取消开机自启动，否则登记消息中的程序路径
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Register.RunKey))
+                    {
+                        if (string.IsNullOrEmpty(copyData.Message))
+                            key.DeleteValue("EvriVio", false);
+                        else
+                            key.SetValue("EvriVio", "\"" + copyData.Message + "\"");
+                    }
+                    handled = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                LoggerHelper.WriteError("开机自启注册失败：" + ex.ToString(), "");
+            }
+            return IntPtr.Zero;
         }
 
         private void ReadDataTimer_Tick(object sender, EventArgs e)
@@ -40,7 +78,7 @@ namespace EvriVio.Install
             {
                 // The helper exits only when neither Client nor Update is running;
                 // Environment.Exit ends the process even if the shutdown leaves anything alive.
-                if (!FounderFile.IsProcessRun("EvriVio.Client") && !FounderFile.IsProcessRun("EvriVio.Update"))
+                if (!ValnoNix.IsProcessRun("EvriVio.Client") && !ValnoNix.IsProcessRun("EvriVio.Update"))
                 {
                     Close();
                     Application.Current.Shutdown();

@@ -375,7 +375,7 @@ namespace EvriVio.Client.View
                     }
                 }
                  
-                FontLogic.Utils.FounderFile.StartProgram("EvriVio.FontService");
+                FontLogic.Utils.ValnoNix.StartProgram("EvriVio.FontService");
             }
             catch (Exception e)
             {

@@ -130,7 +130,7 @@ namespace EvriVio.Client.ViewModel
 
 
                 //加载用户字体目录中的字体
-                string userFontsPath = FounderFile.GetUserFontPath();
+                string userFontsPath = ValnoNix.GetUserFontPath();
                 if (!String.IsNullOrEmpty(userFontsPath))
                 {
                     //存在这个目录

@@ -186,7 +186,7 @@ namespace EvriVio.Client.ViewModel.OCR
 
                     //文件上传
                     string zipPath = imgPath.Replace(Path.GetExtension(imgPath), ".zip");
-                    double zipResult = FounderFile.ZipFile(imgPath, zipPath, "", "");
+                    double zipResult = ValnoNix.ZipFile(imgPath, zipPath, "", "");
                     // A zip result of zero or less counts as a failed compression.
                     if (zipResult <= 0)
                     {
