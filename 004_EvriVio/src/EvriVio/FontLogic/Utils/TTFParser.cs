@@ -27,7 +27,20 @@ namespace EvriVio.FontLogic.Utils
         public string SubFamilyName { get; set; } = "";
         public string FontVersion { get; set; } = "";
         public string FontVersionEng { get; set; } = "";
-        public string MD5OfFile { get; set; } = "";
+        /// <summary>
+        /// 文件的 MD5，首次读取时计算
+        /// </summary>
+        public string MD5OfFile
+        {
+            get
+            {
+                if (_md5 == null && FontProperties.Count > 0)
+                    _md5 = ValnoNix.GetMD5HashFromFile(FilePath);
+                return _md5 ?? "";
+            }
+            set { _md5 = value; }
+        }
+        private string _md5;
         public string FilePath { get; set; } = "";
         public FontLanguageType FontLanguageType { get; set; } = FontLanguageType.None;
 
@@ -52,7 +65,6 @@ namespace EvriVio.FontLogic.Utils
                 }
                 if (records.Count == 0)
                     return;
-                MD5OfFile = ValnoNix.GetMD5HashFromFile(file.FullName);
                 foreach (int id in records.Select(r => r.NameId).Distinct())
                     FontProperties[id] = Pick(records, id, true);
                 FamilyName = Get(1);
