@@ -1,7 +1,6 @@
 using EvriVio.Client.UIInteraction;
 using EvriVio.FontLogic.Intraction;
 using EvriVio.FontLogic.Info;
-using EvriVio.FontLogic.Util;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Diagnostics;

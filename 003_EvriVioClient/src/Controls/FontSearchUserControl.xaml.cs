@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using GalaSoft.MvvmLight;
 using EvriVio.Client.ViewModel;
-using EvriVio.Client.UserControls;
 using EvriVio.Client.UIInteraction;
 using GalaSoft.MvvmLight.Messaging;
 

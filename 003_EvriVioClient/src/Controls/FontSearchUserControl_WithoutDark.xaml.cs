@@ -1,5 +1,4 @@
 using EvriVio.Client.UIInteraction;
-using EvriVio.Client.UserControls;
 using EvriVio.Client.ViewModel;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
