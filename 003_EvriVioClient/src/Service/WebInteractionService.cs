@@ -14,9 +14,6 @@ using Font = System.Windows.Media.FontFamily;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using EvriVio.Client.UIInteraction;
-using NSoup;
-using NSoup.Nodes;
-using NSoup.Select;
 using System.Web;
 using System.Windows.Threading;
 
