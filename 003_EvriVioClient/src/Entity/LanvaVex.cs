@@ -1726,6 +1726,19 @@ namespace EvriVio.Client.Entity
         #region 共有方法
 
         /// <summary>
+        /// 对象复制：origin 的可读属性按名称赋给 target 的同名可写属性
+        /// </summary>
+        public static void CopyValue(object origin, object target)
+        {
+            foreach (PropertyInfo info in origin.GetType().GetProperties())
+            {
+                PropertyInfo desc = target.GetType().GetProperties().FirstOrDefault(p => p.Name == info.Name);
+                if (desc != null && desc.CanWrite && info.CanRead && info.GetIndexParameters().Length == 0)
+                    desc.SetValue(target, info.GetValue(origin, null), null);
+            }
+        }
+
+        /// <summary>
         /// 对象复制
         /// </summary>
         /// <param name="origin"></param>

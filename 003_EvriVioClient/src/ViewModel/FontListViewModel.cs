@@ -2,8 +2,6 @@ using EvriVio.Client.Controls;
 using EvriVio.Client.Entity;
 using EvriVio.Client.Service;
 using EvriVio.Client.Themes;
-using EvriVio.FontLogic.Convert;
-using EvriVio.FontLogic.Model;
 using EvriVio.FontLogic.Utils;
 using GalaSoft.MvvmLight;
 using Newtonsoft.Json;
@@ -408,6 +406,7 @@ namespace EvriVio.Client.ViewModel
                         List<LanvaVex> downLoadList = new List<LanvaVex>();
                         for (int i = Convert.ToInt32(start); i < Convert.ToInt32(end); i++)
                         {
+                            FontList[i].FontWidth = CurrentFontWidth;
                             if (FontList[i].FontId > 0)
                             {
                                 FontList[i].AggregationCollectionJust();
@@ -584,5 +583,173 @@ namespace EvriVio.Client.ViewModel
                 }
             }
         }
+            #region 列表页共用状态
+        private bool _isLoadingData = false;
+        private string _copyrightText = "";
+        private bool _isShowMemberPayTips = false;
+        private string _memberPayTipsUrl = "";
+        private string _memberPayTipsButtonUrl = "";
+        private string _memberPayUrl = "";
+
+        /// <summary>
+        /// 列表类型（企业字库、会员字库）
+        /// </summary>
+        public FontListVMType VMType { get; set; }
+        /// <summary>
+        /// 页面尚未加载过数据，页面显示时据此初始化
+        /// </summary>
+        public bool FirstLoad { get; set; } = true;
+        /// <summary>
+        /// 当前是否有筛选条件
+        /// </summary>
+        public bool HasCondition { get; set; } = false;
+        /// <summary>
+        /// 当前选中的是会员标签
+        /// </summary>
+        public bool IsMemberTabCheck { get; set; } = false;
+        /// <summary>
+        /// 字体显示宽度，显示区域刷新时赋给字体
+        /// </summary>
+        public double CurrentFontWidth { get; set; } = 264;
+        /// <summary>
+        /// 当前显示浮动预览的字体
+        /// </summary>
+        public LanvaVex InfoThumbnailFont { get; set; } = null;
+
+        /// <summary>
+        /// 数据加载中
+        /// </summary>
+        public bool IsLoadingData
+        {
+            get { return _isLoadingData; }
+            set
+            {
+                _isLoadingData = value;
+                RaisePropertyChanged(() => IsLoadingData);
+            }
+        }
+        /// <summary>
+        /// 版权字体数量提示
+        /// </summary>
+        public string CopyrightText
+        {
+            get { return _copyrightText; }
+            set
+            {
+                _copyrightText = value;
+                RaisePropertyChanged(() => CopyrightText);
+            }
+        }
+        /// <summary>
+        /// 是否显示开通会员提示
+        /// </summary>
+        public bool IsShowMemberPayTips
+        {
+            get { return _isShowMemberPayTips; }
+            set
+            {
+                _isShowMemberPayTips = value;
+                RaisePropertyChanged(() => IsShowMemberPayTips);
+            }
+        }
+        /// <summary>
+        /// 开通会员提示图片
+        /// </summary>
+        public string MemberPayTipsUrl
+        {
+            get { return _memberPayTipsUrl; }
+            set
+            {
+                _memberPayTipsUrl = value;
+                RaisePropertyChanged(() => MemberPayTipsUrl);
+            }
+        }
+        /// <summary>
+        /// 开通会员提示按钮图片
+        /// </summary>
+        public string MemberPayTipsButtonUrl
+        {
+            get { return _memberPayTipsButtonUrl; }
+            set
+            {
+                _memberPayTipsButtonUrl = value;
+                RaisePropertyChanged(() => MemberPayTipsButtonUrl);
+            }
+        }
+        /// <summary>
+        /// 开通会员地址
+        /// </summary>
+        public string MemberPayUrl
+        {
+            get { return _memberPayUrl; }
+            set
+            {
+                _memberPayUrl = value;
+                RaisePropertyChanged(() => MemberPayUrl);
+            }
+        }
+
+        /// <summary>
+        /// 会员字体列表（会员页或会员标签）且用户不是会员时，显示"open_member"活动的开通提示
+        /// </summary>
+        public void MemberPayTipsJust()
+        {
+            var tipsList = FontPlusUser.GetInstance().MemberActivityTipsList;
+            int index = tipsList.FindIndex(m => m.name == "open_member");
+            bool memberList = VMType == FontListVMType.Member || IsMemberTabCheck;
+            if (!memberList || index < 0 || FontPlusUser.GetInstance().MemberJust() > 0)
+            {
+                IsShowMemberPayTips = false;
+                return;
+            }
+            MemberPayTipsUrl = VMType == FontListVMType.Member ? tipsList[index].member_nav_url : tipsList[index].nav_url;
+            MemberPayTipsButtonUrl = VMType == FontListVMType.Member ? tipsList[index].member_nav_button_url : tipsList[index].nav_button_url;
+            IsShowMemberPayTips = true;
+        }
+
+        /// <summary>
+        /// 开通会员地址取自"open_member"活动，没有该活动时保持不变
+        /// </summary>
+        public void GetMemberPayUrl()
+        {
+            int index = FontPlusUser.GetInstance().MemberActivityTipsList.FindIndex(m => m.name == "open_member");
+            if (index < 0)
+                return;
+            MemberPayUrl = FontPlusUser.GetInstance().MemberActivityTipsList[index]
+                .user_center_url.TrimEnd(new char[] { '?' }) + "?time=" + DateTime.Now.Millisecond;
+        }
+
+        /// <summary>
+        /// 一次加载全部记录（不分页），家族字体合并显示
+        /// </summary>
+        protected void AddAll(DataTable dt)
+        {
+            _dt = dt;
+            _pageTotalNum = -1;
+            _pageLoadedNum = 0;
+            MergeFamilyFont(0, dt.Rows.Count);
+            ScrollToTop?.Invoke();
+            DisplayAreaChanging();
+        }
+
+        /// <summary>
+        /// 鼠标停留的字体显示浮动预览，其它字体的预览隐藏
+        /// </summary>
+        public void SettingFontInfoButton(System.Windows.Controls.ListBox listBox)
+        {
+            LanvaVex font = null;
+            var element = System.Windows.Input.Mouse.DirectlyOver as System.Windows.DependencyObject;
+            while (element is System.Windows.Media.Visual && !(element is System.Windows.Controls.ListBoxItem))
+                element = VisualTreeHelper.GetParent(element);
+            var item = element as System.Windows.Controls.ListBoxItem;
+            if (item != null && System.Windows.Controls.ItemsControl.ItemsControlFromItemContainer(item) == listBox)
+                font = listBox.ItemContainerGenerator.ItemFromContainer(item) as LanvaVex;
+            if (InfoThumbnailFont != null && InfoThumbnailFont != font)
+                InfoThumbnailFont.IsShowInfoThumbnail = false;
+            if (font != null)
+                font.IsShowInfoThumbnail = true;
+            InfoThumbnailFont = font;
+        }
+        #endregion
     }
 }

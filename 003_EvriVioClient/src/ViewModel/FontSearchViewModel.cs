@@ -227,6 +227,14 @@ namespace EvriVio.Client.ViewModel
         }
         #endregion 属性声明
         public Action<bool> OnShowPop = null;
+        /// <summary>
+        /// 打开搜索页时传入的信息
+        /// </summary>
+        public SearchPageInfo SearchPageInfo { get; set; } = new SearchPageInfo();
+        public FontSearchViewModel(SearchPageInfo searchPageInfo) : this(searchPageInfo.LastPage)
+        {
+            SearchPageInfo = searchPageInfo;
+        }
         public FontSearchViewModel(string lastpage)
         {
             this.IsUserLogin = !string.IsNullOrEmpty(FontPlusUser.GetInstance().Token);
@@ -362,6 +370,38 @@ namespace EvriVio.Client.ViewModel
             // Runs the whole search on a pool thread; every change to bound collections or counts
             // is posted back to the dispatcher captured on the first line of the callback.
             ThreadPool.UnsafeQueueUserWorkItem(initNewPageData, null);
+        }
+        /// <summary>
+        /// 按字体id（逗号分隔）显示字体，网页跳转搜索时使用
+        /// </summary>
+        public void SearchFontDataById(string fontIds)
+        {
+            Task.Factory.StartNew(() =>
+            {
+                DataTable dt = new DataTable();
+                try
+                {
+                    if (!string.IsNullOrWhiteSpace(fontIds))
+                        dt = LocalDB.GetFontDataByIds(fontIds.Split(',').ToList(), "fontid");
+                }
+                catch (Exception ex)
+                {
+                    LoggerHelper.WriteError(ex.ToString(), "字体id搜索错误", "字体搜索", ErrorLevel.General, fontIds, "");
+                }
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    FontList.Clear();
+                    _dt = dt;
+                    IsShowPop = false;
+                    IsSearchFont = true;
+                    FontCount = dt.Rows.Count;
+                    DataEmpty = dt.Rows.Count == 0;
+                    if (dt.Rows.Count > 0)
+                        MergeFamilyFont(dt, false);
+                    ScrollToTop?.Invoke();
+                    DisplayAreaChanging();
+                }));
+            });
         }
         /// <summary>
         /// 未搜索到时，默认搜索

@@ -1,5 +1,5 @@
 using EvriVio.Client.Controls;
-using EvriVio.Client.ViewModel.AggregationViewModel;
+using EvriVio.Client.ViewModel.Aggregation;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Windows;

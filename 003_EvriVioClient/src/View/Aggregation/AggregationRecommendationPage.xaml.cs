@@ -1,5 +1,5 @@
 using EvriVio.Client.Entity;
-using EvriVio.Client.ViewModel.AggregationViewModel;
+using EvriVio.Client.ViewModel.Aggregation;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,4 +1,4 @@
-using EvriVio.Client.ViewModel.AggregationViewModel;
+using EvriVio.Client.ViewModel.Aggregation;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using EvriVio.Client.ViewModel.AggregationViewModel;
+using EvriVio.Client.ViewModel.Aggregation;
 using EvriVio.Client.UIInteraction;
 using GalaSoft.MvvmLight.Messaging;
 using System.Threading.Tasks;

@@ -507,7 +507,7 @@ namespace EvriVio.Client.ViewModel.FontTag
                     return;
 
                 // Blocking server call, made before the hop so the UI thread does not wait on it.
-                List<LanvaVex> serviceList = FontTagService.GetFontTagDetail(fonttag.FontTagId);
+                List<LanvaVex> serviceList = FontTagService.GetFontTagDetail(fonttag.FontTagId, "");
 
                 WaitCallback callback = new WaitCallback(a =>
                 {

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Threading;
 using EvriVio.Client.Entity;
 using EvriVio.Client.UIInteraction;
-using EvriVio.FontLogic.Entity;
 using EvriVio.FontLogic.Utils;
 using GalaSoft.MvvmLight.Messaging;
 
@@ -167,6 +166,24 @@ namespace EvriVio.Client.ViewModel.OCR
             };
 
             ThreadPool.UnsafeQueueUserWorkItem(method, null);
+        }
+
+        /// <summary>
+        /// 取字体的点赞数，服务器按字体id返回点赞数，取不到时为0
+        /// </summary>
+        public int GetFontPraiseCount(int fontId)
+        {
+            try
+            {
+                var counts = Newtonsoft.Json.Linq.JObject.Parse(Service.FontService.GetFontPraiseCount(fontId.ToString()));
+                return counts[fontId.ToString()]?.ToObject<int>() ?? 0;
+            }
+            catch (Exception ex)
+            {
+                if (!ex.GetType().Equals(typeof(System.Net.WebException)))
+                    LoggerHelper.WriteError(ex.ToString(), "获取字体点赞数错误", "字体识别", ErrorLevel.General, "", "");
+                return 0;
+            }
         }
     }
 }

@@ -107,7 +107,7 @@ namespace EvriVio.Client.ViewModel.Shopping
                     Messenger.Default.Send(this, MessageToken.ShowShoppingCartPage);
                     return;
                 }
-                json = ShoppingService.GetAuthorzationOrder(Brand.BrandID, fids.Trim(','),FontPlusUser.GetInstance().Token);
+                json = ShoppingService.GetAuthorzationOrder(Brand.BrandID, fids.Trim(','),FontPlusUser.GetInstance().Token, SpecialInfo);
                 JObject obj = JObject.Parse(json);
                 string jump_url = obj["jump_url"].ToString();
                 // A carts_error of "1" means some fonts are already in an order, so the user
