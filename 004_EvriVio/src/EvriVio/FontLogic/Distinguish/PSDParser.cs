@@ -244,7 +244,7 @@ namespace EvriVio.FontLogic.Distinguish
                     }
                     else
                     {
-                        val += (char)((curHighBits << 8) | curLowBits);
+                        val += (char)((curHighBits << 8) | (byte)curLowBits);
                     }
                 }
             }
