@@ -458,7 +458,7 @@ namespace EvriVio.Stubs.FontService
         private User Auth(NameValueCollection f)
         {
             User u;
-            if (!_tokens.TryGetValue(Need(f, "token"), out u)) throw new ApiError(3, "登录已失效，请重新登录");
+            if (!_tokens.TryGetValue(Need(f, "token"), out u)) throw new ApiError(3, "登录已失效，请重新登录", "120");
             return u;
         }
 

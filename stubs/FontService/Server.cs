@@ -18,7 +18,9 @@ namespace EvriVio.Stubs.FontService
     public class ApiError : Exception
     {
         public int Code { get; }
-        public ApiError(int code, string message) : base(message) { Code = code; }
+        /// <summary>"120" marks an expected refusal (such as an expired login) that the client does not report.</summary>
+        public string Tag { get; }
+        public ApiError(int code, string message, string tag = "") : base(message) { Code = code; Tag = tag; }
     }
 
     public partial class Server : IDisposable
@@ -123,6 +125,7 @@ namespace EvriVio.Stubs.FontService
             {
                 root["errcode"] = e.Code;
                 root["message"] = e.Message;
+                root["tag"] = e.Tag;
                 root["founder_data"] = null;
             }
             return root.ToString(Formatting.None);
