@@ -4,7 +4,6 @@ using EvriVio.Client.ViewModel;
 using EvriVio.FontLogic.Service;
 using EvriVio.FontLogic.Utils;
 using static EvriVio.FontLogic.Utils.FontReplacer;
-using EvriVio.GeneralTools.PagedList;
 using EvriVio.GeneralTools.StaticMethod;
 using Newtonsoft.Json;
 using System;

@@ -25,6 +25,7 @@ namespace EvriVio.Client.Entity
         public string provider { get; set; }//提供
         public string video { get; set; }//视频下载
         public string apply_img { get; set; }//字体应用图片
+        public List<string> apply_img_new { get; set; }//字体应用图片（多张）
         public string tags { get; set; }//标签
         public string type_info { get; set; }//字体类型
         public string language { get; set; } //字体语言
@@ -42,6 +43,7 @@ namespace EvriVio.Client.Entity
             intro_img = new List<string>();
             font_list = new List<WeightFont>();
             ft_apply = new List<string>();
+            apply_img_new = new List<string>();
         }
     }
 }

@@ -729,7 +729,7 @@ namespace EvriVio.Client.Entity
         /// 下载字体文件
         /// </summary>
         /// <returns>字体文件路径</returns>
-        private string FontDownload()
+        internal string FontDownload()
         {
             string fontpath = Path.Combine(GetFontPath(), _fontFileName);
             string file = Path.GetFileName(FontDownloadUrl);
@@ -2067,6 +2067,204 @@ namespace EvriVio.Client.Entity
                 EvriVio.FontLogic.Utils.LoggerHelper.WriteError(e.ToString(), "获取字体ID错误", "本地字库", EvriVio.FontLogic.Utils.ErrorLevel.Info, "", "");
             }
         }
+
+        #region 我的字库、识别结果及激活状态
+        /// <summary>
+        /// 识别结果中的字体图片
+        /// </summary>
+        public string FontImageOCR { get; set; } = "";
+
+        /// <summary>
+        /// 是否企业已付费字体，负数为尚未查询
+        /// </summary>
+        public int IsVipPaidFont { get; set; } = -1;
+
+        /// <summary>
+        /// 是否会员字体
+        /// </summary>
+        [JsonProperty(PropertyName = "is_member")]
+        public bool IsMemberFont { get; set; } = false;
+
+        /// <summary>
+        /// 用户云端字体的上传状态：0 未上传，1 上传中，2 已上传
+        /// </summary>
+        [JsonProperty(PropertyName = "status")]
+        public int FontStatus { get; set; } = 0;
+
+        /// <summary>
+        /// 字体文件MD5
+        /// </summary>
+        [JsonProperty(PropertyName = "md5")]
+        public string FontMD5OfFile { get; set; } = "";
+
+        /// <summary>
+        /// 当前平台是否支持该字体
+        /// </summary>
+        [JsonProperty(PropertyName = "is_platform_support")]
+        public bool IsPlatformSupport { get; set; } = true;
+
+        public bool CanCollect { get; set; } = true;
+
+        private int _isWebActivated = 0;
+        /// <summary>
+        /// 官网激活状态：1 已激活，0 未激活，-1 不适用
+        /// </summary>
+        public int IsWebActivated
+        {
+            get { return _isWebActivated; }
+            set
+            {
+                _isWebActivated = value;
+                this.RaisePropertyChanged(() => this.IsWebActivated);
+            }
+        }
+
+        private bool _isUserCloudExist = false;
+        /// <summary>
+        /// 用户云端有该字体文件
+        /// </summary>
+        public bool IsUserCloudExist
+        {
+            get { return _isUserCloudExist; }
+            set
+            {
+                _isUserCloudExist = value;
+                this.RaisePropertyChanged(() => this.IsUserCloudExist);
+            }
+        }
+
+        private bool _isShowButtonOfDeleteFontFromFontTag = true;
+        public bool IsShowButtonOfDeleteFontFromFontTag
+        {
+            get { return _isShowButtonOfDeleteFontFromFontTag; }
+            set
+            {
+                _isShowButtonOfDeleteFontFromFontTag = value;
+                this.RaisePropertyChanged(() => this.IsShowButtonOfDeleteFontFromFontTag);
+            }
+        }
+
+        private bool _isShowCollectButton = false;
+        public bool IsShowCollectButton
+        {
+            get { return _isShowCollectButton; }
+            set
+            {
+                _isShowCollectButton = value;
+                this.RaisePropertyChanged(() => this.IsShowCollectButton);
+            }
+        }
+
+        private bool _isShowFontInfo = false;
+        public bool IsShowFontInfo
+        {
+            get { return _isShowFontInfo; }
+            set
+            {
+                _isShowFontInfo = value;
+                this.RaisePropertyChanged(() => this.IsShowFontInfo);
+            }
+        }
+
+        private bool _isShowPraiseButton = false;
+        public bool IsShowPraiseButton
+        {
+            get { return _isShowPraiseButton; }
+            set
+            {
+                _isShowPraiseButton = value;
+                this.RaisePropertyChanged(() => this.IsShowPraiseButton);
+            }
+        }
+
+        private int _praiseCount = 0;
+        /// <summary>
+        /// 点赞数
+        /// </summary>
+        public int PraiseCount
+        {
+            get { return _praiseCount; }
+            set
+            {
+                _praiseCount = value;
+                this.RaisePropertyChanged(() => this.PraiseCount);
+            }
+        }
+
+        private bool _isPraised = false;
+        /// <summary>
+        /// 当前用户已点赞
+        /// </summary>
+        public bool IsPraised
+        {
+            get { return _isPraised; }
+            set
+            {
+                _isPraised = value;
+                this.RaisePropertyChanged(() => this.IsPraised);
+            }
+        }
+
+        /// <summary>
+        /// 按当前用户的点赞列表设置 IsPraised
+        /// </summary>
+        public void GetFontPraiseState()
+        {
+            IsPraised = FontPlusUser.GetInstance().PraiseFontidList.Contains(FontId);
+        }
+
+        /// <summary>
+        /// 按官网激活列表设置 IsWebActivated
+        /// </summary>
+        public void GetFontActivateState()
+        {
+            IsWebActivated = FontPlusUser.GetInstance().WebActivateFontList.Contains(FontId) ? 1 : 0;
+        }
+
+        /// <summary>
+        /// 改变官网激活状态，state 为当前状态：0 未激活则激活，否则取消激活
+        /// </summary>
+        public void SetFontActivateState(int state)
+        {
+            try
+            {
+                if (state == 0)
+                {
+                    WebInteractionService.ActivateFonts(FontId.ToString(), "");
+                    if (!FontPlusUser.GetInstance().WebActivateFontList.Contains(FontId))
+                        FontPlusUser.GetInstance().WebActivateFontList.Add(FontId);
+                }
+                else
+                {
+                    WebInteractionService.ActivateFonts("", FontId.ToString());
+                    FontPlusUser.GetInstance().WebActivateFontList.Remove(FontId);
+                }
+            }
+            catch (Exception e)
+            {
+                EvriVio.FontLogic.Utils.LoggerHelper.WriteError(e.ToString(), "改变字体激活状态错误", "字体激活", EvriVio.FontLogic.Utils.ErrorLevel.Info, FontPlusUser.GetInstance().Token, FontId.ToString());
+            }
+        }
+
+        /// <summary>
+        /// 从本地字库读取促销种类
+        /// </summary>
+        public void GetFontMarketing()
+        {
+            if (FontId <= 0)
+                return;
+            try
+            {
+                DataTable dt = FontLogic.Service.LocalDB.GetFontDataById(FontId);
+                if (dt.Rows.Count > 0 && dt.Columns.Contains("marketing") && dt.Rows[0]["marketing"] != DBNull.Value)
+                    Marketing = Convert.ToString(dt.Rows[0]["marketing"]);
+            }
+            catch (Exception e)
+            {
+                EvriVio.FontLogic.Utils.LoggerHelper.WriteError(e.ToString(), "读取字体促销种类错误", "本地字库", EvriVio.FontLogic.Utils.ErrorLevel.Info, "", FontId.ToString());
+            }
+        }
+        #endregion
 
         /// <summary>
         /// 字体Item

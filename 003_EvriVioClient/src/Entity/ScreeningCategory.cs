@@ -1,5 +1,4 @@
 using EvriVio.FontLogic.Service;
-using EvriVio.FontLogic.Util;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Newtonsoft.Json;

@@ -1,8 +1,6 @@
 using EvriVio.Client.Service;
-using EvriVio.FontLogic.Constant;
 using EvriVio.FontLogic.Info;
 using EvriVio.FontLogic.Service;
-using EvriVio.FontLogic.Util;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Newtonsoft.Json;

@@ -6,12 +6,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvriVio.Client.Entity;
-using EvriVio.Client.Environment;
 using EvriVio.Client.UIInteraction;
 using GalaSoft.MvvmLight.Messaging;
 using System.Net;
 using System.Windows;
-using EvriVio.FontLogic.Entity;
 
 namespace EvriVio.Client.Service
 {

@@ -1,4 +1,3 @@
-using EvriVio.Client.Environment;
 using EvriVio.FontLogic.Service;
 using EvriVio.FontLogic.Utils;
 using Newtonsoft.Json;
