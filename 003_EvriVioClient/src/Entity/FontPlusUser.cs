@@ -110,11 +110,16 @@ namespace EvriVio.Client.Entity
         #endregion
 
         #region 缓存
-        public List<LanvaVex> LocalFontList { get; set; } = new List<LanvaVex>();
+        // 元素类型带有WPF字段的集合在首次使用时才创建
+        private List<LanvaVex> _localFontList;
+        public List<LanvaVex> LocalFontList { get { return _localFontList ?? (_localFontList = new List<LanvaVex>()); } set { _localFontList = value; } }
         public List<SelfFontTag> SelfFontTagList { get; set; } = new List<SelfFontTag>();
-        public List<FontAggregation> MyConcernList { get; set; } = new List<FontAggregation>();
-        public List<FontAggregation> MyReleaseList { get; set; } = new List<FontAggregation>();
-        public List<FontAggregation> RecommendAggregationList { get; set; } = new List<FontAggregation>();
+        private List<FontAggregation> _myConcernList;
+        public List<FontAggregation> MyConcernList { get { return _myConcernList ?? (_myConcernList = new List<FontAggregation>()); } set { _myConcernList = value; } }
+        private List<FontAggregation> _myReleaseList;
+        public List<FontAggregation> MyReleaseList { get { return _myReleaseList ?? (_myReleaseList = new List<FontAggregation>()); } set { _myReleaseList = value; } }
+        private List<FontAggregation> _recommendAggregationList;
+        public List<FontAggregation> RecommendAggregationList { get { return _recommendAggregationList ?? (_recommendAggregationList = new List<FontAggregation>()); } set { _recommendAggregationList = value; } }
         public List<AggregationService.AggregationMark> AggreMark { get; set; } = new List<AggregationService.AggregationMark>();
         public List<MainService.MemberActivityTips> MemberActivityTipsList { get; private set; } = new List<MainService.MemberActivityTips>();
         public List<string> TempFontFileNameList { get; } = new List<string>();
@@ -129,8 +134,10 @@ namespace EvriVio.Client.Entity
         public List<int> PraiseFontidList { get; set; } = new List<int>();
         public List<int> VipPaidFontIds { get; set; } = new List<int>();
         public List<int> VipUnPaidFontIds { get; set; } = new List<int>();
-        public List<ShoppingCartViewModel.ShoppingFont> SelectedShoppingFontList { get; } = new List<ShoppingCartViewModel.ShoppingFont>();
-        public List<AuthorzationCategory> AuthorzationList { get; set; } = new List<AuthorzationCategory>();
+        private List<ShoppingCartViewModel.ShoppingFont> _selectedShoppingFontList;
+        public List<ShoppingCartViewModel.ShoppingFont> SelectedShoppingFontList { get { return _selectedShoppingFontList ?? (_selectedShoppingFontList = new List<ShoppingCartViewModel.ShoppingFont>()); } }
+        private List<AuthorzationCategory> _authorzationList;
+        public List<AuthorzationCategory> AuthorzationList { get { return _authorzationList ?? (_authorzationList = new List<AuthorzationCategory>()); } set { _authorzationList = value; } }
         /// <summary>
         /// 待下载的图片地址
         /// </summary>
@@ -327,14 +334,14 @@ namespace EvriVio.Client.Entity
             SpecialInfo = "";
             ShoppingOrderNumber = 0;
             SelfFontTagList = new List<SelfFontTag>();
-            MyConcernList = new List<FontAggregation>();
-            MyReleaseList = new List<FontAggregation>();
+            _myConcernList = null;
+            _myReleaseList = null;
             PraiseFontidList = new List<int>();
             VipPaidFontIds = new List<int>();
             VipUnPaidFontIds = new List<int>();
             WebActivateFontList.Clear();
             ShoppingFontList.Clear();
-            SelectedShoppingFontList.Clear();
+            _selectedShoppingFontList = null;
             SelfWebActivateFontSQL = "";
             UserRecentlyFontList = "";
             FontTagVersion = "";

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 
 namespace EvriVio.Client.Entity
 {
@@ -103,13 +102,16 @@ namespace EvriVio.Client.Entity
         /// 显示中的字体
         /// </summary>
         [JsonIgnore]
-        public ObservableCollection<LanvaVex> FontList { get; } = new ObservableCollection<LanvaVex>();
+        public ObservableCollection<LanvaVex> FontList { get { return _fontList ?? (_fontList = new ObservableCollection<LanvaVex>()); } }
+        // 字体集合在首次使用时才创建（LanvaVex 带有WPF字段）
+        private ObservableCollection<LanvaVex> _fontList;
 
         /// <summary>
         /// 待分页显示的字体
         /// </summary>
         [JsonIgnore]
-        public List<LanvaVex> FontTempList { get; set; } = new List<LanvaVex>();
+        public List<LanvaVex> FontTempList { get { return _fontTempList ?? (_fontTempList = new List<LanvaVex>()); } set { _fontTempList = value; } }
+        private List<LanvaVex> _fontTempList;
 
         public int CurrentPage { get; set; } = 0;
         public int PageCount { get; set; } = 20;

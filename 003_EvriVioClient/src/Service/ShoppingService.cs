@@ -45,7 +45,7 @@ namespace EvriVio.Client.Service
             return Proxy.GetAuthorzationPrice(brand_id, fids, token, info).ToString();
         }
 
-        public static string GetAuthorzationOrder(int brand_id, string fids, string token, string info = "")
+        public static string GetAuthorzationOrder(int brand_id, string fids, string token, string info)
         {
             return Proxy.GetAuthorzationOrder(brand_id, fids, token, info).ToString();
         }
