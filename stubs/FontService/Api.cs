@@ -125,7 +125,7 @@ namespace EvriVio.Stubs.FontService
                     return new JObject { ["dowload_num"] = u.Downloads, ["collection_num"] = Tags(u).Sum(c => c.Fonts.Count), ["group_num"] = u.Follows.Count };
                 case "userExtend":
                     u = Auth(f);
-                    return new JObject { ["vip_type"] = "common", ["user_expire"] = "", ["trial"] = 0 };
+                    return new JObject { ["vip_type"] = "common", ["user_expire"] = "", ["coupon_num"] = 0, ["special_info"] = "" };
                 case "userTrial":
                     Auth(f);
                     throw new ApiError(30, "试用申请需要支付确认");
@@ -165,7 +165,7 @@ namespace EvriVio.Stubs.FontService
                     if (!_searches.ContainsKey(Need(f, "encrypt"))) throw new ApiError(41, "搜索已过期");
                     return new JObject { ["fids"] = Page(_searches[f["encrypt"]], Int(Need(f, "page"))) };
                 case "praiseInfo":
-                    return new JObject { ["fonts"] = new JArray(Ids(Need(f, "font_ids")).Select(id => new JObject { ["font_id"] = id, ["num"] = _praise.TryGetValue(id, out int n) ? n : 0 })) };
+                    return new JObject(Ids(Need(f, "font_ids")).Distinct().Select(id => new JProperty(id.ToString(), _praise.TryGetValue(id, out int n) ? n : 0)));
                 case "praise":
                     u = Auth(f);
                     foreach (int id in Ids(f["praise_ids"]).Where(id => !u.Praise.Contains(id))) { u.Praise.Add(id); _praise[id] = (_praise.TryGetValue(id, out int n) ? n : 0) + 1; }
@@ -333,20 +333,21 @@ namespace EvriVio.Stubs.FontService
                 case "getCarts":
                     return Cart(Auth(f));
                 case "getAuth":
-                    return new JArray(_catalogue["auth"].Select(a => new JObject { ["auth_id"] = a["auth_id"], ["auth_name"] = a["auth_name"], ["img"] = BaseUrl + "/files/img/auth" + a["auth_id"] + ".png" }));
+                    return new JArray(_catalogue["auth"].Select(a => new JObject { ["id"] = a["id"], ["name"] = a["name"], ["image"] = BaseUrl + "/files/img/auth" + a["id"] + ".png" }));
                 case "getBrand":
                     {
-                        JToken auth = _catalogue["auth"].FirstOrDefault(a => (string)a["auth_id"] == Need(f, "auth_id"));
+                        JToken auth = _catalogue["auth"].FirstOrDefault(a => (string)a["id"] == Need(f, "auth_id"));
                         if (auth == null) throw new ApiError(31, "授权类别不存在");
-                        return auth["brands"];
+                        return Brands(auth["brands"]);
                     }
                 case "getAllBrand":
-                    return new JArray(_catalogue["auth"].SelectMany(a => a["brands"]));
+                    return Brands(_catalogue["auth"].SelectMany(a => a["brands"]));
                 case "getPrice":
                     {
                         Auth(f);
                         List<int> ids = Ids(Need(f, "fids"));
-                        return new JObject { ["price"] = (int)Brand(Need(f, "brand_id"))["price"] * ids.Count, ["fids"] = string.Join(",", ids) };
+                        int price = (int)Brand(Need(f, "brand_id"))["price"] * ids.Count;
+                        return new JObject { ["total_price"] = price, ["favorable_price"] = price, ["fids"] = string.Join(",", ids) };
                     }
                 case "subOrder":
                     {
@@ -508,7 +509,7 @@ namespace EvriVio.Stubs.FontService
         {
             return new JObject
             {
-                ["id"] = c.Id.ToString(), ["collect_name"] = c.Name, ["collect_desc"] = c.Desc, ["is_default"] = c.IsDefault, ["is_encrypt"] = c.IsEncrypt,
+                ["id"] = c.Id.ToString(), ["collect_name"] = c.Name, ["name"] = c.Name, ["collect_desc"] = c.Desc, ["is_default"] = c.IsDefault, ["is_encrypt"] = c.IsEncrypt,
                 ["img"] = c.Img, ["is_edit"] = "1", ["is_publish"] = c.Published ? "1" : "0", ["add_time"] = c.AddTime, ["info_url"] = Page("coll_info") + "?id=" + c.Id,
                 ["reason"] = "", ["platform_type"] = "1", ["visits"] = c.Visits, ["fonts"] = new JArray(c.Fonts), ["font_num"] = c.Fonts.Count,
                 ["follow_num"] = _users.Values.Count(x => x.Follows.Contains(c.Id)), ["tag_id"] = c.Mark,
@@ -521,9 +522,14 @@ namespace EvriVio.Stubs.FontService
             return new JObject { ["fids"] = string.Join(",", u.Cart), ["fonts"] = FontsJson(u.Cart), ["num"] = u.Cart.Count };
         }
 
+        private JArray Brands(IEnumerable<JToken> brands)
+        {
+            return new JArray(brands.Select(b => new JObject { ["id"] = b["id"], ["name"] = b["name"], ["image"] = BaseUrl + "/files/img/brand" + b["id"] + ".png", ["price"] = b["price"] }));
+        }
+
         private JToken Brand(string id)
         {
-            JToken brand = _catalogue["auth"].SelectMany(a => a["brands"]).FirstOrDefault(b => (string)b["brand_id"] == id);
+            JToken brand = _catalogue["auth"].SelectMany(a => a["brands"]).FirstOrDefault(b => (string)b["id"] == id);
             if (brand == null) throw new ApiError(31, "授权品牌不存在");
             return brand;
         }
