@@ -347,7 +347,7 @@ namespace EvriVio.Stubs.FontService
                         Auth(f);
                         List<int> ids = Ids(Need(f, "fids"));
                         int price = (int)Brand(Need(f, "brand_id"))["price"] * ids.Count;
-                        return new JObject { ["total_price"] = price, ["favorable_price"] = price, ["fids"] = string.Join(",", ids) };
+                        return new JObject { ["price"] = price, ["total_price"] = price, ["favorable_price"] = price, ["fids"] = string.Join(",", ids) };
                     }
                 case "subOrder":
                     {
