@@ -18,7 +18,7 @@ namespace EvriVio.Tests
     /// </summary>
     public class ProxyTests
     {
-        private static readonly Server Service = StartService();
+        internal static readonly Server Service = StartService();
         private static int _phone;
 
         private static Server StartService()
