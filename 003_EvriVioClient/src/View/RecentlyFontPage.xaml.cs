@@ -182,7 +182,7 @@ namespace EvriVio.Client.View
 
         private void FontSearch_Click(object sender, RoutedEventArgs e)
         {
-            Messenger.Default.Send<string>("recently", UIInteraction.MessageToken.ShowFontSearch);
+            Messenger.Default.Send<SearchPageInfo>(new SearchPageInfo() { LastPage = "recently" }, UIInteraction.MessageToken.ShowFontSearch);
         }
 
 

@@ -119,7 +119,7 @@ namespace EvriVio.Client.View
         private void FontSearch_Click(object sender, RoutedEventArgs e)
         {
             // The "local" payload tells the search listener that the local font page opened it.
-            Messenger.Default.Send<string>("local", UIInteraction.MessageToken.ShowFontSearch);
+            Messenger.Default.Send<SearchPageInfo>(new SearchPageInfo() { LastPage = "local" }, UIInteraction.MessageToken.ShowFontSearch);
         }
     }
 }
