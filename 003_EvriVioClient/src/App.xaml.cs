@@ -186,11 +186,13 @@ namespace EvriVio.Client
 
         void App_Startup(object sender, StartupEventArgs e)
         {
-            // A second copy hands over to the running copy and exits with code 1 before any
-            // argument is read.
+            // A second copy hands over to the running copy, with its web hand-off if it has
+            // one, and exits with code 1.
             Process instance = RunningInstance();//判断程序是否已启动
             if (instance != null)
             {
+                if (e.Args.Count() > 0)
+                    GetParameter(e.Args[0].ToString().Trim("\\\"".ToCharArray()));
                 HandleRunningInstance(instance);
                 Environment.Exit(1);
             }
@@ -329,6 +331,15 @@ namespace EvriVio.Client
             cdt.cbData = Encoding.Default.GetBytes(str_Serial).Length + 1;//该字符串的长度
 
             SendMessage(hWnd, WM_COPYDATA, 0, ref cdt);
+
+            if (!string.IsNullOrEmpty(GetWebParameter()))
+            {
+                copyData.CopyDataMessageType = CopyDataMessageType.ExecuteJsFromOuter;
+                copyData.Message = GetWebParameter();
+                cdt.lpData = "@@Founder@@" + JsonConvert.SerializeObject(copyData);
+                cdt.cbData = Encoding.Default.GetBytes(cdt.lpData).Length + 1;
+                SendMessage(hWnd, WM_COPYDATA, 0, ref cdt);
+            }
         }
     }
 }
