@@ -1,5 +1,5 @@
 using EvriVio.Client.Entity;
-using EvriVio.Client.Service.MainService;
+using static EvriVio.Client.Service.MainService;
 using EvriVio.Client.UIInteraction;
 using EvriVio.Client.ViewModel;
 using EvriVio.FontLogic.Utils;

@@ -1,7 +1,5 @@
-using EvriVio.Client.ChildCjkResourceCacheService.ChildCjkResourceCacheAop;
 using EvriVio.Client.Controls;
 using EvriVio.Client.Entity;
-using EvriVio.Client.Tools;
 using EvriVio.Client.UIInteraction;
 using EvriVio.Client.View.Member;
 using EvriVio.Client.ViewModel;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using EvriVio.Client.Entity;
-using EvriVio.Client.Tools;
 using EvriVio.Client.ViewModel;
 using GalaSoft.MvvmLight.Messaging;
 using EvriVio.Client.UIInteraction;

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using EvriVio.Client.UIInteraction;
 using EvriVio.Client.Service;
-using EvriVio.FontLogic.Core;
-using EvriVio.FontLogic.EventMessage;
 using EvriVio.FontLogic.Info;
 
 

@@ -1,4 +1,3 @@
-using EvriVio.BaseFramework.Message;
 using EvriVio.Client.Service;
 using EvriVio.Client.UIInteraction;
 using EvriVio.FontLogic.Info;

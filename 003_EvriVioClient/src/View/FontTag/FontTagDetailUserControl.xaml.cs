@@ -5,7 +5,6 @@ using EvriVio.Client.UIInteraction;
 using EvriVio.Client.ViewModel.FontTag;
 using EvriVio.FontLogic;
 using EvriVio.FontLogic.Service;
-using EvriVio.FontLogic.Service.Font;
 using EvriVio.FontLogic.Utils;
 using GalaSoft.MvvmLight.Messaging;
 using System;

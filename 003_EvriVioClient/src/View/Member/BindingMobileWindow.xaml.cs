@@ -1,8 +1,6 @@
 using EvriVio.Client.Entity;
-using EvriVio.Client.GeneralTools.GeneralHTTP;
-using EvriVio.Client.Service.MainService;
+using static EvriVio.Client.Service.MainService;
 using EvriVio.Client.UIInteraction;
-using EvriVio.Client.UIInteraction.Behavior;
 using EvriVio.FontLogic.Utils;
 using EvriVio.Client.ViewModel;
 using System;
@@ -11,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Messaging;
-using EvriVio.Client.UIInteraction.Converter;
 using EvriVio.Client.Controls;
 
 

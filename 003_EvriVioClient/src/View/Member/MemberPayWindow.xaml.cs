@@ -1,7 +1,6 @@
 using EvriVio.Client.Entity;
 using EvriVio.Client.Service;
 using EvriVio.Client.UIInteraction;
-using EvriVio.Client.View.About;
 using EvriVio.Client.ViewModel;
 using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;

@@ -9,8 +9,6 @@ using EvriVio.Client.ViewModel;
 using EvriVio.Client.Entity;
 using EvriVio.FontLogic.Utils;
 using System.IO;
-using EvriVio.GeneralTools.Update;
-using EvriVio.GeneralTools.Launcher;
 using EvriVio.Client.Service;
 using NSoup;
 using NSoup.Nodes;

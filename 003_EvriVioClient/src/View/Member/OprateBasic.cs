@@ -7,17 +7,11 @@ using System.Windows.Forms;
 using GalaSoft.MvvmLight.Messaging;
 using EvriVio.Client.UIInteraction;
 using EvriVio.Client.Controls;
-using EvriVio.Client.UIInteraction.Behavior;
-using EvriVio.Client.Mgr;
 using System.Windows.Threading;
-using EvriVio.Client.View.Font;
-using EvriVio.Client.View.ReceiveFont;
 using EvriVio.Client.ViewModel;
-using EvriVio.Client.Service.MainService;
-using EvriVio.Client.Button.Behaviors;
+using static EvriVio.Client.Service.MainService;
 using System.Windows.Ink;
 using EvriVio.Client.Entity;
-using EvriVio.Client.UIInteraction.Log;
 
 
 namespace EvriVio.Client.View.Member

@@ -12,7 +12,6 @@ using EvriVio.Client.UIInteraction;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows.Ink;
 using System.Windows.Media.Effects;
-using EvriVio.Client.Entity.Enum;
 
 namespace EvriVio.Client.View.OCR
 {

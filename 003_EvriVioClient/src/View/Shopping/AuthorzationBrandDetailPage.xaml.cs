@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using EvriVio.Client.ViewModel.Shopping;
 using EvriVio.Client.Entity;
 using System.Windows.Media.Animation;
-using Founder.Fonts.System.UserModel;
 using System.Threading.Tasks;
 
 namespace EvriVio.Client.View.Shopping

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using EvriVio.Client.Entity;
 using System.Windows.Media.Animation;
-using Founder.Fonts.System.UserModel;
 using EvriVio.Client.ViewModel.Shopping;
 
 namespace EvriVio.Client.View.Shopping

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using EvriVio.Client.ViewModel.Shopping;
 using EvriVio.Client.Entity;
-using Founder.Fonts.System.UserModel;
 using System.Threading.Tasks;
 
 namespace EvriVio.Client.View.Shopping
