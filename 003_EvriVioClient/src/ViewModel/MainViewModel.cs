@@ -14,7 +14,6 @@ using EvriVio.FontLogic.Utils;
 using EvriVio.GeneralTools.StaticMethod;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -455,7 +454,8 @@ namespace EvriVio.Client.ViewModel
                 JObject json = JObject.Parse(ShoppingService.GetShoppingCartData(FontPlusUser.GetInstance().Token));
                 FontPlusUser.GetInstance().ShoppingFontList.Clear();
                 if (json["fids"] != null)
-                    FontPlusUser.GetInstance().ShoppingFontList.AddRange(JsonConvert.DeserializeObject<List<int>>(json["fids"].ToString()));
+                    foreach (string fid in json["fids"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                        FontPlusUser.GetInstance().ShoppingFontList.Add(Convert.ToInt32(fid));
             }
             catch (Exception ex)
             {
