@@ -616,7 +616,7 @@ namespace EvriVio.Client.View.OCR
             finally
             {
                 // Runs after every zoom step, whether it succeeded or failed.
-                StaticMethod.MemoryGC.ClearMemory();
+                GeneralTools.StaticMethod.MemoryGC.ClearMemory();
             }
         }
 
@@ -718,7 +718,7 @@ namespace EvriVio.Client.View.OCR
             }
             finally
             {
-                StaticMethod.MemoryGC.ClearMemory();
+                GeneralTools.StaticMethod.MemoryGC.ClearMemory();
             }
         }
 
