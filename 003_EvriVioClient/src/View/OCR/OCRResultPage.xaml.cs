@@ -7,6 +7,7 @@ using GalaSoft.MvvmLight.Messaging;
 using EvriVio.FontLogic.Utils;
 using System.Windows.Media.Imaging;
 using EvriVio.Client.UIInteraction;
+using EvriVio.Client.Controls;
 using System.Windows;
 using System.Windows.Threading;
 
