@@ -112,7 +112,7 @@ namespace EvriVio.Client.ViewModel
 
                 DataTable recentlyFontInfos = new DataTable();
 
-                var behaviors = LoggerHelper.Read(LogType.UserUsed, InfoBehavior.RecentlyCommonUse);
+                var behaviors = LoggerHelper.Read(LogType.Behavior, InfoBehavior.RecentlyCommonUse);
                 if (behaviors.Count > 0)
                 {
                     var newestBehavior = behaviors.OrderByDescending(l => l.Time).ToList();
@@ -200,7 +200,7 @@ namespace EvriVio.Client.ViewModel
                                 // twice.
                                 recentlyFontInfos.PrimaryKey = new DataColumn[] { recentlyFontInfos.Columns[0] };
                             }
-                            var behaviors = LoggerHelper.Read(LogType.UserUsed, InfoBehavior.RecentlyCommonUse);
+                            var behaviors = LoggerHelper.Read(LogType.Behavior, InfoBehavior.RecentlyCommonUse);
                             if (behaviors.Count > 0)
                             {
                                 string existingFontIds = behaviors.OrderByDescending(l => l.Time).ToList()[0].Parameter1;
@@ -375,7 +375,7 @@ namespace EvriVio.Client.ViewModel
         {
             try
             {
-                var behaviors = LoggerHelper.Read(LogType.UserUsed, InfoBehavior.RecentlyCommonUse);
+                var behaviors = LoggerHelper.Read(LogType.Behavior, InfoBehavior.RecentlyCommonUse);
                 if (behaviors.Count == 0)
                 {
                     ///去服务端获取
