@@ -270,7 +270,7 @@ namespace EvriVio.Client.ViewModel
         }
 
         /// <summary>
-        /// 窗口显示后：合集标签，以及由网页唤起时带来的参数
+        /// 窗口显示后：合集标签，升级后的更新内容，以及由网页唤起时带来的参数
         /// </summary>
         public void InitAfterWindowLoaded()
         {
@@ -281,6 +281,24 @@ namespace EvriVio.Client.ViewModel
             catch (Exception ex)
             {
                 LoggerHelper.WriteError(ex.ToString(), "获取合集标签错误", "主程序", ErrorLevel.OnlyLog, FontPlusUser.GetInstance().Token);
+            }
+            // 升级后首次启动，显示本版本的更新内容
+            if (Config.GetInstance().HasUpdate == "1")
+            {
+                try
+                {
+                    string content = DataUpdateService.GetUpdateData(AppConfig.GetValue("Version")).Content;
+                    OnUI(() =>
+                    {
+                        UpdateLogWindow win = new UpdateLogWindow(content);
+                        win.Owner = App.ActiveWindow;
+                        win.Show();
+                    });
+                }
+                catch (Exception ex)
+                {
+                    LoggerHelper.WriteError(ex.ToString(), "获取更新内容错误", "主程序", ErrorLevel.OnlyLog, FontPlusUser.GetInstance().Token);
+                }
             }
             string webParameter = App.GetWebParameter();
             if (!string.IsNullOrEmpty(webParameter))
