@@ -1725,6 +1725,20 @@ namespace EvriVio.Client.Entity
 
         #region 共有方法
 
+        private bool _isShowInfoThumbnail = false;
+        /// <summary>
+        /// 是否显示浮动预览（鼠标停留在列表中的字体上时）
+        /// </summary>
+        public bool IsShowInfoThumbnail
+        {
+            get { return _isShowInfoThumbnail; }
+            set
+            {
+                _isShowInfoThumbnail = value;
+                this.RaisePropertyChanged(() => this.IsShowInfoThumbnail);
+            }
+        }
+
         /// <summary>
         /// 对象复制：origin 的可读属性按名称赋给 target 的同名可写属性
         /// </summary>

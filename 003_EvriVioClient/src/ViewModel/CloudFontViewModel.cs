@@ -1,7 +1,6 @@
 using EvriVio.Client.Entity;
 using EvriVio.Client.Service;
 using EvriVio.Client.UIInteraction;
-using EvriVio.FontLogic.Entity;
 using EvriVio.FontLogic.Service;
 using EvriVio.FontLogic.Utils;
 using GalaSoft.MvvmLight;

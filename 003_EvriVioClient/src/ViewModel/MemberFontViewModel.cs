@@ -17,7 +17,7 @@ using EvriVio.Client.UIInteraction;
 using System.Threading;
 using System.Globalization;
 using EvriVio.Client.View.Member;
-using EvriVio.Client.Service.MainService;
+using static EvriVio.Client.Service.MainService;
 using System.Windows.Threading;
 using System.Threading.Tasks;
 

@@ -1,9 +1,6 @@
 using EvriVio.Client.Entity;
 using EvriVio.Client.Service;
 using EvriVio.Client.UIInteraction;
-using EvriVio.Client.UIInteraction.Controls;
-using EvriVio.FontLogic.Entity.DbEntity;
-using EvriVio.FontLogic.Service.Download;
 using EvriVio.FontLogic.Utils;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -18,10 +15,6 @@ using System.Windows.Controls;
 using WpfAnimatedGif;
 using NSoup;
 using NSoup.Nodes;
-using NSoup.Select;
-using EvriVio.Client.Service.Shade;
-using EvriVio.Client.Service.WindowsServices;
-using EvriVio.Client.UIInteraction.Controls.Font;
 
 namespace EvriVio.Client.ViewModel
 {

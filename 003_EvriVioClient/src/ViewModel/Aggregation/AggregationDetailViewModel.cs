@@ -149,7 +149,10 @@ namespace EvriVio.Client.ViewModel.Aggregation
                     {
                         JObject counts = JObject.Parse(FontService.GetFontPraiseCount(string.Join(",", fonts.Select(f => f.FontId))));
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                            fonts.ForEach(f => f.PraiseCount = counts[f.FontId.ToString()]?.ToObject<int>() ?? 0)));
+                        {
+                            foreach (var count in counts["fonts"] ?? new JArray())
+                                fonts.Where(f => f.FontId == (int)count["font_id"]).ToList().ForEach(f => f.PraiseCount = (int)count["num"]);
+                        }));
                     }
                     catch (Exception ex)
                     {

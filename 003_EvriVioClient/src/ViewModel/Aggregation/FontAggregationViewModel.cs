@@ -9,7 +9,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;
 using NSoup;
 using NSoup.Nodes;
-using NSoup.Select;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -149,7 +148,7 @@ namespace EvriVio.Client.ViewModel.Aggregation
                     catch (Exception ex)
                     {
                         // Unlike the first load, reload errors are logged whatever their type.
-                        LoggerHelper.WriteError(ex.ToString(), "合集字体显示错误", "字体合集", filterString: FontPlusUser.GetInstance().Token, fontaggregationId: AggregationId);
+                        LoggerHelper.WriteError(ex.ToString(), "合集字体显示错误", "字体合集", userToken: FontPlusUser.GetInstance().Token, request_content: AggregationId);
                     }
                 }, null);
             }, null);

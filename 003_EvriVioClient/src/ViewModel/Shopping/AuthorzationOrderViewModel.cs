@@ -20,7 +20,6 @@ namespace EvriVio.Client.ViewModel.Shopping
     {
         private AuthorzationBrand _brand = null;
         private string _totalPrice = "";
-        private string _favorablePrice = "";
 
         public AuthorzationOrderViewModel()
         {
@@ -71,15 +70,6 @@ namespace EvriVio.Client.ViewModel.Shopping
                 RaisePropertyChanged(() => TotalPrice);
             }
         }
-        public string FavorablePrice
-        {
-            get { return _favorablePrice; }
-            set
-            {
-                _favorablePrice = value;
-                RaisePropertyChanged(() => FavorablePrice);
-            }
-        }
         #endregion
 
         string FontIds()
@@ -90,13 +80,11 @@ namespace EvriVio.Client.ViewModel.Shopping
         void GetPrice()
         {
             TotalPrice = "";
-            FavorablePrice = "";
             if (Brand == null) return;
             try
             {
                 JObject obj = JObject.Parse(ShoppingService.GetAuthorzationPrice(Brand.BrandID, FontIds(), FontPlusUser.GetInstance().Token, SpecialInfo));
-                TotalPrice = obj["total_price"]?.ToString() ?? "";
-                FavorablePrice = obj["favorable_price"]?.ToString() ?? "";
+                TotalPrice = obj["price"]?.ToString() ?? "";
             }
             catch (Exception ex)
             {

@@ -5,7 +5,6 @@ using EvriVio.Client.Controls;
 using EvriVio.Client.Entity;
 using EvriVio.Client.Service;
 using EvriVio.Client.UIInteraction;
-using EvriVio.FontLogic.ServerAccess;
 using EvriVio.FontLogic.Utils;
 using System;
 using System.Collections.Generic;
