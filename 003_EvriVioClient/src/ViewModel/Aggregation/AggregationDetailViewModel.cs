@@ -149,10 +149,7 @@ namespace EvriVio.Client.ViewModel.Aggregation
                     {
                         JObject counts = JObject.Parse(FontService.GetFontPraiseCount(string.Join(",", fonts.Select(f => f.FontId))));
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                        {
-                            foreach (var count in counts["fonts"] ?? new JArray())
-                                fonts.Where(f => f.FontId == (int)count["font_id"]).ToList().ForEach(f => f.PraiseCount = (int)count["num"]);
-                        }));
+                            fonts.ForEach(f => f.PraiseCount = counts[f.FontId.ToString()]?.ToObject<int>() ?? 0)));
                     }
                     catch (Exception ex)
                     {

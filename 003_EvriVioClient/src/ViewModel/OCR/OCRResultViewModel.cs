@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -170,15 +169,14 @@ namespace EvriVio.Client.ViewModel.OCR
         }
 
         /// <summary>
-        /// 取字体的点赞数（服务器返回 fonts: [{font_id, num}]），取不到时为0
+        /// 取字体的点赞数，服务器按字体id返回点赞数，取不到时为0
         /// </summary>
         public int GetFontPraiseCount(int fontId)
         {
             try
             {
                 var counts = Newtonsoft.Json.Linq.JObject.Parse(Service.FontService.GetFontPraiseCount(fontId.ToString()));
-                var count = counts["fonts"]?.FirstOrDefault(c => (int)c["font_id"] == fontId);
-                return count == null ? 0 : (int)count["num"];
+                return counts[fontId.ToString()]?.ToObject<int>() ?? 0;
             }
             catch (Exception ex)
             {
