@@ -1,0 +1,100 @@
+using System.Linq;
+using EvriVio.Client.Entity;
+using EvriVio.Client.Service;
+using EvriVio.FontLogic.Utils;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EvriVio.Tests
+{
+    /// <summary>
+    /// The client's service classes and FontPlusUser against the service stand-in that ProxyTests starts.
+    /// They share the FontPlusUser singleton, so they run one after another in this class.
+    /// </summary>
+    public class ClientServiceTests
+    {
+        private static int _phone;
+
+        public ClientServiceTests()
+        {
+            // Starts the stand-in and sets BaseUrl before Proxy first reads it.
+            Assert.NotNull(ProxyTests.Service);
+        }
+
+        /// <summary>Registers a new phone through LoginService and logs it in as FontPlusUser.</summary>
+        private static void LogIn()
+        {
+            string phone = "138" + System.Threading.Interlocked.Increment(ref _phone).ToString("D8");
+            LoginService.SendPhoneVerificationCode(phone);
+            Assert.Equal(0, LoginService.UserRegistration(phone, ProxyTests.Service.Codes[phone], "pw-1").errcode);
+            JsonRoot root = LoginService.UserLogin(phone, "pw-1");
+            Assert.Equal(0, root.errcode);
+            FontPlusUser.GetInstance().GetUser(JsonConvert.DeserializeObject<LoginService.UserInfo>(root.Data.ToString()));
+            Assert.Equal(phone, FontPlusUser.GetInstance().Telephone);
+        }
+
+        [Fact]
+        public void GetUserStartsTheSessionAndUserLogoutEndsIt()
+        {
+            LogIn();
+            Assert.False(string.IsNullOrEmpty(FontPlusUser.GetInstance().Token));
+            Assert.Equal(-2, FontPlusUser.GetInstance().MemberJust());
+            FontTagService.FontTagCreate(FontPlusUser.GetInstance().Token, "logout");
+            FontTagService.GetUserFontTagListData();
+            Assert.NotEmpty(FontPlusUser.GetInstance().SelfFontTagList);
+
+            FontPlusUser.GetInstance().UserLogout();
+            Assert.Equal("", FontPlusUser.GetInstance().Token);
+            Assert.Equal(0, FontPlusUser.GetInstance().MemberJust());
+            Assert.Empty(FontPlusUser.GetInstance().SelfFontTagList);
+        }
+
+        [Fact]
+        public void InitialisationDataFillsTheCommonUrlsAndSearchRecommendation()
+        {
+            FontPlusUser.GetInstance().GetCommonData(DataUpdateService.GetInitializationInfo());
+            Assert.StartsWith("http://127.0.0.1", FontPlusUser.GetInstance().HelpUrl);
+            Assert.False(string.IsNullOrEmpty(FontPlusUser.GetInstance().UserActivateSecret.key));
+            Assert.NotNull(DataUpdateService.GetInitializationData("", "", "").data_version);
+            MainService.GetSearchRecommendData();
+            Assert.NotEmpty(FontPlusUser.GetInstance().KeywordRecommand);
+        }
+
+        [Fact]
+        public void TagsSearchPraiseCartAndMarks()
+        {
+            LogIn();
+            string token = FontPlusUser.GetInstance().Token;
+            string id = JObject.Parse(FontTagService.FontTagCreate(token, "mine").Data.ToString())["id"].ToString();
+            FontTagService.AddFontToSelfFontTag(token, 19, id);
+            FontTagService.GetUserFontTagListData();
+            Assert.Equal(new[] { 19 }, FontPlusUser.GetInstance().SelfFontTagList.Single(t => t.FontTagId == id).FontIdList);
+
+            Assert.Equal("19,20,21", FontService.FontSearchingByKeyword(token, "Brook", "1").fids);
+            FontService.SetFontPraise("20", "");
+            FontService.GetMyPraiseFonts();
+            Assert.Contains(20, FontPlusUser.GetInstance().PraiseFontidList);
+
+            Assert.Equal(0, ShoppingService.AddToShoppingCart(token, "21").errcode);
+            Assert.Contains("21", ShoppingService.GetShoppingCartData(token));
+            int timeout = 0;
+            Assert.Equal(0, ShoppingService.GetAuthorzationOrderNumber(token, ref timeout));
+
+            AggregationService.GetAggregationMark();
+            Assert.NotEmpty(FontPlusUser.GetInstance().AggreMark);
+        }
+
+        [Fact]
+        public void WebActivationAndRecognitionGoThroughTheService()
+        {
+            LogIn();
+            FontPlusUser.GetInstance().GetCommonData(DataUpdateService.GetInitializationInfo());
+            WebInteractionService.ActivateFonts("19", "");
+            Assert.Equal("19", WebInteractionService.GetSelfWebFontFromService().Single().fid);
+
+            OCRService.OCRSendResult sent = OCRService.SendOCRImageToService("ocr/a.png");
+            Assert.Equal(0, OCRService.GetOCRResultFromService(sent.ticket).errcode);
+        }
+    }
+}
