@@ -137,7 +137,7 @@ namespace EvriVio.FontLogic.Service
             Add(obj, "SystemVersion", sysVersion);
             Add(obj, "mac", mac);
             Add(obj, "platform", "zj_windows");
-            Add(obj, "source_type", AppConfig.GetValue("SourceType") != null ? AppConfig.GetValue("SourceType") : "0.0.0");
+            Add(obj, "source_type", !string.IsNullOrEmpty(AppConfig.GetValue("SourceType")) ? AppConfig.GetValue("SourceType") : "0.0.0");
             Add(obj, "guid", guid);
             return obj.ToString();
         }
