@@ -103,10 +103,10 @@ namespace EvriVio.Client.ViewModel
                 CurrentPage = _ocrResultPage;
             }));
             Messenger.Default.Register<object>(this, MessageToken.ShowOCRImportPage, (sender) => OnUI(ShowOCRImageImportPage));
-            Messenger.Default.Register<object>(this, MessageToken.ShowShoppingCartPage, (sender) => OnUI(ShowShoppingCart));
+            Messenger.Default.Register<object>(this, MessageToken.ShowShoppingCartPage, true, (sender) => OnUI(ShowShoppingCart));
             Messenger.Default.Register<object>(this, MessageToken.ShowAuthorzationList, (sender) => OnUI(() => CurrentPage = new AuthorzationCategoryPage()));
             Messenger.Default.Register<object>(this, MessageToken.ShowAuthorzationOrderPage, (sender) => OnUI(() => CurrentPage = new AuthorzationOrderPage()));
-            Messenger.Default.Register<object>(this, MessageToken.ShoppingOrderWaitting, (sender) => OnUI(() => CurrentPage = new ShoppingOrderWaittingPage()));
+            Messenger.Default.Register<object>(this, MessageToken.ShoppingOrderWaitting, true, (sender) => OnUI(() => CurrentPage = new ShoppingOrderWaittingPage()));
             // 登录完成后，加载该用户的数据
             Messenger.Default.Register<object>(this, MessageToken.UserLogin, (sender) =>
             {

@@ -147,7 +147,7 @@ namespace EvriVio.Client.ViewModel
             // changed; docking and boot-up never set the flag.
             if (_hasDataRefreshChange)
             {
-                Messenger.Default.Send(this, MessageToken.SettingsChanging);
+                Messenger.Default.Send<object>(this, MessageToken.SettingsChanging);
             }
         }
 

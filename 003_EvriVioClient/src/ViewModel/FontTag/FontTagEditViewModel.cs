@@ -152,7 +152,7 @@ namespace EvriVio.Client.ViewModel.FontTag
                                 }
                                 // Sent after CollectionAdd, so listeners see the tag with the font
                                 // already in FontIdList.
-                                Messenger.Default.Send(st, MessageToken.FontTagCreate);
+                                Messenger.Default.Send<object>(st, MessageToken.FontTagCreate);
                             }
                         }
                         else
@@ -169,7 +169,7 @@ namespace EvriVio.Client.ViewModel.FontTag
                         if (jr.errcode == 0)
                         {
                             _selfFontTag.FontTagName = FontTagName;
-                            Messenger.Default.Send(_selfFontTag, MessageToken.FontTagEdit);
+                            Messenger.Default.Send<object>(_selfFontTag, MessageToken.FontTagEdit);
                             LoggerHelper.WriteBehavior(InfoBehavior.本地编辑标签, "标签编辑", _selfFontTag.FontTagName);
                         }
                         else
