@@ -17,6 +17,7 @@ namespace EvriVio.Client.Controls
         {
             WebBrowser = new WebBrowser();
             host.Children.Add(WebBrowser);
+            WebBrowser.ObjectForScripting = new View.Member.OprateBasic(this);
         }
 
         /// <summary>
