@@ -315,7 +315,13 @@ namespace EvriVio.Client.Entity
             {
                 JsonRoot root = LoginService.UserLogin("", "", Token);
                 if (root.errcode == 0)
+                {
+                    int member = MemberJust();
                     GetUser(JsonConvert.DeserializeObject<LoginService.UserInfo>(root.Data.ToString()));
+                    // 会员状态变了，各界面刷新
+                    if (MemberJust() != member)
+                        GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<int>(1, UIInteraction.MessageToken.UserRefresh);
+                }
             }
             catch (Exception e)
             {

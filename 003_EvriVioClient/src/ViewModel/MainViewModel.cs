@@ -409,7 +409,7 @@ namespace EvriVio.Client.ViewModel
         public void UploadFontOver()
         {
             FontTagService.RefreshUserFontTagListData();
-            OnUI(() => Messenger.Default.Send<int>(CloudSynchronizationConfig.GetInstance().HasUploadFlow, MessageToken.OnUploadingFontForUI));
+            Messenger.Default.Send<object>(null, MessageToken.RefreshAllFontsOfFontTag);
         }
 
         /// <summary>
