@@ -37,6 +37,7 @@ namespace EvriVio.Stubs.FontService
         private readonly List<Collect> _collects = new List<Collect>();
         private readonly Dictionary<string, List<int>> _searches = new Dictionary<string, List<int>>();
         private readonly Dictionary<string, JArray> _ocr = new Dictionary<string, JArray>();
+        private readonly Dictionary<string, string> _discerns = new Dictionary<string, string>();
         private readonly Dictionary<int, int> _praise = new Dictionary<int, int>();
         private readonly Dictionary<string, int> _localFonts = new Dictionary<string, int>();
         private readonly List<JObject> _orders = new List<JObject>();
@@ -61,18 +62,22 @@ namespace EvriVio.Stubs.FontService
                         ["member_group"] = Page("member_group"), ["brand_license"] = Page("brand_license"), ["custom_content"] = new JObject()
                     };
                 case "getBaseData":
-                    return new JObject
                     {
-                        ["data_version"] = _catalogue["version"], ["data_url"] = BaseUrl + "/files/data/fonts.zip", ["data_md5"] = _libraryMd5,
-                        ["data_expire"] = f["data_version"] == (string)_catalogue["version"] ? "1" : "2",
-                        ["tag_expire"] = f["tag_version"] == (string)_catalogue["tag_version"] ? "2" : "1",
-                        ["recommend_url"] = BaseUrl + "/files/recommend.json", ["recommend_expire"] = 60
-                    };
+                        // 1：本地已是当前版本，增量更新（无变化的行）；2：全量下载字库
+                        bool current = f["data_version"] == (string)_catalogue["version"];
+                        return new JObject
+                        {
+                            ["data_version"] = _catalogue["version"], ["data_url"] = BaseUrl + "/files/data/" + (current ? "update.zip" : "fonts.zip"),
+                            ["data_md5"] = current ? _updateMd5 : _libraryMd5, ["data_expire"] = current ? "1" : "2",
+                            ["tag_expire"] = f["tag_version"] == (string)_catalogue["tag_version"] ? "2" : "1",
+                            ["recommend_url"] = BaseUrl + "/files/recommend.json", ["recommend_expire"] = 60
+                        };
+                    }
                 case "getTagV2":
                     return Conditions();
                 case "version":
-                    Need(f, "version");
-                    return new JObject { ["time"] = "", ["download_url"] = "", ["content"] = "" };
+                    // 没有比当前目录更新的版本：time 为空即无更新，content 是本版本的说明
+                    return new JObject { ["time"] = "", ["download_url"] = "", ["content"] = "版本 " + Need(f, "version") };
                 case "searchRecommend":
                     return new JObject { ["recommend"] = _catalogue["search_recommend"] };
                 case "userTrialActivity":
@@ -140,7 +145,7 @@ namespace EvriVio.Stubs.FontService
                             ["made_time"] = "", ["describe"] = font["describe"], ["designer"] = font["designer"], ["provider"] = "", ["video"] = "", ["apply_img"] = "",
                             ["tags"] = font["tags"], ["type_info"] = font["type"], ["language"] = font["language"], ["punctuation"] = "",
                             ["intro_img"] = new JArray(), ["ft_apply"] = new JArray(),
-                            ["font_list"] = new JArray(_fonts.Where(x => (string)x["sort_name"] == (string)font["sort_name"]).Select(x => new JObject { ["fontid"] = x["fontid"], ["fontname"] = x["fontname"], ["font_weight"] = x["font_weight"] }))
+                            ["font_list"] = new JArray(_fonts.Where(x => (string)x["sort_name"] == (string)font["sort_name"]).Select(x => new JObject { ["name"] = x["fontname"], ["image"] = FontJson(x)["image"] }))
                         };
                     }
                 case "getFontsImg":
@@ -159,7 +164,8 @@ namespace EvriVio.Stubs.FontService
                             .OrderBy(x => (int)x["heat"]).Select(x => (int)x["fontid"]).ToList();
                         string encrypt = Guid.NewGuid().ToString("N");
                         _searches[encrypt] = ids;
-                        return new JObject { ["fids"] = Page(ids, Math.Max(1, Int(f["page"] ?? "1"))), ["page_count"] = (ids.Count + PageSize - 1) / PageSize, ["encrypt"] = encrypt };
+                        // page 是发起搜索的页面（如 cloud），答第一页，其余页凭 encrypt 取
+                        return new JObject { ["fids"] = Page(ids, 1), ["page_count"] = (ids.Count + PageSize - 1) / PageSize, ["encrypt"] = encrypt };
                     }
                 case "searchPage":
                     if (!_searches.ContainsKey(Need(f, "encrypt"))) throw new ApiError(41, "搜索已过期");
@@ -168,7 +174,7 @@ namespace EvriVio.Stubs.FontService
                     return new JObject(Ids(Need(f, "font_ids")).Distinct().Select(id => new JProperty(id.ToString(), _praise.TryGetValue(id, out int n) ? n : 0)));
                 case "praise":
                     u = Auth(f);
-                    foreach (int id in Ids(f["praise_ids"]).Where(id => !u.Praise.Contains(id))) { u.Praise.Add(id); _praise[id] = (_praise.TryGetValue(id, out int n) ? n : 0) + 1; }
+                    foreach (int id in Ids(f["praise_ids"]).Where(id => id > 0 && !u.Praise.Contains(id))) { u.Praise.Add(id); _praise[id] = (_praise.TryGetValue(id, out int n) ? n : 0) + 1; }
                     foreach (int id in Ids(f["un_praise_ids"]).Where(u.Praise.Contains)) { u.Praise.Remove(id); _praise[id]--; }
                     return null;
                 case "myPraise":
@@ -192,10 +198,15 @@ namespace EvriVio.Stubs.FontService
                     return new JObject { ["fonts"] = new JArray(JArray.Parse(HttpUtility.UrlDecode(Need(f, "font_info"), Encoding.UTF8)).Select(x => new JObject { ["font_id"] = LocalFontId(x) })) };
                 case "discern":
                     {
-                        Need(f, "file_name");
+                        // 记下这次识别，补齐结果凭 unique_id 上报
+                        string uniqueId = Guid.NewGuid().ToString("N");
+                        _discerns[uniqueId] = Need(f, "file_name");
                         List<string> names = (f["discern_fonts"] ?? "").Split(',').Concat((f["un_discern_fonts"] ?? "").Split(',')).Where(s => s != "").ToList();
-                        return new JObject { ["fonts"] = FontsJson(_fonts.Where(x => names.Contains((string)x["ps_name"]) || names.Contains((string)x["fontname"])).Select(x => (int)x["fontid"])) };
+                        return new JObject { ["unique_id"] = uniqueId, ["fonts"] = FontsJson(_fonts.Where(x => names.Contains((string)x["ps_name"]) || names.Contains((string)x["fontname"])).Select(x => (int)x["fontid"])) };
                     }
+                case "discernResult":
+                    if (!_discerns.Remove(Need(f, "unique_id"))) throw new ApiError(42, "识别记录不存在: " + f["unique_id"]);
+                    return null;
 
                 // 标签（我的字体）
                 case "getMyTag":
@@ -247,9 +258,10 @@ namespace EvriVio.Stubs.FontService
                 case "getTagInfo":
                     {
                         Collect tag = OwnTag(f, "tag_id");
-                        int page = Math.Max(1, Int(f["page"] ?? "1"));
+                        // 不给页码时答全部字体
+                        int page = string.IsNullOrEmpty(f["page"]) ? 0 : Math.Max(1, Int(f["page"]));
                         JObject info = CollectJson(tag);
-                        info["fonts"] = FontsJson(tag.Fonts.Skip((page - 1) * PageSize).Take(PageSize));
+                        info["fonts"] = FontsJson(page == 0 ? tag.Fonts : tag.Fonts.Skip((page - 1) * PageSize).Take(PageSize));
                         info["page_count"] = (tag.Fonts.Count + PageSize - 1) / PageSize;
                         return new JObject { ["tag_info"] = new JArray(info) };
                     }
@@ -353,9 +365,11 @@ namespace EvriVio.Stubs.FontService
                     {
                         u = Auth(f);
                         List<int> ids = Ids(Need(f, "fids"));
+                        // carts_error 为 1：有字体已在该用户未支付的订单中
+                        string cartsError = _orders.Any(o => (string)o["uid"] == u.Uid && Ids((string)o["fids"]).Intersect(ids).Any()) ? "1" : "0";
                         JObject order = new JObject { ["order_id"] = "SO" + (++_nextId), ["uid"] = u.Uid, ["fids"] = string.Join(",", ids), ["price"] = (int)Brand(Need(f, "brand_id"))["price"] * ids.Count, ["status"] = "unpaid" };
                         _orders.Add(order);
-                        return new JObject { ["order_id"] = order["order_id"], ["jump_url"] = Page("pay") + "?order=" + order["order_id"], ["carts_error"] = "", ["status"] = "unpaid" };
+                        return new JObject { ["order_id"] = order["order_id"], ["jump_url"] = Page("pay") + "?order=" + order["order_id"], ["carts_error"] = cartsError, ["status"] = "unpaid" };
                     }
                 case "getUnpaid":
                     u = Auth(f);
@@ -370,7 +384,12 @@ namespace EvriVio.Stubs.FontService
 
                 // 上传到用户云
                 case "ossPassword":
-                    return new JObject { ["oss_info"] = new JObject { ["secret_key"] = "" } };
+                    {
+                        // ALiYunOssUpload 用 secret_key 解出 oss_info：上传到 Aliyun.OSS 替身的存储设置
+                        string key = Guid.NewGuid().ToString("N").Substring(0, 8);
+                        string config = new JObject { ["keyId"] = "stand-in", ["keySecret"] = "stand-in", ["endPoint"] = BaseUrl, ["securityToken"] = "", ["bucket"] = "fontservice", ["ossPath"] = "fonts", ["aiFontPath"] = "ocr" }.ToString(Formatting.None);
+                        return new JObject { ["secret_key"] = key, ["oss_info"] = OssEncrypt(config, key) };
+                    }
                 case "uploadingFont":
                     u = Auth(f);
                     u.Uploading = u.Uploading.Union(Ids(Need(f, "font_ids"))).ToList();
@@ -411,18 +430,27 @@ namespace EvriVio.Stubs.FontService
                     if (!_ocr.ContainsKey(Need(f, "ticket"))) throw new ApiError(60, "识别任务不存在");
                     return _ocr[f["ticket"]];
 
-                // 统计与反馈：收下即可
+                // 统计与反馈：核对必填项后收下（clientError 不核对，否则其报错又引出新的报错）
                 case "plusDuration":
-                case "plusInstall":
+                    Need(f, "duration");
+                    return null;
                 case "InstallLog":
-                case "plusView":
-                case "clientError":
-                case "fontDuration":
+                    Need(f, "type");
+                    return null;
                 case "getSoftware":
-                case "discernResult":
+                    Need(f, "soft_info");
+                    return null;
+                case "OpenClient":
+                    Need(f, "par");
+                    return null;
+                case "fontDuration":
                 case "aIImgLog":
                 case "clickOrder":
-                case "OpenClient":
+                    Auth(f);
+                    return null;
+                case "plusInstall":
+                case "plusView":
+                case "clientError":
                     return null;
             }
             throw new ApiError(404, "接口不存在: " + name);
@@ -542,6 +570,29 @@ namespace EvriVio.Stubs.FontService
             string key = (string)font["md5"] ?? (string)font["ps_name"] ?? "";
             if (!_localFonts.ContainsKey(key)) _localFonts[key] = 100000 + _localFonts.Count + 1;
             return _localFonts[key];
+        }
+
+        // The salts ALiYunOssUpload (004) appends to secret_key for the key and iv; the service must use the same values.
+        private const string OssKeySalt = "<KEY_SALT>", OssIvSalt = "<IV_SALT>";
+
+        /// <summary>oss_info as ALiYunOssUpload.AESDecrypt reads it: AES-CBC of the settings JSON, in base64.</summary>
+        private static string OssEncrypt(string text, string key)
+        {
+            using (var aes = System.Security.Cryptography.Aes.Create())
+            {
+                aes.Key = Bytes16(key + OssKeySalt);
+                aes.IV = Bytes16(key + OssIvSalt);
+                byte[] data = Encoding.UTF8.GetBytes(text);
+                return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length));
+            }
+        }
+
+        /// <summary>The first 16 UTF-8 bytes of the text, zero-padded, as the client sizes its AES key and iv.</summary>
+        private static byte[] Bytes16(string text)
+        {
+            byte[] bytes = new byte[16], source = Encoding.UTF8.GetBytes(text);
+            Array.Copy(source, bytes, Math.Min(16, source.Length));
+            return bytes;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 // Stand-in for the font web service: the font catalogue (catalogue.json) and what is built from it,
-// the fonts.sqlite library in the zip the client downloads at its start.
+// the fonts.sqlite library in the zip the client downloads at its start, and each font's zip holding
+// a minimal TrueType file named as the catalogue names the font.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,16 +21,21 @@ namespace EvriVio.Stubs.FontService
 
         private JObject _catalogue;
         private List<JObject> _fonts;
-        private byte[] _libraryZip;
-        private string _libraryMd5;
+        private byte[] _libraryZip, _updateZip;
+        private string _libraryMd5, _updateMd5;
 
         private void LoadCatalogue(string file)
         {
             _catalogue = JObject.Parse(File.ReadAllText(file, Encoding.UTF8));
             _fonts = _catalogue["fonts"].Select(f => (JObject)f).ToList();
             _libraryZip = BuildLibraryZip();
+            // The incremental update (data_expire 1) for a library of the current version: no changed rows.
+            _updateZip = Zip("update.txt", Encoding.UTF8.GetBytes("[]"));
             using (MD5 md5 = MD5.Create())
+            {
                 _libraryMd5 = string.Concat(md5.ComputeHash(_libraryZip).Select(b => b.ToString("x2")));
+                _updateMd5 = string.Concat(md5.ComputeHash(_updateZip).Select(b => b.ToString("x2")));
+            }
         }
 
         private JObject Font(int id)
@@ -49,6 +55,9 @@ namespace EvriVio.Stubs.FontService
             json["image"] = BaseUrl + "/files/img/" + id + ".png";
             json["night_image"] = BaseUrl + "/files/img/" + id + "_night.png";
             json["download_url"] = BaseUrl + "/files/font/" + f["type"] + "/" + id + ".zip";
+            // The client matches tags and marketing as ",id," (tags like '%,101,%', marketing like '%,vip,%').
+            json["tags"] = "," + f["tags"] + ",";
+            json["marketing"] = "," + f["marketing"] + ",";
             json["has_info"] = "1";
             json["is_install"] = "1";
             json["default_sort"] = 1000 - (int)f["heat"];
@@ -78,13 +87,18 @@ namespace EvriVio.Stubs.FontService
                 foreach (string keyword in _fonts.Select(f => (string)f["sort_name"]).Concat(_catalogue["classes"].SelectMany(c => c["data"]).Select(t => (string)t["tagname"])).Distinct())
                     Execute(connection, "INSERT INTO keywords VALUES (@keyword)", keyword);
             }
+            byte[] zip = Zip("fonts.sqlite", File.ReadAllBytes(db));
+            File.Delete(db);
+            return zip;
+        }
+
+        private static byte[] Zip(string name, byte[] data)
+        {
             using (MemoryStream ms = new MemoryStream())
             {
                 using (ZipArchive zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
-                using (Stream entry = zip.CreateEntry("fonts.sqlite").Open())
-                using (FileStream fs = File.OpenRead(db))
-                    fs.CopyTo(entry);
-                File.Delete(db);
+                using (Stream entry = zip.CreateEntry(name).Open())
+                    entry.Write(data, 0, data.Length);
                 return ms.ToArray();
             }
         }
@@ -106,19 +120,46 @@ namespace EvriVio.Stubs.FontService
             return "@" + new string(rest.TakeWhile(ch => char.IsLetterOrDigit(ch) || ch == '_').ToArray());
         }
 
-        /// <summary>A font's download: a zip holding a placeholder file under the font's file name.</summary>
+        /// <summary>
+        /// A font's download: a zip holding its font file under the name the client gives it (ID.type, from
+        /// download_url), so that the extracted file is the one the client then looks for.
+        /// </summary>
         private byte[] FontZip(string id)
         {
             int fontId;
             if (!int.TryParse(id, out fontId) || !_fonts.Any(f => (int)f["fontid"] == fontId)) return null;
-            JObject font = Font(fontId);
-            using (MemoryStream ms = new MemoryStream())
-            {
-                using (ZipArchive zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
-                using (StreamWriter writer = new StreamWriter(zip.CreateEntry(font["ps_name"] + "." + font["type"]).Open()))
-                    writer.Write("placeholder for " + font["ps_name"]);
-                return ms.ToArray();
-            }
+            return Zip(fontId + "." + Font(fontId)["type"], FontFile(Font(fontId)));
+        }
+
+        /// <summary>
+        /// A minimal TrueType file: an sfnt holding only a 'name' table with the font's family (sort_name),
+        /// subfamily (the style after the PostScript name's '-'), full name, version and PostScript name, on the
+        /// Windows platform, in Chinese (0x0804) where the text is not ASCII, else in English (0x0409).
+        /// </summary>
+        private byte[] FontFile(JObject font)
+        {
+            string ps = (string)font["ps_name"];
+            int[] ids = { 1, 2, 4, 5, 6 };
+            string[] names = { (string)font["sort_name"], ps.Substring(ps.LastIndexOf('-') + 1), (string)font["fontname"], "Version " + _catalogue["version"], ps };
+            byte[][] texts = names.Select(Encoding.BigEndianUnicode.GetBytes).ToArray();
+            MemoryStream table = new MemoryStream(), sfnt = new MemoryStream();
+            void U16(MemoryStream s, long v) { s.WriteByte((byte)(v >> 8)); s.WriteByte((byte)v); }
+            U16(table, 0); U16(table, ids.Length); U16(table, 6 + 12 * ids.Length);
+            for (int i = 0, offset = 0; i < ids.Length; offset += texts[i++].Length)
+                foreach (int v in new[] { 3, 1, names[i].All(c => c < 128) ? 0x0409 : 0x0804, ids[i], texts[i].Length, offset })
+                    U16(table, v);
+            foreach (byte[] text in texts) table.Write(text, 0, text.Length);
+            long length = table.Length;
+            while (table.Length % 4 != 0) table.WriteByte(0);
+            byte[] data = table.ToArray();
+            uint sum = 0;
+            for (int i = 0; i < data.Length; i += 4) sum += (uint)(data[i] << 24 | data[i + 1] << 16 | data[i + 2] << 8 | data[i + 3]);
+            // version 1.0, one table (searchRange 16, entrySelector 0, rangeShift 0), then its record: tag, checksum, offset, length
+            foreach (int v in new[] { 1, 0, 1, 16, 0, 0 }) U16(sfnt, v);
+            sfnt.Write(Encoding.ASCII.GetBytes("name"), 0, 4);
+            foreach (long v in new long[] { sum, 28, length }) { U16(sfnt, v >> 16); U16(sfnt, v); }
+            sfnt.Write(data, 0, data.Length);
+            return sfnt.ToArray();
         }
 
         /// <summary>The screening conditions: the catalogue's tag classes and one tab a class.</summary>

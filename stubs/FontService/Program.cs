@@ -2,8 +2,10 @@
 // The real service can't be had here, so this small HttpListener program answers the paths Proxy
 // posts to, in the JsonRoot envelope {errcode, message, tag, founder_data}, from in-memory state
 // and the font catalogue in catalogue.json beside it, and serves the files the client downloads
-// (the fonts.sqlite library zip, preview images, recommendation and per-user files).
-// Sign-in is plain: the verification code is printed instead of sent; orders always stay unpaid.
+// (the fonts.sqlite library zip, each font's zip with a minimal TrueType file, preview images,
+// recommendation and per-user files).
+// Sign-in is plain: the verification code is printed instead of sent; orders always stay unpaid and
+// member trials are refused.
 // Run: mono FontService.exe PORT (Windows: FontService.exe PORT); tests start Server in-process.
 using System;
 using System.Threading;

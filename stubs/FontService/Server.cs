@@ -112,7 +112,10 @@ namespace EvriVio.Stubs.FontService
             JObject root = new JObject { ["errcode"] = 0, ["message"] = "ok", ["tag"] = "" };
             try
             {
-                NameValueCollection form = HttpUtility.ParseQueryString(body, Encoding.UTF8);
+                // Keys are case-sensitive: some calls send both SystemVersion and systemVersion.
+                NameValueCollection form = new NameValueCollection(StringComparer.Ordinal);
+                foreach (string[] pair in body.Split('&').Where(p => p != "").Select(p => p.Split(new[] { '=' }, 2)))
+                    form.Add(HttpUtility.UrlDecode(pair[0], Encoding.UTF8), pair.Length > 1 ? HttpUtility.UrlDecode(pair[1], Encoding.UTF8) : "");
                 string signed = string.Join("&", form.AllKeys.Where(k => k != "secret").OrderBy(k => k, StringComparer.Ordinal).Select(k => k + "=" + form[k]));
                 if (form["secret"] != Md5(Md5(signed) + SignSecret))
                     throw new ApiError(401, "签名错误");
@@ -138,7 +141,7 @@ namespace EvriVio.Stubs.FontService
         }
 
         /// <summary>
-        /// The files the client downloads by URL: /files/img/*.png, /files/data/fonts.zip,
+        /// The files the client downloads by URL: /files/img/*.png, /files/data/fonts.zip and update.zip,
         /// /files/font/ttf/ID.zip, /files/recommend.json, /files/activate/UID.txt,
         /// /files/setup/UID.txt, /files/ocr/TICKET.json and the web pages under /pages/.
         /// </summary>
@@ -150,6 +153,7 @@ namespace EvriVio.Stubs.FontService
             {
                 if (path.StartsWith("/files/img/")) return BlankPng;
                 if (path == "/files/data/fonts.zip") return _libraryZip;
+                if (path == "/files/data/update.zip") return _updateZip;
                 if (path.StartsWith("/files/font/")) return FontZip(stem);
                 if (path == "/files/recommend.json") return Utf8(Recommend());
                 if (path.StartsWith("/files/activate/")) return Utf8(UserFile(stem, true));

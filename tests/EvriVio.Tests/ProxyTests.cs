@@ -125,6 +125,20 @@ namespace EvriVio.Tests
         }
 
         [Fact]
+        public void CompletionReportGivesAnIdAndTheFontDownloadParsesToTheCatalogueNames()
+        {
+            JObject report = JObject.Parse(Proxy.FontDistinguish(LogIn(), "a.psd", "QingfengHei-Regular", "Missing-Font").ToString());
+            string url = report["fonts"].Single()["download_url"].ToString();
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string file = ValnoNix.ExtractZipFile(HttpUtils.HttpDownload(url, Path.Combine(dir, Path.GetFileName(url)), ""), url, dir);
+            Assert.Equal("1.ttf", Path.GetFileName(file));
+            TTFParser ttf = new TTFParser();
+            ttf.Parse(new FileInfo(file));
+            Assert.Equal(new[] { "清风黑体 常规", "清风黑体", "Regular", "QingfengHei-Regular" }, new[] { ttf.FontName, ttf.FamilyName, ttf.SubFamilyName, ttf.PostscriptName });
+            Proxy.FontCompletionResult(report["unique_id"].ToString(), "QingfengHei-Regular", "", 0, "");
+        }
+
+        [Fact]
         public void ServiceErrorAndConnectionErrorAreThrown()
         {
             WebException refused = Assert.Throws<WebException>(() => Proxy.GetMyFontTag("unknown-token", ""));
