@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
 using EvriVio.FontLogic.Info;
 using Microsoft.Data.Sqlite;
 
@@ -70,14 +69,6 @@ namespace EvriVio.FontLogic.Service
             return "@p" + (args.Count - 1);
         }
 
-        // 字段名来自调用代码，只允许字母数字下划线
-        private static string Column(string name)
-        {
-            if (!Regex.IsMatch(name ?? "", @"^\w+$"))
-                throw new ArgumentException("字段名错误：" + name);
-            return name;
-        }
-
         // 逗号分隔的值列表，前后加逗号，用于 instr 判断
         private static string IdList(IEnumerable<string> ids)
         {
@@ -101,19 +92,10 @@ namespace EvriVio.FontLogic.Service
         private static void BuildWhere(SearchCriteria criteria, List<object> args, bool idsRestrict, out string where, out string order)
         {
             StringBuilder sb = new StringBuilder("1 = 1" + SettingsWhere());
-            string keyword = criteria.Keyword ?? "";
-            switch (criteria.SearchMode)
+            if (criteria.SearchMode == SearchMode.Keyword)
             {
-                case SearchMode.Keyword:
-                    string like = Param(args, "%" + keyword + "%");
-                    sb.Append(" and (fontname like " + like + " or ps_name like " + like + " or sort_name like " + like + ")");
-                    break;
-                case SearchMode.Accurate:
-                    sb.Append(" and fontname = " + Param(args, keyword));
-                    break;
-                case SearchMode.Letter:
-                    sb.Append(" and fontname like " + Param(args, keyword + "%"));
-                    break;
+                string like = Param(args, "%" + criteria.Keyword + "%");
+                sb.Append(" and (fontname like " + like + " or ps_name like " + like + " or sort_name like " + like + ")");
             }
             sb.Append(" " + criteria.Conditions);
 
@@ -123,19 +105,16 @@ namespace EvriVio.FontLogic.Service
             var fields = criteria.Field.Select((f, i) => new { f, i }).Where(x => x.i < criteria.Ids.Count).GroupBy(x => x.f);
             foreach (var g in fields)
             {
-                string pos = "instr(" + Param(args, IdList(g.Select(x => criteria.Ids[x.i]))) + ", ',' || " + Column(g.Key) + " || ',')";
+                string pos = "instr(" + Param(args, IdList(g.Select(x => criteria.Ids[x.i]))) + ", ',' || " + g.Key + " || ',')";
                 inList.Add(pos + " > 0");
                 orders.Add(pos + " = 0, " + pos);
             }
-            bool hasCondition = !string.IsNullOrWhiteSpace(criteria.Conditions) || criteria.SearchMode == SearchMode.Keyword
-                || criteria.SearchMode == SearchMode.Accurate || criteria.SearchMode == SearchMode.Letter;
+            bool hasCondition = !string.IsNullOrWhiteSpace(criteria.Conditions) || criteria.SearchMode == SearchMode.Keyword;
             if (idsRestrict && !hasCondition && inList.Count > 0)
                 sb.Append(" and (" + string.Join(" or ", inList) + ")");
 
             if (!string.IsNullOrWhiteSpace(criteria.SortOrder))
                 orders.Add(criteria.SortOrder);
-            else if (criteria.SearchMode == SearchMode.Heat)
-                orders.Add("heat asc");
             orders.Add("fontid");
             where = sb.ToString();
             order = string.Join(", ", orders);
@@ -170,7 +149,7 @@ namespace EvriVio.FontLogic.Service
         public static DataTable GetFontDataByIds(string ids, string field, SearchCriteria criteria = null)
         {
             List<object> args = new List<object>();
-            string pos = "instr(" + Param(args, IdList(new[] { ids })) + ", ',' || " + Column(field) + " || ',')";
+            string pos = "instr(" + Param(args, IdList(new[] { ids })) + ", ',' || " + field + " || ',')";
             string where = pos + " > 0", order = pos;
             if (criteria != null)
             {
@@ -238,7 +217,7 @@ namespace EvriVio.FontLogic.Service
         /// </summary>
         public static string GetFontField(string field, string value, string column)
         {
-            DataTable dt = Query(DbPath, "select " + Column(column) + " from fonts where " + Column(field) + " = @p0 limit 1", new List<object> { value });
+            DataTable dt = Query(DbPath, "select " + column + " from fonts where " + field + " = @p0 limit 1", new List<object> { value });
             return dt.Rows.Count > 0 ? Convert.ToString(dt.Rows[0][0]) : "";
         }
 

@@ -26,20 +26,16 @@ namespace EvriVio.FontLogic.Service
         /// </summary>
         Condition = 4,
         /// <summary>
-        /// 精确匹配搜索
-        /// </summary>
-        Accurate = 5,
-        /// <summary>
         /// 多条件同时满足
         /// </summary>
-        And = 6,
+        And = 5,
         /// <summary>
         /// 数据库模糊搜索
         /// </summary>
-        DbLike = 7,
+        DbLike = 6,
         /// <summary>
         /// 旧版搜索
         /// </summary>
-        SearchOld = 8
+        SearchOld = 7
     }
 }
