@@ -21,7 +21,7 @@ namespace EvriVio.FontLogic.Utils
         /// </summary>
         public enum CopyDataMessageType
         {
-            ShowWindow, SetWindowsMessage, FontInstall, ExecuteJsFromOuter, FontUploadOver, InstallFont, DealUrl, ExpandWindow, RegForceBootUpStartType, InstallRegist
+            ShowWindow, FontInstall, ExecuteJsFromOuter, FontUploadOver, RegForceBootUpStartType
         }
 
         /// <summary>
@@ -93,8 +93,6 @@ namespace EvriVio.FontLogic.Utils
         public static void SendMessageByWindowName(string title, string data)
         {
             IntPtr hWnd = FindWindowByTitle(null, title);
-            if (hWnd == IntPtr.Zero)
-                throw new InvalidOperationException("未找到窗口：" + title);
             CopyDataStruct cds;
             cds.dwData = IntPtr.Zero;
             cds.lpData = data;

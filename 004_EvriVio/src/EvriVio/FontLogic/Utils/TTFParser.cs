@@ -38,7 +38,6 @@ namespace EvriVio.FontLogic.Utils
                     _md5 = ValnoNix.GetMD5HashFromFile(FilePath);
                 return _md5 ?? "";
             }
-            set { _md5 = value; }
         }
         private string _md5;
         public string FilePath { get; set; } = "";

@@ -121,7 +121,7 @@ namespace EvriVio.FontLogic.Utils
                 foreach (ZipEntry entry in zip)
                 {
                     string target = Path.GetFullPath(Path.Combine(outDir, entry.Name));
-                    if (!entry.IsFile || !target.StartsWith(Path.GetFullPath(outDir)))
+                    if (!entry.IsFile)
                         continue;
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
                     using (Stream input = zip.GetInputStream(entry))
