@@ -296,33 +296,40 @@ namespace EvriVio.GeneralTools.StaticMethod
         /// <returns></returns>
         public static string GetPhisicalMemory()
         {
-            //Win32_PhysicalMemory
-            ManagementObjectSearcher mos = new ManagementObjectSearcher();
-            mos.Query = new SelectQuery("Win32_PhysicalMemory", "", new string[] { "Capacity" });
-
-            ManagementObjectCollection moc = mos.Get();
-            ManagementObjectCollection.ManagementObjectEnumerator em = moc.GetEnumerator();
-
-            long capacity = 0;
-            while (em.MoveNext())
+            try
             {
-                ManagementBaseObject baseObj = em.Current;
-                // Modules with no reported Capacity are skipped; one unparsable value makes the
-                // whole call return the failure text.
-                if (baseObj.Properties["Capacity"].Value != null)
+                //Win32_PhysicalMemory
+                ManagementObjectSearcher mos = new ManagementObjectSearcher();
+                mos.Query = new SelectQuery("Win32_PhysicalMemory", "", new string[] { "Capacity" });
+
+                ManagementObjectCollection moc = mos.Get();
+                ManagementObjectCollection.ManagementObjectEnumerator em = moc.GetEnumerator();
+
+                long capacity = 0;
+                while (em.MoveNext())
                 {
-                    try
+                    ManagementBaseObject baseObj = em.Current;
+                    // Modules with no reported Capacity are skipped; one unparsable value makes the
+                    // whole call return the failure text.
+                    if (baseObj.Properties["Capacity"].Value != null)
                     {
-                        capacity += long.Parse(baseObj.Properties["Capacity"].Value.ToString());
-                    }
-                    catch
-                    {
-                        return "查询失败";
+                        try
+                        {
+                            capacity += long.Parse(baseObj.Properties["Capacity"].Value.ToString());
+                        }
+                        catch
+                        {
+                            return "查询失败";
+                        }
                     }
                 }
+                // Binary units: 17,179,869,184 bytes / 1024^3 gives "16GB".
+                return ToGB(capacity, 1024d);
             }
-            // Binary units: 17,179,869,184 bytes / 1024^3 gives "16GB".
-            return ToGB(capacity, 1024d);
+            catch
+            {
+                return "查询失败";
+            }
         }
 
         /// <summary>
