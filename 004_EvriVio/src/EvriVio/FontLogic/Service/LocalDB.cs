@@ -92,10 +92,19 @@ namespace EvriVio.FontLogic.Service
         private static void BuildWhere(SearchCriteria criteria, List<object> args, bool idsRestrict, out string where, out string order)
         {
             StringBuilder sb = new StringBuilder("1 = 1" + SettingsWhere());
-            if (criteria.SearchMode == SearchMode.Keyword)
+            string keyword = criteria.Keyword ?? "";
+            switch (criteria.SearchMode)
             {
-                string like = Param(args, "%" + criteria.Keyword + "%");
-                sb.Append(" and (fontname like " + like + " or ps_name like " + like + " or sort_name like " + like + ")");
+                case SearchMode.Keyword:
+                    string like = Param(args, "%" + keyword + "%");
+                    sb.Append(" and (fontname like " + like + " or ps_name like " + like + " or sort_name like " + like + ")");
+                    break;
+                case SearchMode.Accurate:
+                    sb.Append(" and fontname = " + Param(args, keyword));
+                    break;
+                case SearchMode.Letter:
+                    sb.Append(" and fontname like " + Param(args, keyword + "%"));
+                    break;
             }
             sb.Append(" " + criteria.Conditions);
 
@@ -109,12 +118,15 @@ namespace EvriVio.FontLogic.Service
                 inList.Add(pos + " > 0");
                 orders.Add(pos + " = 0, " + pos);
             }
-            bool hasCondition = !string.IsNullOrWhiteSpace(criteria.Conditions) || criteria.SearchMode == SearchMode.Keyword;
+            bool hasCondition = !string.IsNullOrWhiteSpace(criteria.Conditions) || criteria.SearchMode == SearchMode.Keyword
+                || criteria.SearchMode == SearchMode.Accurate || criteria.SearchMode == SearchMode.Letter;
             if (idsRestrict && !hasCondition && inList.Count > 0)
                 sb.Append(" and (" + string.Join(" or ", inList) + ")");
 
             if (!string.IsNullOrWhiteSpace(criteria.SortOrder))
                 orders.Add(criteria.SortOrder);
+            else if (criteria.SearchMode == SearchMode.Heat)
+                orders.Add("heat asc");
             orders.Add("fontid");
             where = sb.ToString();
             order = string.Join(", ", orders);

@@ -38,7 +38,7 @@ namespace EvriVio.FontLogic.Service
         public string Category { get; set; }
 
         /// <summary>
-        /// 关键字（Keyword 模式按字体名查找）
+        /// 关键字（Keyword、Accurate、Letter 模式按字体名查找）
         /// </summary>
         public string Keyword { get; set; }
     }

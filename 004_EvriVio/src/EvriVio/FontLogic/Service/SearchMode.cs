@@ -26,16 +26,20 @@ namespace EvriVio.FontLogic.Service
         /// </summary>
         Condition = 4,
         /// <summary>
+        /// 精确匹配搜索
+        /// </summary>
+        Accurate = 5,
+        /// <summary>
         /// 多条件同时满足
         /// </summary>
-        And = 5,
+        And = 6,
         /// <summary>
         /// 数据库模糊搜索
         /// </summary>
-        DbLike = 6,
+        DbLike = 7,
         /// <summary>
         /// 旧版搜索
         /// </summary>
-        SearchOld = 7
+        SearchOld = 8
     }
 }

@@ -8,10 +8,10 @@ namespace EvriVio.FontLogic.Utils
     /// 外部操作对于客户端产生的操作
     /// </summary>
     public enum InfoBehavior { Default, OpenClient, Login, Logout, CloseClient, FontDownload, FontReplace, FontReplaceBySystem, FontCollect, SearchByKeyword, SearchByCondition, Aggregation, Concern, Update, LocalCollect, FontCustom, RecentlyFont, FontTagCreate, FontTagEdit, FontTagDelete,
-        RecentlyCommonUse, Search, AriseFontPreview, BI_COLLECTLOCALFONT, DataUpdating, 添加本地标签,
-        Alternative, LocalAlternative, InstallFont, FullDownloadFontLib, FeaturedFirstUpdate, HomeDataSyncFromEncrypt,
+        RecentlyCommonUse, Search, AriseFontPreview, BI_COLLECTLOCALFONT, DataUpdating, SystemUse, 添加本地标签,
+        Alternative, LocalAlternative, InstallFont, AllUpdate, FullDownloadFontLib, FeaturedFirstUpdate, HomeDataSyncFromEncrypt,
         Fetch_Draft, FontCopy, member_out,
-        AggregationConcern = Concern, 新建本地标签 = FontTagCreate, 本地编辑标签 = FontTagEdit }
+        AggregationConcern = Concern, TagAdd = FontTagCreate, 新建本地标签 = FontTagCreate, TagChangeName = FontTagEdit, 本地编辑标签 = FontTagEdit }
     /// <summary>
     /// 日志类型
     /// </summary>
@@ -42,11 +42,11 @@ namespace EvriVio.FontLogic.Utils
     {
         Error, Warn, Info,
         // The callers' other names for the three levels.
-        Serious = Error, Tragedy = Error, Critical = Error, ERROR = Error, HIGH = Error,
-        Important = Error, Crucial = Error, System = Error,
-        Normal = Warn, Middle = Warn, General = Warn, 一般 = Warn, general = Warn, Default = Warn, MIDDLE = Warn,
-        Warning = Warn, Common = Warn, 普通 = Warn,
-        Low = Info, OnlyLog = Info, Debug = Info, Minor = Info, Infomation = Info, Filter = Info, Ignore = Info
+        Serious = Error, Tragedy = Error, Errors = Error, 一级错误 = Error, Critical = Error, ERROR = Error, HIGH = Error,
+        Important = Error, Crucial = Error, HighLevelError = Error, 严重 = Error, 顶级 = Error, System = Error,
+        Normal = Warn, Middle = Warn, General = Warn, 一般 = Warn, general = Warn, Default = Warn, Medium = Warn, MIDDLE = Warn,
+        Warning = Warn, Common = Warn, 可能错误 = Warn, 普通 = Warn, GeneralError = Warn,
+        Information = Info, Low = Info, OnlyLog = Info, Debug = Info, Minor = Info, Infomation = Info, Filter = Info, Ignore = Info
     }
 
     /// <summary>

@@ -21,7 +21,9 @@ namespace EvriVio.FontLogic.Utils
         /// </summary>
         public enum CopyDataMessageType
         {
-            ShowWindow, FontInstall, ExecuteJsFromOuter, FontUploadOver, RegForceBootUpStartType
+            ShowWindow, FontInstall, ExecuteJsFromOuter, FontUploadOver, RegForceBootUpStartType,
+            // The older copies' names for the same messages.
+            SetWindowsMessage = ShowWindow, ExpandWindow = ShowWindow, InstallFont = FontInstall, DealUrl = ExecuteJsFromOuter, InstallRegist = RegForceBootUpStartType
         }
 
         /// <summary>
