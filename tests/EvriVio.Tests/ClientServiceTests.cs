@@ -1,6 +1,7 @@
 using System.Linq;
 using EvriVio.Client.Entity;
 using EvriVio.Client.Service;
+using EvriVio.FontLogic.Info;
 using EvriVio.FontLogic.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -10,7 +11,7 @@ namespace EvriVio.Tests
 {
     /// <summary>
     /// The client's service classes and FontPlusUser against the service stand-in that ProxyTests starts.
-    /// They share the FontPlusUser singleton, so they run one after another in this class.
+    /// They share the FontPlusUser singleton and the user cache; xunit.runner.json runs the test classes one after another.
     /// </summary>
     public class ClientServiceTests
     {
@@ -43,11 +44,14 @@ namespace EvriVio.Tests
             FontTagService.FontTagCreate(FontPlusUser.GetInstance().Token, "logout");
             FontTagService.GetUserFontTagListData();
             Assert.NotEmpty(FontPlusUser.GetInstance().SelfFontTagList);
+            UserCache.SaveUserInfoToCache(new UserCache { Token = FontPlusUser.GetInstance().Token, AutoLogin = true }, true);
 
             FontPlusUser.GetInstance().UserLogout();
             Assert.Equal("", FontPlusUser.GetInstance().Token);
             Assert.Equal(0, FontPlusUser.GetInstance().MemberJust());
             Assert.Empty(FontPlusUser.GetInstance().SelfFontTagList);
+            UserCache cache = UserCache.GetUser();
+            Assert.True(cache.IsLoggedOut && !cache.AutoLogin && cache.Token == "");
         }
 
         [Fact]
@@ -78,18 +82,23 @@ namespace EvriVio.Tests
 
             Assert.Equal(0, ShoppingService.AddToShoppingCart(token, "21").errcode);
             Assert.Contains("21", ShoppingService.GetShoppingCartData(token));
+            ShoppingService.GetAuthorzationOrder(11, "21", token, "");
             int timeout = 0;
-            Assert.Equal(0, ShoppingService.GetAuthorzationOrderNumber(token, ref timeout));
+            Assert.Equal(1, ShoppingService.GetAuthorzationOrderNumber(token, ref timeout));
+            Assert.Equal(30, timeout);
 
             AggregationService.GetAggregationMark();
             Assert.NotEmpty(FontPlusUser.GetInstance().AggreMark);
         }
 
         [Fact]
-        public void WebActivationAndRecognitionGoThroughTheService()
+        public void WebHandOffActivationAndRecognitionGoThroughTheService()
         {
             LogIn();
             FontPlusUser.GetInstance().GetCommonData(DataUpdateService.GetInitializationInfo());
+            var secret = FontPlusUser.GetInstance().UserActivateSecret;
+            string link = "evrivio://" + System.Uri.EscapeDataString(Encrypt.AESEncrypt("{\"open_type\":1,\"fid\":\"19\"}", secret.key, secret.iv)) + "/";
+            Assert.Equal("19", WebInteractionService.WebInfoAnalysis(link).fid);
             WebInteractionService.ActivateFonts("19", "");
             Assert.Equal("19", WebInteractionService.GetSelfWebFontFromService().Single().fid);
 

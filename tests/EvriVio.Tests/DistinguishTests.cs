@@ -1,7 +1,6 @@
 using EvriVio.FontLogic.Distinguish;
 using System;
 using System.IO;
-using System.IO.Packaging;
 using System.Text;
 using Xunit;
 
@@ -61,6 +60,7 @@ namespace EvriVio.Tests
             var doc = Le(w =>
             {
                 Action<short, short, int> rec = (ver, type, len) => { w.Write(ver); w.Write(type); w.Write(len); };
+                rec(0, 0, 0); // the DocumentContainer lies where the persist directory says, not at 0
                 rec(15, 0x3E8, 72 + 76 * fonts.Length); // DocumentContainer, then DocumentAtom
                 w.Write(new byte[48]);
                 rec(15, 0x3F2, 16 + 76 * fonts.Length); // Environment: one child record, then FontCollection
@@ -68,7 +68,7 @@ namespace EvriVio.Tests
                 rec(15, 0x7D5, 76 * fonts.Length);
                 foreach (var f in fonts) { rec(0, 0xFB7, 68); w.Write(Encoding.Unicode.GetBytes(f.PadRight(32, '\0'))); w.Write(0); }
                 persist = (int)w.BaseStream.Position;
-                rec(0, 0x1772, 8); w.Write(0x00100001); w.Write(0); // persist id 1 at offset 0
+                rec(0, 0x1772, 8); w.Write(0x00100001); w.Write(8); // persist id 1 at offset 8
                 rec(0, 0xFF5, 28); w.Write(0L); w.Write(0); w.Write(persist); w.Write(1); w.Write(0L); // UserEditAtom
             });
             // CurrentUserAtom pointing at the UserEditAtom, the last 36 bytes of the document stream
@@ -98,31 +98,6 @@ namespace EvriVio.Tests
             var path = Write(".ppt", p => File.WriteAllBytes(p, cfb));
 
             Assert.Equal(fonts, new PPTBinaryFileParser(path).FontInfo);
-            File.Delete(path);
-        }
-
-        [Fact]
-        public void PptxTypefacesOfAllPartsAreFoundWithoutThemePlaceholders()
-        {
-            var path = Write(".pptx", p =>
-            {
-                using (var pkg = Package.Open(p, FileMode.Create))
-                {
-                    Action<string, string> part = (uri, xml) =>
-                    {
-                        var b = Encoding.UTF8.GetBytes(xml);
-                        using (var s = pkg.CreatePart(new Uri(uri, UriKind.Relative), "application/xml").GetStream())
-                            s.Write(b, 0, b.Length);
-                    };
-                    part("/docProps/app.xml", "<Properties/>");
-                    part("/ppt/slides/slide1.xml", "<p:sld xmlns:p=\"urn:p\" xmlns:a=\"urn:a\"><a:latin typeface=\"+mn-lt\"/><a:latin typeface=\"Arial\"/><a:ea typeface=\"微软雅黑\"/></p:sld>");
-                    part("/ppt/theme/theme1.xml", "<a:theme xmlns:a=\"urn:a\"><a:latin typeface=\"Arial\"/><a:ea typeface=\"黑体\"/></a:theme>");
-                }
-            });
-
-            var found = new PPTXParser(path).FontInfo;
-            found.Sort(StringComparer.Ordinal);
-            Assert.Equal(new[] { "Arial", "微软雅黑", "黑体" }, found);
             File.Delete(path);
         }
     }

@@ -56,8 +56,7 @@ namespace EvriVio.Tests
         public void IdSearchKeepsTheListOrder()
         {
             Assert.Equal(new[] { 2, 1 }, Ids(LocalDB.GetFontData(new SearchCriteria { Ids = { "2,1," }, Field = { "fontid" } })));
-            Assert.Equal(new[] { 3, 2 }, Ids(LocalDB.GetFontDataByIds(new List<int> { 3, 2, 9 }, "fontid")));
-            Assert.Equal(new[] { 2 }, Ids(LocalDB.GetFontDataByIds("x' or 1=1 --,FZSong", "ps_name")));
+            Assert.Equal(new[] { 3, 2 }, Ids(LocalDB.GetFontDataByIds(new List<string> { "SourceHanBold", "x' or 1=1 --", "FZSong" }, "ps_name")));
             Assert.Equal(new[] { 3 }, Ids(LocalDB.GetFontDataByIds("1,3", "fontid", new SearchCriteria { Conditions = " and heat < 3" })));
         }
 

@@ -47,10 +47,10 @@ namespace EvriVio.Tests
         }
 
         [Fact]
-        public void ParseOfANonFontLeavesNoProperties()
+        public void ParseOfATruncatedFontLeavesNoProperties()
         {
-            var path = Path.GetTempFileName();
-            File.WriteAllText(path, "not a font file");
+            var path = WriteFont(Path.GetTempFileName(), (4, 0x409, "Test Sans"), (6, 0x409, "TestSans-Regular"));
+            File.WriteAllBytes(path, File.ReadAllBytes(path).Take(40).ToArray());
             var ttf = new TTFParser();
             ttf.Parse(new FileInfo(path));
             Assert.Empty(ttf.FontProperties);
