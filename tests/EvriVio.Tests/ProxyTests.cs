@@ -37,6 +37,8 @@ namespace EvriVio.Tests
             if (!File.Exists(config))
                 File.WriteAllText(config, "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings><add key=\"Version\" value=\"0.9.9.10_beta\" /><add key=\"SourceType\" value=\"0.0.0\" /></appSettings></configuration>");
             AppConfig.SetValue("BaseUrl", Encrypt.EncryptDES(server.BaseUrl));
+            // Proxy reads BaseUrl once; a test that reached Proxy earlier (an error report) read the client's own config.
+            typeof(Proxy).GetField("BaseUrl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, server.BaseUrl);
             return server;
         }
 
