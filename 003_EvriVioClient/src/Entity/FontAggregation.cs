@@ -381,6 +381,29 @@ namespace EvriVio.Client.Entity
             }
         }
 
+        /// <summary>
+        /// 显示区域（第 begin 行到第 end 行之前）内的合集加载封面和头像；已加载的图片不重复加载，封面地址为空的合集跳过
+        /// </summary>
+        public static void LoadImages(IList<FontAggregation> list, double begin, double end)
+        {
+            for (var i = Convert.ToInt32(begin); i < Convert.ToInt32(end); i++)
+            {
+                if (list[i].CoverImage == null || list[i].CoverImage.StreamSource == null)
+                {
+                    if (string.IsNullOrEmpty(list[i].img)) continue;
+                    BitmapImage bimg = new BitmapImage();
+                    ImageCache.LoadLocalImageSource(list[i].img, ref bimg);
+                    list[i].CoverImage = bimg;
+                }
+                if (list[i].UserHeadImage == null || list[i].UserHeadImage.StreamSource == null)
+                {
+                    BitmapImage bimg = new BitmapImage();
+                    ImageCache.LoadLocalImageSource(list[i].UserHead, ref bimg);
+                    list[i].UserHeadImage = bimg;
+                }
+            }
+        }
+
         public FontAggregationPage AgPage { get; set; } = null;
 
         public AggregationDetailPage DetailPage { get; set; } = null;

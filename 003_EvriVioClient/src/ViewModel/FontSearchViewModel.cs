@@ -745,30 +745,14 @@ namespace EvriVio.Client.ViewModel
                     if (AggregationScrollVerticalOffset <= 0 && AggregationScrollViewportHeight <= 0) return;
                     // The offset and height are treated as item indexes. The range starts one item
                     // above the offset and is clamped to the list length. For example, offset 5
-                    // and height 4 on 7 items load items 4 to 6.
+                    // and height 4 on 7 items load items 4 to 6. An image is loaded only when it is
+                    // missing or has no stream, so scrolling back over loaded items does not reload
+                    // them. Covers with an empty path are skipped.
                     double end = AggregationScrollVerticalOffset + AggregationScrollViewportHeight <= AggreList.Count ? AggregationScrollVerticalOffset + AggregationScrollViewportHeight : AggreList.Count;
                     double begin = AggregationScrollVerticalOffset > 1 ? AggregationScrollVerticalOffset - 1 : 0;
                     try
                     {
-                        for (var i = Convert.ToInt32(begin); i < Convert.ToInt32(end); i++)
-                        {
-                            // An image is loaded only when it is missing or has no stream, so
-                            // scrolling back over loaded items does not reload them. Covers with
-                            // an empty path are skipped.
-                            if (AggreList[i].CoverImage == null || AggreList[i].CoverImage.StreamSource == null)
-                            {
-                                if (string.IsNullOrEmpty(AggreList[i].img)) continue;
-                                BitmapImage bimg = new BitmapImage();
-                                ImageCache.LoadLocalImageSource(AggreList[i].img, ref bimg);
-                                AggreList[i].CoverImage = bimg;
-                            }
-                            if (AggreList[i].UserHeadImage == null || AggreList[i].UserHeadImage.StreamSource == null)
-                            {
-                                BitmapImage bimg = new BitmapImage();
-                                ImageCache.LoadLocalImageSource(AggreList[i].UserHead, ref bimg);
-                                AggreList[i].UserHeadImage = bimg;
-                            }
-                        }
+                        FontAggregation.LoadImages(AggreList, begin, end);
                     }
                     catch (Exception ex)
                     {

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
-using System.Windows.Media.Imaging;
 
 namespace EvriVio.Client.ViewModel.Aggregation
 {
@@ -100,21 +99,7 @@ namespace EvriVio.Client.ViewModel.Aggregation
                 double begin = ScrollVerticalOffset > 1 ? ScrollVerticalOffset - 1 : 0;
                 try
                 {
-                    for (var i = Convert.ToInt32(begin); i < Convert.ToInt32(end); i++)
-                    {
-                        if ((AggreList[i].CoverImage == null || AggreList[i].CoverImage.StreamSource == null) && !string.IsNullOrEmpty(AggreList[i].img))
-                        {
-                            BitmapImage bimg = new BitmapImage();
-                            ImageCache.LoadLocalImageSource(AggreList[i].img, ref bimg);
-                            AggreList[i].CoverImage = bimg;
-                        }
-                        if ((AggreList[i].UserHeadImage == null || AggreList[i].UserHeadImage.StreamSource == null) && !string.IsNullOrEmpty(AggreList[i].UserHead))
-                        {
-                            BitmapImage bimg = new BitmapImage();
-                            ImageCache.LoadLocalImageSource(AggreList[i].UserHead, ref bimg);
-                            AggreList[i].UserHeadImage = bimg;
-                        }
-                    }
+                    FontAggregation.LoadImages(AggreList, begin, end);
                 }
                 catch (Exception ex)
                 {
