@@ -30,11 +30,8 @@ namespace EvriVio.FontLogic.Service
         internal static DataTable Query(string path, string sql, List<object> args, SqliteOpenMode mode = SqliteOpenMode.ReadWrite)
         {
             using (var conn = Open(path, mode))
-            using (var cmd = conn.CreateCommand())
+            using (var cmd = Command(conn, sql, args))
             {
-                cmd.CommandText = sql;
-                for (int i = 0; i < args.Count; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
                 DataTable dt = new DataTable("fonts");
                 using (var reader = cmd.ExecuteReader())
                 {
@@ -54,13 +51,18 @@ namespace EvriVio.FontLogic.Service
         internal static int Execute(string path, string sql, List<object> args, SqliteOpenMode mode = SqliteOpenMode.ReadWrite)
         {
             using (var conn = Open(path, mode))
-            using (var cmd = conn.CreateCommand())
-            {
-                cmd.CommandText = sql;
-                for (int i = 0; i < args.Count; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
+            using (var cmd = Command(conn, sql, args))
                 return cmd.ExecuteNonQuery();
-            }
+        }
+
+        // 命令的参数依次为 @p0、@p1……
+        private static SqliteCommand Command(SqliteConnection conn, string sql, List<object> args)
+        {
+            var cmd = conn.CreateCommand();
+            cmd.CommandText = sql;
+            for (int i = 0; i < args.Count; i++)
+                cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
+            return cmd;
         }
 
         private static string Param(List<object> args, object value)
@@ -248,15 +250,13 @@ namespace EvriVio.FontLogic.Service
             using (var conn = Open(DbPath))
             using (var tran = conn.BeginTransaction())
             {
+                string sql = "insert or replace into fonts (" + string.Join(", ", columns) + ") values ("
+                    + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
                 foreach (DataRow row in table.Rows)
                 {
-                    using (var cmd = conn.CreateCommand())
+                    using (var cmd = Command(conn, sql, columns.Select(c => row[c]).ToList()))
                     {
                         cmd.Transaction = tran;
-                        cmd.CommandText = "insert or replace into fonts (" + string.Join(", ", columns) + ") values ("
-                            + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
-                        for (int i = 0; i < columns.Count; i++)
-                            cmd.Parameters.AddWithValue("@p" + i, row[columns[i]] ?? DBNull.Value);
                         count += cmd.ExecuteNonQuery();
                     }
                 }
