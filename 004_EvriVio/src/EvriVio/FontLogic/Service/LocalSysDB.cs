@@ -15,11 +15,18 @@ namespace EvriVio.FontLogic.Service
     {
         private static readonly string[] Columns = { "font_id", "font_name", "ps_name", "font_en_name", "font_version", "is_deleted", "font_md5", "font_path" };
 
+        // 已建表的库文件，每个文件只建一次表
+        private static string _createdPath = null;
+
         private static DataTable Query(string sql, List<object> args)
         {
             string path = Path.Combine(LocalTemp.GetUserPath(), "LocalSysDB.sqlite");
-            LocalDB.Execute(path, "create table if not exists local_fonts (font_id integer, font_name text, ps_name text, font_en_name text, "
-                + "font_version text, is_deleted integer default 0, font_md5 text, font_path text)", new List<object>(), SqliteOpenMode.ReadWriteCreate);
+            if (_createdPath != path || !File.Exists(path))
+            {
+                LocalDB.Execute(path, "create table if not exists local_fonts (font_id integer, font_name text, ps_name text, font_en_name text, "
+                    + "font_version text, is_deleted integer default 0, font_md5 text, font_path text)", new List<object>(), SqliteOpenMode.ReadWriteCreate);
+                _createdPath = path;
+            }
             return LocalDB.Query(path, sql, args);
         }
 
