@@ -1744,9 +1744,10 @@ namespace EvriVio.Client.Entity
         /// </summary>
         public static void CopyValue(object origin, object target)
         {
+            PropertyInfo[] targetInfos = target.GetType().GetProperties();
             foreach (PropertyInfo info in origin.GetType().GetProperties())
             {
-                PropertyInfo desc = target.GetType().GetProperties().FirstOrDefault(p => p.Name == info.Name);
+                PropertyInfo desc = targetInfos.FirstOrDefault(p => p.Name == info.Name);
                 if (desc != null && desc.CanWrite && info.CanRead && info.GetIndexParameters().Length == 0)
                     desc.SetValue(target, info.GetValue(origin, null), null);
             }
