@@ -40,7 +40,7 @@ namespace EvriVio.Tests
         public void PsdTextLayerFontsAreFoundWithoutPhotoshopDefaults()
         {
             Func<string, byte[]> font = n => Be("<< /Name (", Encoding.BigEndianUnicode.GetBytes("\uFEFF" + n), ") >> ");
-            var engine = Be("<< /ResourceDict << /FontSet [ ", font("AdobeInvisFont"), font("方正兰亭黑_GBK"), "] >> >>");
+            var engine = Be("<< /ResourceDict << /FontSet [ ", font("AdobeInvisFont"), font("清风黑体_GBK"), "] >> >>");
             var text = Be((short)1, new byte[48], (short)50, 16, 0, 0, "TxLr", 1, 10, "EngineData", "tdta", engine.Length, engine,
                           (short)1, 16, 0, 0, "warp", 0, new byte[32]);
             var extra = Be(0, 0, new byte[4], "8BIM", "TySh", text.Length, text);
@@ -48,14 +48,14 @@ namespace EvriVio.Tests
             var layersAndMask = Be(layers.Length, layers, 0);
             var path = Write(".psd", p => File.WriteAllBytes(p, Be("8BPS", (short)1, new byte[6], (short)3, 1, 1, (short)8, (short)3, 0, 0, layersAndMask.Length, layersAndMask)));
 
-            Assert.Equal(new[] { "方正兰亭黑_GBK" }, new PSDParser(path).FontInfo);
+            Assert.Equal(new[] { "清风黑体_GBK" }, new PSDParser(path).FontInfo);
             File.Delete(path);
         }
 
         [Fact]
         public void PptFontCollectionIsFoundThroughCurrentUserAndPersistDirectory()
         {
-            var fonts = new[] { "Arial", "微软雅黑" };
+            var fonts = new[] { "Breeze Sans", "远山宋体" };
             int persist = 0;
             var doc = Le(w =>
             {

@@ -23,8 +23,8 @@ namespace EvriVio.Tests
                     + "download_url text, codeid text, language text, font_weight text, heat integer, default_sort integer, is_sort_default integer, "
                     + "tags text, marketing text, is_3d text, is_sell text, has_info text, is_install text);"
                     + "create table keywords (keyword text);"
-                    + "insert into fonts (fontid, fontname, ps_name, sort_name, tags, heat) values (1, '方正黑体', 'FZHei', '黑体', ',5,', 3),"
-                    + " (2, '方正宋体', 'FZSong', '宋体', ',6,', 1), (3, '思源黑体 Bold', 'SourceHanBold', '思源黑体', ',5,', 2);"
+                    + "insert into fonts (fontid, fontname, ps_name, sort_name, tags, heat) values (1, '清风黑体 常规', 'QingfengHei', '黑体', ',5,', 3),"
+                    + " (2, '远山宋体 常规', 'YuanshanSong', '宋体', ',6,', 1), (3, '晨露黑体 粗体', 'ChenluHei-Bold', '晨露黑体', ',5,', 2);"
                     + "insert into keywords values ('黑体'), ('宋体');";
                 cmd.ExecuteNonQuery();
             }
@@ -36,7 +36,7 @@ namespace EvriVio.Tests
         public void KeywordSearchFindsFontsByName()
         {
             Assert.Equal(new[] { 1, 3 }, Ids(LocalDB.GetFontData(new SearchCriteria { SearchMode = SearchMode.Keyword, Keyword = "黑体" })));
-            Assert.Equal(new[] { "思源黑体 Bold" }, LocalDB.GetFontBaseData("思源").Rows.Cast<DataRow>().Select(r => r["fontname"].ToString()));
+            Assert.Equal(new[] { "晨露黑体 粗体" }, LocalDB.GetFontBaseData("晨露").Rows.Cast<DataRow>().Select(r => r["fontname"].ToString()));
             Assert.Equal("黑体", LocalDB.GetRelationKeywordsByKeyword("黑").Rows[0]["keyword"]);
         }
 
@@ -56,7 +56,7 @@ namespace EvriVio.Tests
         public void IdSearchKeepsTheListOrder()
         {
             Assert.Equal(new[] { 2, 1 }, Ids(LocalDB.GetFontData(new SearchCriteria { Ids = { "2,1," }, Field = { "fontid" } })));
-            Assert.Equal(new[] { 3, 2 }, Ids(LocalDB.GetFontDataByIds(new List<string> { "SourceHanBold", "x' or 1=1 --", "FZSong" }, "ps_name")));
+            Assert.Equal(new[] { 3, 2 }, Ids(LocalDB.GetFontDataByIds(new List<string> { "ChenluHei-Bold", "x' or 1=1 --", "YuanshanSong" }, "ps_name")));
             Assert.Equal(new[] { 3 }, Ids(LocalDB.GetFontDataByIds("1,3", "fontid", new SearchCriteria { Conditions = " and heat < 3" })));
         }
 
@@ -67,10 +67,10 @@ namespace EvriVio.Tests
             table.Columns.Add("fontid", typeof(long));
             table.Columns.Add("fontname");
             table.Columns.Add("unknown_column");
-            table.Rows.Add(2L, "方正新宋", "x");
+            table.Rows.Add(2L, "远山新宋", "x");
             table.Rows.Add(4L, "新字体", "y");
             Assert.Equal(2, LocalDB.UpdateData(table));
-            Assert.Equal("方正新宋", LocalDB.GetFontField("fontid", "2", "fontname"));
+            Assert.Equal("远山新宋", LocalDB.GetFontField("fontid", "2", "fontname"));
             Assert.Equal("新字体", LocalDB.GetFontDataById(4).Rows[0]["fontname"]);
         }
 
@@ -83,13 +83,13 @@ namespace EvriVio.Tests
             var dt = LocalSysDB.GetData(id.ToString());
             var row = dt.NewRow();
             row["font_id"] = id;
-            row["font_name"] = "方正黑体";
+            row["font_name"] = "清风黑体";
             row["is_deleted"] = 0;
             row["font_md5"] = md5;
             dt.Rows.Add(row);
             LocalSysDB.InsertData(dt);
             Assert.Equal(id, LocalSysDB.SelectFontByMD5(md5));
-            Assert.Equal("方正黑体", LocalSysDB.GetData(id.ToString()).Rows[0]["font_name"]);
+            Assert.Equal("清风黑体", LocalSysDB.GetData(id.ToString()).Rows[0]["font_name"]);
         }
     }
 }

@@ -110,14 +110,14 @@ namespace EvriVio.Client.ViewModel
                 // Allows up to three one-second polls, about 3 seconds, for the helper to start;
                 // the message is sent afterwards even if it never appears.
                 int capaticty = 3;
-                if (!ValnoNix.IsProcessRun("EvriVio.FontInstall"))
+                if (!FounderFile.IsProcessRun("EvriVio.FontInstall"))
                 {
-                    ValnoNix.OpenInstallProcess();
+                    FounderFile.OpenInstallProcess();
                     do
                     {
                         capaticty--;
                         System.Threading.Thread.Sleep(1000);
-                    } while (!ValnoNix.IsProcessRun("EvriVio.FontInstall") && capaticty > 0);
+                    } while (!FounderFile.IsProcessRun("EvriVio.FontInstall") && capaticty > 0);
                 }
                 var msg = new FontReplacer.CopyDataMessageClass();
                 msg.CopyDataMessageType = FontReplacer.CopyDataMessageType.InstallRegist;
