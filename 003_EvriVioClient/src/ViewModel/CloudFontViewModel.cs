@@ -40,12 +40,9 @@ namespace EvriVio.Client.ViewModel
                     default:
                         break;
                 }
-                // Fetched for every refresh code, not only code 1.
-                GetMemberPayUrl();
             });
             Messenger.Default.Register<object>(this, MessageToken.UserLogout, (sender) =>
             {//用户登出刷新
-                GetMemberPayUrl();
                 Init(FontPlusUser.GetInstance().Condition);
             });          
             Messenger.Default.Register<object>(this, MessageToken.ScreeningConditionRefresh, (sender) =>
@@ -446,6 +443,7 @@ namespace EvriVio.Client.ViewModel
                                 sc.FoldLine = item.FoldLine;
                                 sc.ClassConnector = item.ClassConnector;
                                 sc.DataConnector = item.DataConnector;
+                                sc.OnRefresh = CombinationSQL;
                                 foreach (ScreeningKeyValuePair item1 in item.Data)
                                 {
                                     // Tags hidden on the cloud page are skipped. A category whose

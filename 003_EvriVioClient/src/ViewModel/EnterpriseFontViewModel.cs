@@ -383,6 +383,7 @@ namespace EvriVio.Client.ViewModel
                                         category.FoldLine = cg.FoldLine;
                                         category.ClassConnector = cg.ClassConnector;
                                         category.DataConnector = cg.DataConnector;
+                                        category.OnRefresh = CombinationSQL;
 
                                         foreach (ScreeningKeyValuePair item in cg.Data)
                                         {
@@ -515,6 +516,7 @@ namespace EvriVio.Client.ViewModel
                         category.FoldLine = 3;
                         category.ClassConnector = "and";
                         category.DataConnector = "or";
+                        category.OnRefresh = CombinationSQL;
                         category.Data.Clear();
                         foreach (SelfFontTag tag in FontPlusUser.GetInstance().SelfFontTagList)
                         {
@@ -588,6 +590,7 @@ namespace EvriVio.Client.ViewModel
                                             CombinationSQL();
                                         };
                                     }
+                                    condition.CategoryList[i].OnRefresh = CombinationSQL;
                                     Condition.CategoryList.Insert(0, condition.CategoryList[i]);
                                     
                                 }

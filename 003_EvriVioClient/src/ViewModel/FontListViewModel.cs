@@ -589,7 +589,6 @@ namespace EvriVio.Client.ViewModel
         private bool _isShowMemberPayTips = false;
         private string _memberPayTipsUrl = "";
         private string _memberPayTipsButtonUrl = "";
-        private string _memberPayUrl = "";
 
         /// <summary>
         /// 列表类型（企业字库、会员字库）
@@ -676,18 +675,6 @@ namespace EvriVio.Client.ViewModel
                 RaisePropertyChanged(() => MemberPayTipsButtonUrl);
             }
         }
-        /// <summary>
-        /// 开通会员地址
-        /// </summary>
-        public string MemberPayUrl
-        {
-            get { return _memberPayUrl; }
-            set
-            {
-                _memberPayUrl = value;
-                RaisePropertyChanged(() => MemberPayUrl);
-            }
-        }
 
         /// <summary>
         /// 会员字体列表（会员页或会员标签）且用户不是会员时，显示"open_member"活动的开通提示
@@ -705,18 +692,6 @@ namespace EvriVio.Client.ViewModel
             MemberPayTipsUrl = VMType == FontListVMType.Member ? tipsList[index].member_nav_url : tipsList[index].nav_url;
             MemberPayTipsButtonUrl = VMType == FontListVMType.Member ? tipsList[index].member_nav_button_url : tipsList[index].nav_button_url;
             IsShowMemberPayTips = true;
-        }
-
-        /// <summary>
-        /// 开通会员地址取自"open_member"活动，没有该活动时保持不变
-        /// </summary>
-        public void GetMemberPayUrl()
-        {
-            int index = FontPlusUser.GetInstance().MemberActivityTipsList.FindIndex(m => m.name == "open_member");
-            if (index < 0)
-                return;
-            MemberPayUrl = FontPlusUser.GetInstance().MemberActivityTipsList[index]
-                .user_center_url.TrimEnd(new char[] { '?' }) + "?time=" + DateTime.Now.Millisecond;
         }
 
         /// <summary>

@@ -59,7 +59,6 @@ namespace EvriVio.Client.ViewModel
             Messenger.Default.Register<object>(this, MessageToken.UserLogout, sender => {
                 _memberRefreshTimer.Stop();
                 MemberPayTipsJust();
-                GetMemberPayUrl();
                 Init(FontPlusUser.GetInstance().Condition);
             });
             Messenger.Default.Register<int>(this, MessageToken.UserRefresh, sender =>
@@ -72,7 +71,6 @@ namespace EvriVio.Client.ViewModel
                 }
                 // Any UserRefresh message stops the polling timer.
                 _memberRefreshTimer.Stop();
-                GetMemberPayUrl();
             });
             Messenger.Default.Register<object>(this, MessageToken.ScreeningConditionRefresh, sender => {
                 Init(FontPlusUser.GetInstance().Condition);
@@ -287,6 +285,7 @@ namespace EvriVio.Client.ViewModel
                             csc.FoldLine = item.FoldLine;
                             csc.ClassConnector = item.ClassConnector;
                             csc.DataConnector = item.DataConnector;
+                            csc.OnRefresh = CombinationSQL;
 
                             foreach (ScreeningKeyValuePair data in item.Data)
                             {
