@@ -387,7 +387,7 @@ namespace EvriVio.Client.ViewModel
         }
 
         /// <summary>
-        /// 有待上传的本地字体而字体安装程序未运行时，启动它
+        /// 有待上传的本地字体而上传程序（EvriVio.FontService）未运行时，启动它
         /// </summary>
         public void UploadServiceJust()
         {
@@ -395,9 +395,8 @@ namespace EvriVio.Client.ViewModel
             {
                 try
                 {
-                    if ((CloudSynchronizationConfig.GetInstance().HasUploadFlow > 0 || FontTagService.HasUploadingFont())
-                        && !ValnoNix.IsProcessRun("EvriVio.FontInstall"))
-                        ValnoNix.OpenInstallProcess();
+                    if (CloudSynchronizationConfig.GetInstance().HasUploadFlow > 0 || FontTagService.HasUploadingFont())
+                        ValnoNix.StartProgram("EvriVio.FontService");
                 }
                 catch { }
             });
