@@ -207,7 +207,9 @@ namespace EvriVio.Client.View
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-
+            // 标题栏关闭时同样撤去主窗口遮罩并停止二维码轮询
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(false, MessageToken.ShowWindowMask);
+            vm.StopQRCode();
         }
 
         /// <summary>

@@ -832,6 +832,21 @@ namespace EvriVio.Client.ViewModel
         {
             if (root.is_agree == "0")//协议待确认
             {
+                UserProtocolWindow protocolWindow = new UserProtocolWindow(root.token);
+                protocolWindow.Owner = App.ActiveWindow;
+                // 未同意则不登录，重新拉取二维码
+                if (protocolWindow.ShowDialog() == false)
+                {
+                    GetQRCode();
+                    return;
+                }
+                try
+                {
+                    LoginService.UserAggrement(root.token);
+                }
+                catch
+                {
+                }
             }
 
             WaitCallback doAction = delegate (object obj)

@@ -113,7 +113,13 @@ namespace EvriVio.Client.ViewModel
                 RaisePropertyChanged(() => IsUserLogin);
                 Task.Factory.StartNew(() => UserInit(true));
             });
-            Messenger.Default.Register<object>(this, MessageToken.UserLogout, (sender) => RaisePropertyChanged(() => IsUserLogin));
+            // 我的字体与企业字库页在退出登录时注销了全部消息，下次打开时重建
+            Messenger.Default.Register<object>(this, MessageToken.UserLogout, (sender) =>
+            {
+                _myFontPage = null;
+                _enterprisePage = null;
+                RaisePropertyChanged(() => IsUserLogin);
+            });
         }
 
         #region 属性
@@ -168,6 +174,19 @@ namespace EvriVio.Client.ViewModel
         {
             get { return !string.IsNullOrEmpty(FontPlusUser.GetInstance().Token); }
         }
+
+        /// <summary>
+        /// 侧栏头像：登录后打开个人中心
+        /// </summary>
+        public GalaSoft.MvvmLight.Command.RelayCommand UserCenter { get; } = new GalaSoft.MvvmLight.Command.RelayCommand(() =>
+        {
+            if (UserLoginJust()) Messenger.Default.Send<object>(null, MessageToken.UserCenter);
+        });
+
+        /// <summary>
+        /// 侧栏设置：打开设置页
+        /// </summary>
+        public GalaSoft.MvvmLight.Command.RelayCommand Settings { get; } = new GalaSoft.MvvmLight.Command.RelayCommand(() => Messenger.Default.Send<object>(null, MessageToken.ShowSettings));
         #endregion
 
         #region 页面切换
