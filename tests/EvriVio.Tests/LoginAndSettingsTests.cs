@@ -15,12 +15,21 @@ namespace EvriVio.Tests
         public void AGbkSettingTickedOnTheSettingsPageIsSavedAndReadBackByTheNextPage()
         {
             var vm = new SettingsViewModel();
-            bool gbk = !vm.IsGBK;
-            // The CheckBox sets IsChecked (two-way to IsGBK) before it runs its Command.
-            vm.IsGBK = gbk;
-            vm.GbkCheck.Execute(null);
-            Assert.Equal(gbk, new SettingsViewModel().IsGBK);
-            Assert.Equal(gbk ? "1" : "0", new Config().FontScope);
+            bool gbk = vm.IsGBK;
+            try
+            {
+                // The CheckBox sets IsChecked (two-way to IsGBK) before it runs its Command.
+                vm.IsGBK = !gbk;
+                vm.GbkCheck.Execute(null);
+                Assert.Equal(!gbk, new SettingsViewModel().IsGBK);
+                Assert.Equal(gbk ? "0" : "1", new Config().FontScope);
+            }
+            finally
+            {
+                // LocalDB's searches read the same setting.
+                vm.IsGBK = gbk;
+                vm.GbkCheck.Execute(null);
+            }
         }
     }
 }

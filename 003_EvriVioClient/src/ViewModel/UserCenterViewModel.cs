@@ -496,7 +496,8 @@ namespace EvriVio.Client.ViewModel
         private void GetMyRelease()
         {
             // Only the first aggregation is wrapped for display, while MyReleaseNo reports the
-            // size of the whole list.
+            // size of the whole list. Each Init shows it anew.
+            MyReleaseList.Clear();
             if (FontPlusUser.GetInstance().MyReleaseList.Count > 0)
             {
                 MyRelease release = new MyRelease(FontPlusUser.GetInstance().MyReleaseList[0]);
