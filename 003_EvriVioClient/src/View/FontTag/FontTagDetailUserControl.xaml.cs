@@ -146,10 +146,10 @@ namespace EvriVio.Client.View.FontTag
                         TransparentMessageBox.Show("此电脑未安装该字体", TransparentMessageBox.TranparentBoxType.Warn);
                         return;
                     }
-                    // The upload flow is started before the font is broadcast on UploadFont and
-                    // before the count of 1 goes to OnUploadingFontForUI.
+                    // The upload flow is started before UploadFont (true, as the page's own upload
+                    // sends it) and before the count of 1 goes to OnUploadingFontForUI.
                     FontTagService.StartUploadFlow(fromFont.FontId.ToString());
-                    GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<LanvaVex>(fromFont, MessageToken.UploadFont);
+                    GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<bool>(true, MessageToken.UploadFont);
                     GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<int>(1, MessageToken.OnUploadingFontForUI);
                     this.OnFontSingleUpload?.Invoke();
                 }
