@@ -97,6 +97,27 @@ namespace EvriVio.Client.Service
         }
 
         /// <summary>
+        /// 把用户的标签（合集）公开发布，成功后刷新自己发布的合集列表
+        /// </summary>
+        /// <returns>发布成功返回空，否则返回提示</returns>
+        public static string ReleaseFontTag(string id, string collect_name, string collect_desc = "", string img = "")
+        {
+            try
+            {
+                JsonRoot jr = FontAggregationRelease(FontPlusUser.GetInstance().Token, collect_name, id, "0", "", collect_desc, img, "", "", "");
+                if (jr.errcode != 0)
+                    return jr.message;
+                GetMyReleaseAggregationData();
+                return "";
+            }
+            catch (Exception e)
+            {
+                LoggerHelper.WriteError(e.ToString(), "发布合集失败", "字体合集", ErrorLevel.OnlyLog, FontPlusUser.GetInstance().Token);
+                return "发布失败，请重试";
+            }
+        }
+
+        /// <summary>
         /// 获取字体合集推荐列表
         /// </summary>
         /// <returns></returns>

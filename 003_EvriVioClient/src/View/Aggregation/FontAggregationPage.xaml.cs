@@ -231,6 +231,7 @@ namespace EvriVio.Client.View.Aggregation
         /// </summary>
         private void GoBack()
         {
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<int>(0, MessageToken.FrameGoBack);
         }
 
         private void Back_Click(object sender, RoutedEventArgs e)

@@ -1,3 +1,4 @@
+using EvriVio.Client.Controls;
 using EvriVio.Client.Entity;
 using EvriVio.Client.Service;
 using EvriVio.Client.UIInteraction;
@@ -31,6 +32,7 @@ namespace EvriVio.Client.ViewModel.Aggregation
             {
                 Messenger.Default.Send<object>(this, MessageToken.CloudFontShown);
             });
+            this.Release = new RelayCommand(ReleaseAggregation);
 
             Init();
         }
@@ -40,6 +42,10 @@ namespace EvriVio.Client.ViewModel.Aggregation
 
         public string AggregationId { get; set; }
         public RelayCommand ShowCloud { get; }
+        /// <summary>
+        /// 发布该合集
+        /// </summary>
+        public RelayCommand Release { get; }
         AggregationMode _mode = AggregationMode.Collect;
         #endregion
 
@@ -78,6 +84,21 @@ namespace EvriVio.Client.ViewModel.Aggregation
             // The load is queued rather than run inline, so the constructor returns before any
             // font is loaded.
             ThreadPool.UnsafeQueueUserWorkItem(showValue, null);
+        }
+
+        /// <summary>
+        /// 发布自己的合集，合集取自自己发布的合集列表
+        /// </summary>
+        void ReleaseAggregation()
+        {
+            FontAggregation aggregation = FontPlusUser.GetInstance().MyReleaseList.FirstOrDefault(a => a.AggregationId == AggregationId);
+            if (aggregation == null || !aggregation.CanRelease)
+                return;
+            string message = AggregationService.ReleaseFontTag(aggregation.AggregationId, aggregation.AggregationName, aggregation.collect_desc, aggregation.img);
+            if (message != "")
+                TransparentMessageBox.Show(message, TransparentMessageBox.TranparentBoxType.Error);
+            else
+                TransparentMessageBox.Show("发布成功", TransparentMessageBox.TranparentBoxType.Correct);
         }
 
         void FontChangeFromAggregation(LanvaVex font)
