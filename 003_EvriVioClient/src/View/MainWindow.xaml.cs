@@ -170,6 +170,11 @@ namespace EvriVio.Client.View
             {
                 AddToShoppingCart(sender);
             });
+            //购物车字体数变化（加入后或购物车刷新、删除后）
+            Messenger.Default.Register<int>(this, MessageToken.AddToShoppingCart, (sender) =>
+            {
+                Dispatcher.BeginInvoke(new Action(() => shoppintCartBt.Content = "购物车(" + FontPlusUser.GetInstance().ShoppingFontList.Count + ")"));
+            });
             //浏览器使用字体
             Messenger.Default.Register<Point>(this, MessageToken.FontUsed, (sender) =>
             {
