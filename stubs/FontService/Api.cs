@@ -226,9 +226,9 @@ namespace EvriVio.Stubs.FontService
                     {
                         Collect tag = OwnTag(f, "id");
                         tag.Name = Need(f, "collect_name");
-                        tag.Desc = f["desc"] ?? tag.Desc;
+                        tag.Desc = string.IsNullOrEmpty(f["desc"]) ? tag.Desc : f["desc"];
                         tag.IsEncrypt = string.IsNullOrEmpty(f["is_encrypt"]) ? tag.IsEncrypt : f["is_encrypt"];
-                        tag.EncryptStr = f["encrypt_str"] ?? tag.EncryptStr;
+                        tag.EncryptStr = string.IsNullOrEmpty(f["encrypt_str"]) ? tag.EncryptStr : f["encrypt_str"];
                         tag.Img = string.IsNullOrEmpty(f["collect_img"]) ? tag.Img : f["collect_img"];
                         tag.Owner.TagVersion++;
                         return new JObject { ["id"] = tag.Id };
@@ -246,11 +246,12 @@ namespace EvriVio.Stubs.FontService
                     {
                         u = Auth(f);
                         int fontId = Font(Int(Need(f, "font_id"))).Value<int>("fontid");
-                        foreach (string id in Need(f, "collect_id").Split(','))
+                        // addLike 给出字体应在的全部标签（"" 即不在任何标签），deleteLike 给出要移出的标签
+                        List<Collect> given = (name == "addLike" ? f["collect_id"] ?? "" : Need(f, "collect_id")).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(id => OwnTag(u, id)).ToList();
+                        foreach (Collect tag in name == "addLike" ? Tags(u).ToList() : given)
                         {
-                            Collect tag = OwnTag(u, id);
-                            tag.Fonts.Remove(fontId);
-                            if (name == "addLike") tag.Fonts.Insert(0, fontId);
+                            if (name == "deleteLike" || !given.Contains(tag)) tag.Fonts.Remove(fontId);
+                            else if (!tag.Fonts.Contains(fontId)) tag.Fonts.Insert(0, fontId);
                         }
                         u.TagVersion++;
                         return null;

@@ -71,9 +71,15 @@ namespace EvriVio.Tests
             LogIn();
             string token = FontPlusUser.GetInstance().Token;
             string id = JObject.Parse(FontTagService.FontTagCreate(token, "mine").Data.ToString())["id"].ToString();
+            string other = JObject.Parse(FontTagService.FontTagCreate(token, "other").Data.ToString())["id"].ToString();
+            FontTagService.AddFontToSelfFontTag(token, 19, other);
+            // The font's tags become exactly the set sent: in "mine", out of "other"; "" takes font 20 out of all.
             FontTagService.AddFontToSelfFontTag(token, 19, id);
+            FontTagService.AddFontToSelfFontTag(token, 20, id + "," + other);
+            FontTagService.AddFontToSelfFontTag(token, 20, "");
             FontTagService.GetUserFontTagListData();
             Assert.Equal(new[] { 19 }, FontPlusUser.GetInstance().SelfFontTagList.Single(t => t.FontTagId == id).FontIdList);
+            Assert.Empty(FontPlusUser.GetInstance().SelfFontTagList.Single(t => t.FontTagId == other).FontIdList);
 
             Assert.Equal("19,20,21", FontService.FontSearchingByKeyword(token, "Brook", "1").fids);
             FontService.SetFontPraise("20", "");
