@@ -17,6 +17,8 @@ namespace EvriVio.Client.View.FontTag
         {
             InitializeComponent();
             vm = new FontCollectionChangeViewModel(font);
+            // 新建标签前收起下拉面板
+            vm.OnClose = () => font.IsShowDropDown = false;
             this.DataContext = vm;
         }
 
