@@ -16,7 +16,7 @@ namespace EvriVio.Stubs.FontService
     {
         private class User
         {
-            public string Uid, Phone, Password, IsAgree = "0", Activate = "1";
+            public string Uid, Phone, Password, Nick, OpenId, IsAgree = "0", Activate = "1", VipType = "common";
             public int Downloads, TagVersion = 1, FollowVersion = 1;
             public List<int> Cart = new List<int>(), Recent = new List<int>(), Uploading = new List<int>(), Uploaded = new List<int>(), Praise = new List<int>(), Activated = new List<int>(), Follows = new List<int>();
         }
@@ -55,11 +55,11 @@ namespace EvriVio.Stubs.FontService
                     {
                         ["server_ip"] = "127.0.0.1", ["activate_url"] = BaseUrl + "/files/activate/", ["setup_url"] = BaseUrl + "/files/setup/",
                         ["activate_secret_key"] = new JObject { ["key"] = _aesKey, ["iv"] = _aesIv }, ["file_down_url"] = BaseUrl + "/files/",
-                        ["heartbeat_url"] = Page("heartbeat"), ["freefont_url"] = Page("freefont"), ["questionnaire"] = Page("questionnaire"), ["privacyper"] = Page("privacy"),
+                        ["heartbeat_url"] = Page("heartbeat"), ["freefont_url"] = Page("freefont"), ["questionnaire"] = BaseUrl + "/files/img/questionnaire.png", ["privacyper"] = Page("privacy"),
                         ["member_server"] = Page("member"), ["member_rights"] = Page("member_rights"), ["qq_login_url"] = Page("qq_login"), ["weixin_login_url"] = Page("weixin_login"),
                         ["shop_url"] = Page("shop"), ["register_agree_url"] = Page("register_agree"), ["help_url"] = Page("help"), ["forget_pwd"] = Page("forget_pwd"),
-                        ["coll_list"] = Page("coll_list"), ["coll_info"] = Page("coll_info"), ["coll_share"] = Page("coll_share"), ["qq_group"] = Page("qq_group"),
-                        ["member_group"] = Page("member_group"), ["brand_license"] = Page("brand_license"), ["custom_content"] = new JObject()
+                        ["coll_list"] = Page("coll_list"), ["coll_info"] = Page("coll_info"), ["coll_share"] = Page("coll_share"), ["qq_group"] = BaseUrl + "/files/img/qq_group.png",
+                        ["member_group"] = BaseUrl + "/files/img/member_group.png", ["brand_license"] = Page("brand_license"), ["custom_content"] = new JObject()
                     };
                 case "getBaseData":
                     {
@@ -81,7 +81,9 @@ namespace EvriVio.Stubs.FontService
                 case "searchRecommend":
                     return new JObject { ["recommend"] = _catalogue["search_recommend"] };
                 case "userTrialActivity":
-                    return new JArray();
+                    // 新用户与老用户的会员活动：体验 7 天，活动至 30 天后止；图片都是空白占位图
+                    return new JArray(new[] { "new_user", "old_user" }.Select(n => new JObject(new[] { "popup_url", "popup_register_url", "popup_result_url", "bind_tel_url", "click_font_url" }
+                        .Select(k => new JProperty(k, BaseUrl + "/files/img/" + n + "_" + k + ".png"))) { ["name"] = n, ["day"] = 7, ["end_date"] = DateTime.Now.AddDays(30).ToString("yyyy-MM-dd") }));
 
                 // 注册与登录
                 case "getCode":
@@ -98,9 +100,7 @@ namespace EvriVio.Stubs.FontService
                         string phone = Need(f, "phone");
                         CheckCode(phone, Need(f, "captcha"));
                         if (_users.ContainsKey(phone)) throw new ApiError(13, "该手机号已注册");
-                        u = new User { Uid = (++_nextId).ToString(), Phone = phone, Password = Need(f, "password") };
-                        _users[phone] = u;
-                        _collects.Add(new Collect { Id = ++_nextId, Owner = u, Name = "我的收藏", IsDefault = "1" });
+                        u = NewUser(phone, Need(f, "password"), null);
                         return UserInfo(u, NewToken(u));
                     }
                 case "login":
@@ -130,7 +130,7 @@ namespace EvriVio.Stubs.FontService
                     return new JObject { ["dowload_num"] = u.Downloads, ["collection_num"] = Tags(u).Sum(c => c.Fonts.Count), ["group_num"] = u.Follows.Count };
                 case "userExtend":
                     u = Auth(f);
-                    return new JObject { ["vip_type"] = "common", ["user_expire"] = "", ["coupon_num"] = 0, ["special_info"] = "" };
+                    return new JObject { ["vip_type"] = u.VipType, ["user_expire"] = "", ["coupon_num"] = 0, ["special_info"] = "" };
                 case "userTrial":
                     Auth(f);
                     throw new ApiError(30, "试用申请需要支付确认");
@@ -346,7 +346,7 @@ namespace EvriVio.Stubs.FontService
                 case "getCarts":
                     return Cart(Auth(f));
                 case "getAuth":
-                    return new JArray(_catalogue["auth"].Select(a => new JObject { ["id"] = a["id"], ["name"] = a["name"], ["image"] = BaseUrl + "/files/img/auth" + a["id"] + ".png" }));
+                    return new JArray(_catalogue["auth"].Select(a => new JObject { ["id"] = a["id"], ["name"] = a["name"], ["image"] = BaseUrl + "/files/img/auth" + a["id"] + ".png", ["brands"] = Brands(a["brands"]) }));
                 case "getBrand":
                     {
                         JToken auth = _catalogue["auth"].FirstOrDefault(a => (string)a["id"] == Need(f, "auth_id"));
@@ -376,12 +376,26 @@ namespace EvriVio.Stubs.FontService
                     u = Auth(f);
                     return new JObject { ["num"] = _orders.Count(o => (string)o["uid"] == u.Uid && (string)o["status"] == "unpaid"), ["expire"] = 30 };
 
-                // 企业会员（这里没有企业用户）
+                // 企业会员：授权字体取自目录的 enterprise（只有测试自己的调用能让用户成为企业会员）
                 case "eVipInfo":
                 case "eVipInfoV2":
+                    {
+                        u = Enterprise(f);
+                        JToken e = _catalogue["enterprise"];
+                        return new JObject
+                        {
+                            ["content"] = e["company"] + "的企业商用授权", ["font_ids"] = e["font_ids"], ["unfont_ids"] = e["unfont_ids"], ["fonts"] = new JArray(), ["unfonts"] = new JArray(),
+                            ["download_url"] = BaseUrl + "/files/evip/" + u.Uid + ".zip", ["unfont_download_url"] = ""
+                        };
+                    }
                 case "eVipTag":
-                    Auth(f);
-                    throw new ApiError(50, "非企业会员");
+                    {
+                        Enterprise(f);
+                        // 企业自己的一类标签：其已授权字体的风格
+                        List<string> tags = Ids((string)_catalogue["enterprise"]["font_ids"]).SelectMany(id => ((string)Font(id)["tags"]).Split(',')).ToList();
+                        JArray data = new JArray(_catalogue["classes"][0]["data"].Where(t => tags.Contains((string)t["tagid"])).Select(t => t.DeepClone()));
+                        return new JObject { ["tags"] = new JArray(new JObject { ["classname"] = "企业字体", ["classkey"] = "evip", ["data"] = data }), ["show_list"] = new JArray() };
+                    }
 
                 // 上传到用户云
                 case "ossPassword":
@@ -421,7 +435,7 @@ namespace EvriVio.Stubs.FontService
                         List<int> ids = _fonts.OrderBy(x => Math.Abs(((string)x["ps_name"] + file).GetHashCode() % 97)).Take(3).Select(x => (int)x["fontid"]).ToList();
                         _ocr[ticket] = new JArray(new JObject
                         {
-                            ["chinesestr"] = "字加", ["fonts"] = FontsJson(ids), ["recommend_data"] = new JArray(ids.Skip(1)),
+                            ["chinesestr"] = "示例文字", ["fonts"] = FontsJson(ids), ["recommend_data"] = new JArray(ids.Skip(1)),
                             ["left"] = 0, ["top"] = 0, ["right"] = 100, ["bottom"] = 40
                         });
                         return new JObject { ["ticket"] = ticket, ["result_url"] = BaseUrl + "/files/ocr/" + ticket + ".json", ["rate"] = 1, ["expire"] = 30 };
@@ -492,6 +506,42 @@ namespace EvriVio.Stubs.FontService
             return u;
         }
 
+        private User Enterprise(NameValueCollection f)
+        {
+            User u = Auth(f);
+            if (u.VipType != "evip") throw new ApiError(50, "非企业会员");
+            return u;
+        }
+
+        /// <summary>
+        /// Makes the user holding this token an enterprise (evip) user. Like a payment, no request or
+        /// setting reaches this: only a test's own call does.
+        /// </summary>
+        public void MakeEnterpriseUser(string token)
+        {
+            lock (_lock)
+                _tokens[token].VipType = "evip";
+        }
+
+        /// <summary>A user with the default tag; a QQ user (openId) has no phone until one is bound.</summary>
+        private User NewUser(string phone, string password, string openId)
+        {
+            User u = new User { Uid = (++_nextId).ToString(), Phone = phone, Password = password, OpenId = openId, Nick = openId == null ? "用户" + phone.Substring(phone.Length - 4) : "QQ用户" };
+            _users[phone] = u;
+            _collects.Add(new Collect { Id = ++_nextId, Owner = u, Name = "我的收藏", IsDefault = "1" });
+            return u;
+        }
+
+        /// <summary>
+        /// The QQ sign-in page: its body carries in the attribute PersonLoginData the login answer of the
+        /// stand-in's QQ user, an account the service knew before (no phone), as LoginByQQWindow reads it.
+        /// </summary>
+        private string QqLoginPage()
+        {
+            User u = _users.Values.FirstOrDefault(x => x.OpenId != null) ?? NewUser("", null, Guid.NewGuid().ToString("N"));
+            return "<html><body PersonLoginData=\"" + HttpUtility.HtmlAttributeEncode(UserInfo(u, NewToken(u)).ToString(Formatting.None)) + "\">QQ 登录</body></html>";
+        }
+
         private void CheckCode(string phone, string code)
         {
             if (!Codes.ContainsKey(phone) || Codes[phone] != code) throw new ApiError(12, "验证码错误");
@@ -509,10 +559,12 @@ namespace EvriVio.Stubs.FontService
         {
             return new JObject
             {
-                ["token"] = token, ["uid"] = u.Uid, ["uname"] = u.Phone, ["nick_name"] = "用户" + u.Phone.Substring(u.Phone.Length - 4), ["telephone"] = u.Phone,
+                ["token"] = token, ["uid"] = u.Uid, ["uname"] = u.Phone, ["nick_name"] = u.Nick, ["telephone"] = u.Phone,
                 ["email"] = "", ["head"] = BaseUrl + "/files/img/head" + u.Uid + ".png", ["is_agree"] = u.IsAgree, ["type"] = "1", ["is_first"] = "0",
                 ["myinfo_url"] = Page("myinfo"), ["update_pwd_url"] = Page("update_pwd"), ["shop_url"] = Page("shop"), ["my_order"] = Page("my_order"),
-                ["vip_type"] = "common", ["expire"] = 30
+                ["vip_type"] = u.VipType, ["vip_company"] = u.VipType == "evip" ? _catalogue["enterprise"]["company"] : "", ["expire"] = 30,
+                // 新用户：在此注册的；老用户：服务原有的（QQ 用户）。会员购买页只是一张普通页面，买不成
+                ["trial_type"] = u.OpenId == null ? 1 : 2, ["zjw_user_buy"] = Page("member_buy")
             };
         }
 
@@ -542,7 +594,7 @@ namespace EvriVio.Stubs.FontService
                 ["img"] = c.Img, ["is_edit"] = "1", ["is_publish"] = c.Published ? "1" : "0", ["add_time"] = c.AddTime, ["info_url"] = Page("coll_info") + "?id=" + c.Id,
                 ["reason"] = "", ["platform_type"] = "1", ["visits"] = c.Visits, ["fonts"] = new JArray(c.Fonts), ["font_num"] = c.Fonts.Count,
                 ["follow_num"] = _users.Values.Count(x => x.Follows.Contains(c.Id)), ["tag_id"] = c.Mark,
-                ["user_id"] = c.Owner.Uid, ["user_name"] = "用户" + c.Owner.Phone.Substring(c.Owner.Phone.Length - 4), ["user_head"] = BaseUrl + "/files/img/head" + c.Owner.Uid + ".png"
+                ["user_id"] = c.Owner.Uid, ["user_name"] = c.Owner.Nick, ["user_head"] = BaseUrl + "/files/img/head" + c.Owner.Uid + ".png"
             };
         }
 

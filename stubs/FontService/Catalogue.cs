@@ -94,11 +94,17 @@ namespace EvriVio.Stubs.FontService
 
         private static byte[] Zip(string name, byte[] data)
         {
+            return Zip(new Dictionary<string, byte[]> { [name] = data });
+        }
+
+        private static byte[] Zip(Dictionary<string, byte[]> files)
+        {
             using (MemoryStream ms = new MemoryStream())
             {
                 using (ZipArchive zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
-                using (Stream entry = zip.CreateEntry(name).Open())
-                    entry.Write(data, 0, data.Length);
+                    foreach (KeyValuePair<string, byte[]> file in files)
+                        using (Stream entry = zip.CreateEntry(file.Key).Open())
+                            entry.Write(file.Value, 0, file.Value.Length);
                 return ms.ToArray();
             }
         }
@@ -129,6 +135,13 @@ namespace EvriVio.Stubs.FontService
             int fontId;
             if (!int.TryParse(id, out fontId) || !_fonts.Any(f => (int)f["fontid"] == fontId)) return null;
             return Zip(fontId + "." + Font(fontId)["type"], FontFile(Font(fontId)));
+        }
+
+        /// <summary>An enterprise user's package (download_url of eVipInfo): the files of the fonts its licence covers.</summary>
+        private byte[] EnterpriseZip(string uid)
+        {
+            if (!_users.Values.Any(u => u.Uid == uid && u.VipType == "evip")) return null;
+            return Zip(Ids((string)_catalogue["enterprise"]["font_ids"]).ToDictionary(id => id + "." + Font(id)["type"], id => FontFile(Font(id))));
         }
 
         /// <summary>
@@ -162,7 +175,7 @@ namespace EvriVio.Stubs.FontService
             return sfnt.ToArray();
         }
 
-        /// <summary>The screening conditions: the catalogue's tag classes and one tab a class.</summary>
+        /// <summary>The screening conditions: the catalogue's tag classes, one tab a class and the member tab (tag vip).</summary>
         private JObject Conditions()
         {
             JArray classes = (JArray)_catalogue["classes"].DeepClone();
@@ -172,7 +185,8 @@ namespace EvriVio.Stubs.FontService
             {
                 ["tag_version"] = _catalogue["tag_version"],
                 ["tags"] = classes,
-                ["show_list"] = new JArray(classes.Select(c => c["data"][0]).Select(t => new JObject { ["tagid"] = t["tagid"], ["tagname"] = t["tagname"] }))
+                ["show_list"] = new JArray(classes.Select(c => c["data"][0]).Select(t => new JObject { ["tagid"] = t["tagid"], ["tagname"] = t["tagname"] })
+                    .Concat(new[] { new JObject { ["tagid"] = "vip", ["tagname"] = "会员" } }))
             };
         }
 

@@ -4,8 +4,9 @@
 // and the font catalogue in catalogue.json beside it, and serves the files the client downloads
 // (the fonts.sqlite library zip, each font's zip with a minimal TrueType file, preview images,
 // recommendation and per-user files).
-// Sign-in is plain: the verification code is printed instead of sent; orders always stay unpaid and
-// member trials are refused.
+// Sign-in is plain: the verification code is printed instead of sent, and /pages/qq_login signs the
+// stand-in's QQ user in; orders always stay unpaid and member trials are refused; only a test's own
+// call (Server.MakeEnterpriseUser) makes an enterprise user.
 // Run: mono FontService.exe PORT (Windows: FontService.exe PORT); tests start Server in-process.
 using System;
 using System.Threading;

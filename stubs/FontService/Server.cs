@@ -143,7 +143,8 @@ namespace EvriVio.Stubs.FontService
         /// <summary>
         /// The files the client downloads by URL: /files/img/*.png, /files/data/fonts.zip and update.zip,
         /// /files/font/ttf/ID.zip, /files/recommend.json, /files/activate/UID.txt,
-        /// /files/setup/UID.txt, /files/ocr/TICKET.json and the web pages under /pages/.
+        /// /files/setup/UID.txt, /files/ocr/TICKET.json, an enterprise user's package /files/evip/UID.zip and the
+        /// web pages under /pages/ (/pages/qq_login signs the QQ user in).
         /// </summary>
         private byte[] GetFile(string path, string last)
         {
@@ -159,6 +160,8 @@ namespace EvriVio.Stubs.FontService
                 if (path.StartsWith("/files/activate/")) return Utf8(UserFile(stem, true));
                 if (path.StartsWith("/files/setup/")) return Utf8(UserFile(stem, false));
                 if (path.StartsWith("/files/ocr/")) return _ocr.ContainsKey(stem) ? Utf8(_ocr[stem]) : null;
+                if (path.StartsWith("/files/evip/")) return EnterpriseZip(stem);
+                if (path == "/pages/qq_login") return Utf8(QqLoginPage());
                 if (path.StartsWith("/pages/")) return Utf8("<html><body>Font service stand-in: " + HttpUtility.HtmlEncode(stem) + "</body></html>");
             }
             return null;

@@ -63,6 +63,8 @@ namespace EvriVio.Tests
             Assert.NotNull(DataUpdateService.GetInitializationData("", "", "").data_version);
             MainService.GetSearchRecommendData();
             Assert.NotEmpty(FontPlusUser.GetInstance().KeywordRecommand);
+            // The member page lists its fonts under the vip tab.
+            Assert.Contains(JsonConvert.DeserializeObject<ScreeningCondition>(DataUpdateService.GetScreeningConditions()).TabList, t => t.tagid == "vip");
         }
 
         [Fact]
@@ -88,7 +90,9 @@ namespace EvriVio.Tests
 
             Assert.Equal(0, ShoppingService.AddToShoppingCart(token, "21").errcode);
             Assert.Contains("21", ShoppingService.GetShoppingCartData(token));
-            ShoppingService.GetAuthorzationOrder(11, "21", token, "");
+            // The order is placed under a brand of a licence category.
+            int brand = (int)JArray.Parse(ShoppingService.GetAuthorzationData())[0]["brands"][0]["id"];
+            ShoppingService.GetAuthorzationOrder(brand, "21", token, "");
             int timeout = 0;
             Assert.Equal(1, ShoppingService.GetAuthorzationOrderNumber(token, ref timeout));
             Assert.Equal(30, timeout);
