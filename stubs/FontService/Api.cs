@@ -615,13 +615,14 @@ namespace EvriVio.Stubs.FontService
             return brand;
         }
 
-        /// <summary>A local font's id: the catalogue's when its PostScript name is there, else one kept for its MD5.</summary>
+        /// <summary>A local font's id: the catalogue's when its PostScript name is there, else one kept for its MD5, above 2000000 as
+        /// the client's upload (MyFontViewModel.GetFontsToBeUpload) expects of a user's own fonts.</summary>
         private int LocalFontId(JToken font)
         {
             JObject known = _fonts.FirstOrDefault(x => (string)x["ps_name"] == (string)font["ps_name"]);
             if (known != null) return (int)known["fontid"];
             string key = (string)font["md5"] ?? (string)font["ps_name"] ?? "";
-            if (!_localFonts.ContainsKey(key)) _localFonts[key] = 100000 + _localFonts.Count + 1;
+            if (!_localFonts.ContainsKey(key)) _localFonts[key] = 2000000 + _localFonts.Count + 1;
             return _localFonts[key];
         }
 

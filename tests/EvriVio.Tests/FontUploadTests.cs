@@ -38,6 +38,8 @@ namespace EvriVio.Tests
             string path = TTFParserTests.WriteFont(Path.Combine(Path.GetTempPath(), name + ".ttf"), (4, 0x409, name), (6, 0x409, name));
             string md5 = ValnoNix.GetMD5HashFromFile(path);
             int fontId = (int)JObject.Parse(FontService.SendLocalFont(JsonConvert.SerializeObject(new[] { new { font_name = name, ps_name = name, md5 = md5 } })))["fonts"][0]["font_id"];
+            // The stand-in's ids start anew with each run: a row an earlier run left for this id would point at its file.
+            File.Delete(Path.Combine(LocalTemp.GetUserPath(), "LocalSysDB.sqlite"));
             DataTable dt = LocalSysDB.GetData(fontId.ToString());
             DataRow row = dt.NewRow();
             row["font_id"] = fontId;
