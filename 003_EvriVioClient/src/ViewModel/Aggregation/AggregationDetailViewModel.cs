@@ -93,6 +93,8 @@ namespace EvriVio.Client.ViewModel.Aggregation
 
         void ConcernChange()
         {
+            // 点击已翻转勾选框：先按实际关注状态复位，未登录、取消确认或失败时勾选框不失真
+            RaisePropertyChanged(() => IsConcerned);
             if (string.IsNullOrEmpty(FontPlusUser.GetInstance().Token))
             {
                 MainViewModel.UserLogin();
