@@ -262,9 +262,11 @@ namespace EvriVio.Client.ViewModel
         private void OnActivateFontFirstChange()
         {
             // Without a token the user is sent to log in and the frame goes back, leaving the
-            // stored preference untouched.
+            // stored preference untouched; the check box, already flipped by the click, is set
+            // back to it.
             if (string.IsNullOrEmpty(FontPlusUser.GetInstance().Token))
             {
+                IsActivateFontFirst = Config.GetInstance().IsShowWebActiveFont == "0" ? false : true;
                 LoginViewModel.UserLoginJust(LoginOrigin.Default);
                 Messenger.Default.Send(0, MessageToken.FrameGoBack);
             }
