@@ -114,13 +114,16 @@ namespace EvriVio.Client.View.FontCompletion
         }
 
         /// <summary>
-        /// 点击复选框时会将是否全选状态重置
+        /// 点击复选框时全选或取消全选找到的字体
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void CheckBox_Click(object sender, RoutedEventArgs e)
         {
-            vm.Clear();
+            if (((CheckBox)sender).IsChecked == true)
+                fontListBox.SelectAll();
+            else
+                fontListBox.UnselectAll();
         }
 
         /// <summary>

@@ -106,7 +106,7 @@ namespace EvriVio.Client.ViewModel.FontCompletion
                     FileName = Path.GetFileName(filePath);
                     FontNames.AddRange(fonts);
                     _fontData = FindInLibrary(fonts);
-                    var found = _fontData.Rows.Cast<DataRow>().SelectMany(r => new[] { r["ps_name"].ToString(), r["fontname"].ToString() }).ToList();
+                    var found = _fontData.Rows.Cast<DataRow>().SelectMany(r => new[] { r["ps_name"].ToString(), r["fontname"].ToString(), r["sort_name"].ToString() }).ToList();
                     UnDistinguishFonts.AddRange(fonts.Where(f => !found.Contains(f)));
                     Report();
                     if (_fontData.Rows.Count > 0)
@@ -142,16 +142,20 @@ namespace EvriVio.Client.ViewModel.FontCompletion
         }
 
         /// <summary>
-        /// 字体名按 PostScript 名或字体名在本地字库中查找
+        /// 字体名按 PostScript 名、字体名或字族名在本地字库中查找
         /// </summary>
         static DataTable FindInLibrary(List<string> fonts)
         {
             try
             {
                 DataTable dt = LocalDB.GetFontDataByIds(fonts, "ps_name");
-                var rest = fonts.Where(f => dt.Select().All(r => r["ps_name"].ToString() != f)).ToList();
-                if (rest.Count > 0)
-                    dt.Merge(LocalDB.GetFontDataByIds(rest, "fontname"));
+                // .ppt/.pptx 给的是字族名，字库中记在 sort_name
+                foreach (string field in new[] { "fontname", "sort_name" })
+                {
+                    var rest = fonts.Where(f => dt.Select().All(r => r["ps_name"].ToString() != f && r["fontname"].ToString() != f && r["sort_name"].ToString() != f)).ToList();
+                    if (rest.Count > 0)
+                        dt.Merge(LocalDB.GetFontDataByIds(rest, field));
+                }
                 return dt;
             }
             catch (Exception ex)
