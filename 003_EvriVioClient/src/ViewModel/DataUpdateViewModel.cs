@@ -50,6 +50,8 @@ namespace EvriVio.Client.ViewModel
 				//获取用户保存信息，查询是否已注销
 				UserInitialization();
 
+				ActiveFont();//激活字体
+
 				IsUpdateOver = true;
 			}
 			catch (Exception ex)

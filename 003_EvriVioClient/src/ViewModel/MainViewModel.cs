@@ -46,6 +46,7 @@ namespace EvriVio.Client.ViewModel
         private SettingsPage _settingsPage = null;
         private UserCenterPage _userCenterPage = null;
         private WebInteraction _webInteraction = new WebInteraction();
+        private System.Timers.Timer _featuredFirstTimer = null;
 
         public event Action OnWindowClose;
         public event Action OnLogin;
@@ -253,7 +254,7 @@ namespace EvriVio.Client.ViewModel
 
         #region 初始化
         /// <summary>
-        /// 窗口加载后：打开首页，上报启动，获取搜索推荐
+        /// 窗口加载后：打开首页，上报启动，获取搜索推荐，定时刷新推荐位
         /// </summary>
         public void Init()
         {
@@ -267,6 +268,13 @@ namespace EvriVio.Client.ViewModel
                 catch { }
                 MainService.GetSearchRecommendData();
             });
+            // 每 FeaturedFirstExpire 分钟刷新推荐位
+            if (FontPlusUser.GetInstance().FeaturedFirstExpire > 0)
+            {
+                _featuredFirstTimer = new System.Timers.Timer(FontPlusUser.GetInstance().FeaturedFirstExpire * 60 * 1000);
+                _featuredFirstTimer.Elapsed += (s, e) => DataUpdateViewModel.GetFeaturedFirstData(true);
+                _featuredFirstTimer.Start();
+            }
         }
 
         /// <summary>
