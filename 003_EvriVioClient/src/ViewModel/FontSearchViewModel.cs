@@ -243,6 +243,7 @@ namespace EvriVio.Client.ViewModel
                 MainViewModel.UserLogin();
             });
             KeywordSearch = new RelayCommand(SearchDataByKeyword);
+            Matching = new RelayCommand(MatchingFontDataByKeyword);
             KeywordHistoryClear = new RelayCommand(ClearKeywordHistory);
 
             //获取匹配记录
@@ -336,6 +337,7 @@ namespace EvriVio.Client.ViewModel
                             ScrollToTop?.Invoke();
                             DisplayAreaChanging();
                         }, null);
+                        SearchFontsByKeywordWithTask(root, keyword);
                     }
                     else
                     {
@@ -449,11 +451,21 @@ namespace EvriVio.Client.ViewModel
                     for (int i = 2; i <= root.page_count; i++)
                     {
                         Thread.Sleep(1000);
+                        if (keyword != _lastFontKeyword) return;
                         var fidList = FontService.FontSearchingByKeyword(root.encrypt, i).Split(',').ToList();
                         //从分页中解析出对应的fid
                         DataTable dt = LocalDB.GetFontDataByIds(fidList, "fontid");
                         if (dt.Rows.Count > 0)
                         {
+                            //追加到列表末尾，已开始新的搜索时不再追加
+                            Application.Current.Dispatcher.Invoke(new Action(() =>
+                            {
+                                if (keyword != _lastFontKeyword) return;
+                                _dt.Merge(dt);
+                                FontCount += dt.Rows.Count;
+                                MergeFamilyFont(dt, false);
+                                DisplayAreaChanging();
+                            }));
                         }
                     }
                 }
@@ -471,6 +483,7 @@ namespace EvriVio.Client.ViewModel
         /// <param name="keyword"></param>
         void SearchFontsByKeywordWithTask(FontService.FontSearchService root, string keyword)
         {
+            Task.Factory.StartNew(() => SearchFontsByKeyword(root, keyword));
         }
         /// <summary>
         /// The match ignores case by default. It throws on a null source or toCheck, so a local
