@@ -476,6 +476,7 @@ namespace EvriVio.Client.Entity
             AddToCart = new RelayCommand(AddToShoppingCart, false);
             More = new RelayCommand(() => { GetFontInfoById(); }, false);
             Expand = new RelayCommand(FontFamilyExpand, false);
+            Praise = new RelayCommand(FontPraise, false);
         }
 
         /// <summary>
@@ -2226,6 +2227,51 @@ namespace EvriVio.Client.Entity
         public void GetFontPraiseState()
         {
             IsPraised = FontPlusUser.GetInstance().PraiseFontidList.Contains(FontId);
+        }
+
+        /// <summary>
+        /// 点赞、取消点赞命令
+        /// </summary>
+        public RelayCommand Praise { get; }
+
+        /// <summary>
+        /// 点赞或取消点赞：上报服务器后改变点赞状态、点赞数与用户的点赞列表
+        /// </summary>
+        public void FontPraise()
+        {
+            if (string.IsNullOrEmpty(FontPlusUser.GetInstance().Token))
+            {
+                LoginWindow login = new LoginWindow();
+                login.Owner = App.ActiveWindow;
+                login.ShowDialog();
+                if (login.DialogResult == false)
+                    return;
+                GetFontPraiseState();
+            }
+            Task.Factory.StartNew(() =>
+            {
+                try
+                {
+                    if (IsPraised)
+                    {
+                        FontService.SetFontPraise("", FontId.ToString());
+                        FontPlusUser.GetInstance().PraiseFontidList.Remove(FontId);
+                        PraiseCount--;
+                    }
+                    else
+                    {
+                        FontService.SetFontPraise(FontId.ToString(), "");
+                        FontPlusUser.GetInstance().PraiseFontidList.Add(FontId);
+                        PraiseCount++;
+                    }
+                    IsPraised = !IsPraised;
+                }
+                catch (Exception e)
+                {
+                    if (!e.GetType().Equals(typeof(WebException)))
+                        EvriVio.FontLogic.Utils.LoggerHelper.WriteError(e.ToString(), "字体点赞错误", "字体点赞", EvriVio.FontLogic.Utils.ErrorLevel.Info, FontPlusUser.GetInstance().Token, FontId.ToString());
+                }
+            });
         }
 
         /// <summary>

@@ -44,6 +44,11 @@ namespace EvriVio.Client.View
             Messenger.Default.Send(0, UIInteraction.MessageToken.FrameGoBack);
         }
 
+        private void Back_Click(object sender, RoutedEventArgs e)
+        {
+            GoBack();
+        }
+
         /// <summary>
         /// 页面加载事件
         /// </summary>
