@@ -2239,15 +2239,7 @@ namespace EvriVio.Client.Entity
         /// </summary>
         public void FontPraise()
         {
-            if (string.IsNullOrEmpty(FontPlusUser.GetInstance().Token))
-            {
-                LoginWindow login = new LoginWindow();
-                login.Owner = App.ActiveWindow;
-                login.ShowDialog();
-                if (login.DialogResult == false)
-                    return;
-                GetFontPraiseState();
-            }
+            if (!MainViewModel.UserLoginJust()) return;
             Task.Factory.StartNew(() =>
             {
                 try

@@ -190,7 +190,10 @@ namespace EvriVio.Client.ViewModel.FontCompletion
             {
                 FontList = new ObservableCollection<LanvaVex>(fonts);
                 foreach (var font in FontList)
+                {
                     font.IsLocalExist();
+                    font.CurrentImage = font.FontImage;
+                }
             }));
         }
 
