@@ -1,10 +1,13 @@
 using EvriVio.Client.ViewModel.FontCompletion;
+using EvriVio.FontLogic.Utils;
 using System;
 using System.IO;
 using System.IO.Packaging;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
 using Microsoft.Data.Sqlite;
 using Xunit;
 
@@ -39,9 +42,15 @@ namespace EvriVio.Tests
             }
             // The service stand-in is started, and BaseUrl pointed at it, before the parse reports to it.
             Assert.NotNull(ProxyTests.Service);
+            // Listing the found fonts needs the WPF application, which the tests don't run, so the parse logs an error;
+            // its entry is waited for, lest the log's background write overwrite a later test's entry.
+            string log = LogFile.GetLogFilePath(LogType.Error);
+            Func<int> logged = () => { try { string t = File.ReadAllText(log); XDocument.Parse(t); return Regex.Matches(t, "FontCompletionViewModel").Count; } catch (Exception) { return -1; } };
+            int before = logged();
             var vm = new FontCompletionViewModel();
             vm.FontParser(path);
             Assert.True(SpinWait.SpinUntil(() => !vm.IsFileParsing, 30000));
+            SpinWait.SpinUntil(() => logged() > before, 10000);
             Assert.Equal(new[] { "Brook Sans", "清风黑体", "远山宋体" }, vm.FontNames.OrderBy(f => f, StringComparer.Ordinal));
             Assert.Equal(new[] { "清风黑体", "远山宋体" }, vm.UnDistinguishFonts.OrderBy(f => f, StringComparer.Ordinal));
         }
