@@ -523,10 +523,12 @@ namespace EvriVio.Stubs.FontService
                 _tokens[token].VipType = "evip";
         }
 
-        /// <summary>A user with the default tag; a QQ user (openId) has no phone until one is bound.</summary>
+        /// <summary>A user with the default tag; a QQ user (openId) has no phone until one is bound, and has agreed to the protocol.</summary>
         private User NewUser(string phone, string password, string openId)
         {
             User u = new User { Uid = (++_nextId).ToString(), Phone = phone, Password = password, OpenId = openId, Nick = openId == null ? "用户" + phone.Substring(phone.Length - 4) : "QQ用户" };
+            // The QQ user is an old account that agreed to the protocol long ago
+            if (openId != null) u.IsAgree = "1";
             _users[phone] = u;
             _collects.Add(new Collect { Id = ++_nextId, Owner = u, Name = "我的收藏", IsDefault = "1" });
             return u;
