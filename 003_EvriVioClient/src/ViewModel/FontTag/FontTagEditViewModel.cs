@@ -94,7 +94,9 @@ namespace EvriVio.Client.ViewModel.FontTag
                 fontTag.FontIdList.Add(_font.FontId);
                 fontTag.HasNew = true;
 
-                FontTagService.AddFontToSelfFontTag(FontPlusUser.GetInstance().Token, _font.FontId, fontTag.FontTagId);
+                // addLike 收到的是字体应在的全部标签（同 FontCollectionChangeViewModel），新标签之外的也要带上
+                FontTagService.AddFontToSelfFontTag(FontPlusUser.GetInstance().Token, _font.FontId,
+                    string.Join(",", FontPlusUser.GetInstance().SelfFontTagList.Where(t => t.FontIdList.Contains(_font.FontId)).Select(t => t.FontTagId)));
                 LoggerHelper.WriteBehavior(InfoBehavior.添加本地标签, "字体标签改变", _font.FontPsName.ToString(), fontTag.FontTagName, _font.FontName);
                 //更新已收藏情况
                 _font.IsCollected = true;
