@@ -8,7 +8,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace EvriVio.Tests
@@ -18,23 +17,14 @@ namespace EvriVio.Tests
         [Fact]
         public void FontParserListsThePptxTypefacesAndFindsAFamilyNameInTheLibrary()
         {
-            // The library holds one member of the family Brook Sans, under its family name in sort_name.
-            string db = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fonts.sqlite");
-            File.Delete(db);
-            using (var conn = new SqliteConnection("Data Source=" + db + ";Pooling=False"))
-            {
-                conn.Open();
-                var cmd = conn.CreateCommand();
-                cmd.CommandText = "create table fonts (fontid integer primary key, fontname text, ps_name text, sort_name text);"
-                    + "insert into fonts values (19, 'Brook Sans Regular', 'BrookSans-Regular', 'Brook Sans');";
-                cmd.ExecuteNonQuery();
-            }
+            // The library LocalDBTests lays out holds the family 晨露黑体 only in sort_name.
+            new LocalDBTests();
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pptx");
             using (Package package = Package.Open(path, FileMode.Create))
             {
                 foreach (var part in new[] { new[] { "/docProps/app.xml", "<Properties/>" },
-                    new[] { "/ppt/slides/slide1.xml", "<p:sld xmlns:p=\"urn:p\" xmlns:a=\"urn:a\"><a:latin typeface=\"+mn-lt\"/><a:latin typeface=\"Brook Sans\"/><a:ea typeface=\"清风黑体\"/></p:sld>" },
-                    new[] { "/ppt/theme/theme1.xml", "<a:theme xmlns:a=\"urn:a\"><a:latin typeface=\"Brook Sans\"/><a:ea typeface=\"远山宋体\"/></a:theme>" } })
+                    new[] { "/ppt/slides/slide1.xml", "<p:sld xmlns:p=\"urn:p\" xmlns:a=\"urn:a\"><a:latin typeface=\"+mn-lt\"/><a:latin typeface=\"晨露黑体\"/><a:ea typeface=\"清风黑体\"/></p:sld>" },
+                    new[] { "/ppt/theme/theme1.xml", "<a:theme xmlns:a=\"urn:a\"><a:latin typeface=\"晨露黑体\"/><a:ea typeface=\"远山宋体\"/></a:theme>" } })
                 {
                     byte[] xml = Encoding.UTF8.GetBytes(part[1]);
                     package.CreatePart(new Uri(part[0], UriKind.Relative), "application/xml").GetStream().Write(xml, 0, xml.Length);
@@ -51,7 +41,7 @@ namespace EvriVio.Tests
             vm.FontParser(path);
             Assert.True(SpinWait.SpinUntil(() => !vm.IsFileParsing, 30000));
             SpinWait.SpinUntil(() => logged() > before, 10000);
-            Assert.Equal(new[] { "Brook Sans", "清风黑体", "远山宋体" }, vm.FontNames.OrderBy(f => f, StringComparer.Ordinal));
+            Assert.Equal(new[] { "晨露黑体", "清风黑体", "远山宋体" }, vm.FontNames.OrderBy(f => f, StringComparer.Ordinal));
             Assert.Equal(new[] { "清风黑体", "远山宋体" }, vm.UnDistinguishFonts.OrderBy(f => f, StringComparer.Ordinal));
         }
     }
