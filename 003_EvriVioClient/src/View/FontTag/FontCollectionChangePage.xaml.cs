@@ -18,7 +18,7 @@ namespace EvriVio.Client.View.FontTag
             InitializeComponent();
             vm = new FontCollectionChangeViewModel(font);
             // 新建标签前收起下拉面板
-            vm.OnClose = () => font.IsShowDropDown = false;
+            vm.OnClose = () => { font.IsShowDropDown = false; font.IsFamilyFontShowDropDown = false; };
             this.DataContext = vm;
         }
 
