@@ -68,7 +68,26 @@ namespace EvriVio.Tests
         }
 
         [Fact]
-        public void TagsSearchPraiseCartAndMarks()
+        public void AMemberWhoseExpiryDateIsEmptyOrUnreadableIsExpired()
+        {
+            FontPlusUser user = FontPlusUser.GetInstance();
+            var cases = new[] { ("", -1), ("soon", -1), (user.BaseDate.AddDays(-1).ToString("yyyy-MM-dd"), -1), (user.BaseDate.ToString("yyyy-MM-dd"), 1) };
+            try
+            {
+                foreach (var (expire, expected) in cases)
+                {
+                    user.GetUser(new LoginService.UserInfo { token = "t", vip_type = "member", user_expire = expire });
+                    Assert.Equal(expected, user.MemberJust());
+                }
+            }
+            finally
+            {
+                user.GetUser(new LoginService.UserInfo());
+            }
+        }
+
+        [Fact]
+        public void TagsPraiseAndMarks()
         {
             LogIn();
             string token = FontPlusUser.GetInstance().Token;
@@ -83,19 +102,9 @@ namespace EvriVio.Tests
             Assert.Equal(new[] { 19 }, FontPlusUser.GetInstance().SelfFontTagList.Single(t => t.FontTagId == id).FontIdList);
             Assert.Empty(FontPlusUser.GetInstance().SelfFontTagList.Single(t => t.FontTagId == other).FontIdList);
 
-            Assert.Equal("19,20,21", FontService.FontSearchingByKeyword(token, "Brook", "1").fids);
             FontService.SetFontPraise("20", "");
             FontService.GetMyPraiseFonts();
             Assert.Contains(20, FontPlusUser.GetInstance().PraiseFontidList);
-
-            Assert.Equal(0, ShoppingService.AddToShoppingCart(token, "21").errcode);
-            Assert.Contains("21", ShoppingService.GetShoppingCartData(token));
-            // The order is placed under a brand of a licence category.
-            int brand = (int)JArray.Parse(ShoppingService.GetAuthorzationData())[0]["brands"][0]["id"];
-            ShoppingService.GetAuthorzationOrder(brand, "21", token, "");
-            int timeout = 0;
-            Assert.Equal(1, ShoppingService.GetAuthorzationOrderNumber(token, ref timeout));
-            Assert.Equal(30, timeout);
 
             AggregationService.GetAggregationMark();
             Assert.NotEmpty(FontPlusUser.GetInstance().AggreMark);

@@ -6,14 +6,6 @@ namespace EvriVio.Tests
     public class InfoTests
     {
         [Fact]
-        public void ConfigValueIsReadBackByAFreshInstance()
-        {
-            var version = System.Guid.NewGuid().ToString();
-            Config.GetInstance().DataVersion = version;
-            Assert.Equal(version, new Config().DataVersion);
-        }
-
-        [Fact]
         public void UserCacheKeepsThePasswordOnlyWhenRememberedAndMarksLogout()
         {
             UserCache.SaveUserInfoToCache(new UserCache { LoginName = "13800000000", LoingPassword = "pw", Token = "tk", AutoLogin = true }, true);

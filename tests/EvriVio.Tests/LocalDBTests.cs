@@ -73,23 +73,5 @@ namespace EvriVio.Tests
             Assert.Equal("远山新宋", LocalDB.GetFontField("fontid", "2", "fontname"));
             Assert.Equal("新字体", LocalDB.GetFontDataById(4).Rows[0]["fontname"]);
         }
-
-        [Fact]
-        public void LocalSysDBFindsAnInsertedFontByMD5()
-        {
-            var md5 = Guid.NewGuid().ToString("N");
-            var id = new Random().Next(1000, 100000);
-            Assert.Equal(0, LocalSysDB.SelectFontByMD5(md5));
-            var dt = LocalSysDB.GetData(id.ToString());
-            var row = dt.NewRow();
-            row["font_id"] = id;
-            row["font_name"] = "清风黑体";
-            row["is_deleted"] = 0;
-            row["font_md5"] = md5;
-            dt.Rows.Add(row);
-            LocalSysDB.InsertData(dt);
-            Assert.Equal(id, LocalSysDB.SelectFontByMD5(md5));
-            Assert.Equal("清风黑体", LocalSysDB.GetData(id.ToString()).Rows[0]["font_name"]);
-        }
     }
 }

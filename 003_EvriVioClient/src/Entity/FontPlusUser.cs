@@ -280,7 +280,7 @@ namespace EvriVio.Client.Entity
         }
 
         /// <summary>
-        /// 会员判断：未登录为0；会员在有效期内为1，已过期为-1；非会员为-2
+        /// 会员判断：未登录为0；会员在有效期内为1，已过期或有效期读不出为-1；非会员为-2
         /// </summary>
         public int MemberJust()
         {
@@ -289,7 +289,7 @@ namespace EvriVio.Client.Entity
             if (VipType != "member")
                 return -2;
             if (string.IsNullOrEmpty(MemberUserExpire))
-                return 1;
+                return -1;
             DateTimeFormatInfo dtFormat = new DateTimeFormatInfo();
             dtFormat.ShortDatePattern = "yyyy-MM-dd";
             DateTime expire;
@@ -299,7 +299,7 @@ namespace EvriVio.Client.Entity
             }
             catch
             {
-                return 1;
+                return -1;
             }
             return expire.Date >= BaseDate.Date ? 1 : -1;
         }
