@@ -832,20 +832,16 @@ namespace EvriVio.Client.ViewModel
         {
             if (root.is_agree == "0")//协议待确认
             {
-                UserProtocolWindow protocolWindow = new UserProtocolWindow(root.token);
-                protocolWindow.Owner = App.ActiveWindow;
-                // 未同意则不登录，重新拉取二维码
-                if (protocolWindow.ShowDialog() == false)
+                // As registration does: the login goes on whatever the window answers.
+                if (UserProtocolWindow.ShowUserProtocolWindow(root.token) == true)
                 {
-                    GetQRCode();
-                    return;
-                }
-                try
-                {
-                    LoginService.UserAggrement(root.token);
-                }
-                catch
-                {
+                    try
+                    {
+                        LoginService.UserAggrement(root.token);
+                    }
+                    catch
+                    {
+                    }
                 }
             }
 
