@@ -109,6 +109,28 @@ namespace EvriVio.Client.View
 				
 			});
 
+			// 字库伸缩：展开或收起家族字体，展开后让新行留在视区内
+			GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<LanvaVex>(this, UIInteraction.MessageToken.FontFamilyExpand, (sender) =>
+			{
+				if (!IsLoaded) return;
+				int index = vm.FontList.IndexOf(sender);
+				System.Threading.WaitCallback callBack = new System.Threading.WaitCallback((a) =>
+				{
+					System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
+					System.Threading.SynchronizationContext.Current.Post((pl) =>
+					{
+						vm.FontExpand(sender);
+						if (sender.FontFamilyIsExpanded && vm.ScrollVerticalOffset + vm.ScrollViewportHeight - index < 2)
+						{
+							int count = (vm.ScrollVerticalOffset + vm.ScrollViewportHeight) < (vm.FontList.Count - 1) ? (vm.ScrollVerticalOffset + vm.ScrollViewportHeight) : (vm.FontList.Count - 2);
+							fontlist.UpdateLayout();
+							fontlist.ScrollIntoView(vm.FontList[count + 1]);
+						}
+					}, null);
+				});
+				System.Threading.ThreadPool.UnsafeQueueUserWorkItem(callBack, null);
+			});
+
 			GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<object>(this, UIInteraction.MessageToken.UserLogout, (sender) =>
 			{
 				Dispose();
