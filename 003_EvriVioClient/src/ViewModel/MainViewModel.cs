@@ -60,8 +60,7 @@ namespace EvriVio.Client.ViewModel
             {
                 FontAggregation aggregation = sender as FontAggregation;
                 if (aggregation == null) return;
-                aggregation.DetailPage = new AggregationDetailPage(aggregation);
-                CurrentPage = aggregation.DetailPage;
+                CurrentPage = new AggregationDetailPage(aggregation);
             }));
             Messenger.Default.Register<object>(this, MessageToken.AggregationRelease, (sender) => OnUI(() =>
             {
