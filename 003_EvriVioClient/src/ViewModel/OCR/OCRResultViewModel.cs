@@ -62,6 +62,9 @@ namespace EvriVio.Client.ViewModel.OCR
                             // passed in twice gets two handlers.
                             f.OnCheck += delegate
                             {
+                                // 只留一个字被选中，其余的标记取消
+                                foreach (OCRFont other in RecognizedFontList)
+                                    if (other != f) other.IsChecked = false;
                                 ChangeFontList(f);
                                 OnMarkCheck?.Invoke();
                             };
