@@ -1,9 +1,5 @@
-using EvriVio.Client.Controls;
-using EvriVio.Client.Entity;
-using EvriVio.Client.Service;
 using EvriVio.Client.UIInteraction;
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -33,29 +29,6 @@ namespace EvriVio.Client.View
         {
             // Both buttons send false to undo this dimming.
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<bool>(true, MessageToken.ShowWindowMask);
-            // 可发布的是含字体的标签
-            tagList.ItemsSource = FontPlusUser.GetInstance().SelfFontTagList.Where(t => t.FontIdList.Count > 0).ToList();
-        }
-
-        /// <summary>
-        /// 发布选中的标签，成功后关闭
-        /// </summary>
-        private void Release_Click(object sender, RoutedEventArgs e)
-        {
-            SelfFontTag tag = tagList.SelectedItem as SelfFontTag;
-            if (tag == null)
-            {
-                TransparentMessageBox.Show("请选择标签", TransparentMessageBox.TranparentBoxType.Warn);
-                return;
-            }
-            string message = AggregationService.ReleaseFontTag(tag.FontTagId, tag.FontTagName);
-            if (message != "")
-            {
-                TransparentMessageBox.Show(message, TransparentMessageBox.TranparentBoxType.Error);
-                return;
-            }
-            TransparentMessageBox.Show("发布成功", TransparentMessageBox.TranparentBoxType.Correct);
-            Button_Click(sender, e);
         }
 
         private void Button_Click_1(object sender, RoutedEventArgs e)

@@ -18,7 +18,6 @@ namespace EvriVio.Client.ViewModel.Aggregation
     public class AggregationDetailViewModel : FontListViewModel
     {
         private bool _isConcerned = false;
-        private bool _isSelf = false;
 
         public AggregationDetailViewModel(FontAggregation aggregation)
         {
@@ -48,18 +47,6 @@ namespace EvriVio.Client.ViewModel.Aggregation
                 RaisePropertyChanged(() => IsConcerned);
             }
         }
-        /// <summary>
-        /// 是用户自己发布的合集（不能关注）
-        /// </summary>
-        public bool IsSelf
-        {
-            get { return _isSelf; }
-            set
-            {
-                _isSelf = value;
-                RaisePropertyChanged(() => IsSelf);
-            }
-        }
         #endregion
 
         void LoadFonts()
@@ -87,7 +74,6 @@ namespace EvriVio.Client.ViewModel.Aggregation
         /// </summary>
         public void GetConcernState()
         {
-            IsSelf = !string.IsNullOrEmpty(Aggregation.UserID) && Aggregation.UserID == FontPlusUser.GetInstance().UserId;
             IsConcerned = FontPlusUser.GetInstance().MyConcernList.Any(a => a.AggregationId == Aggregation.AggregationId);
         }
 
