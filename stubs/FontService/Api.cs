@@ -19,6 +19,8 @@ namespace EvriVio.Stubs.FontService
             public string Uid, Phone, Password, Nick, OpenId, IsAgree = "0", Activate = "1", VipType = "common";
             public int Downloads, TagVersion = 1, FollowVersion = 1;
             public List<int> Cart = new List<int>(), Recent = new List<int>(), Uploading = new List<int>(), Uploaded = new List<int>(), Praise = new List<int>(), Activated = new List<int>(), Follows = new List<int>();
+            /// <summary>The user's own local fonts (ids above 2000000), as sendLocalFonts sent them (font_name, ps_name, md5).</summary>
+            public Dictionary<int, JToken> Local = new Dictionary<int, JToken>();
         }
 
         /// <summary>A user's font tag; once released it is also a public collection.</summary>
@@ -81,9 +83,9 @@ namespace EvriVio.Stubs.FontService
                 case "searchRecommend":
                     return new JObject { ["recommend"] = _catalogue["search_recommend"] };
                 case "userTrialActivity":
-                    // 新用户与老用户的会员活动：体验 7 天，活动至 30 天后止；图片都是空白占位图
-                    return new JArray(new[] { "new_user", "old_user" }.Select(n => new JObject(new[] { "popup_url", "popup_register_url", "popup_result_url", "bind_tel_url", "click_font_url" }
-                        .Select(k => new JProperty(k, BaseUrl + "/files/img/" + n + "_" + k + ".png"))) { ["name"] = n, ["day"] = 7, ["end_date"] = DateTime.Now.AddDays(30).ToString("yyyy-MM-dd") }));
+                    // 新用户与老用户的会员活动：体验 7 天，活动至 30 天后止；open_member 是开通会员的提示，其支付页是一张普通页面，买不成；图片都是空白占位图
+                    return new JArray(new[] { "new_user", "old_user", "open_member" }.Select(n => new JObject(new[] { "popup_url", "popup_register_url", "popup_result_url", "bind_tel_url", "click_font_url", "nav_url", "nav_button_url", "member_nav_url", "member_nav_button_url" }
+                        .Select(k => new JProperty(k, BaseUrl + "/files/img/" + n + "_" + k + ".png"))) { ["name"] = n, ["day"] = 7, ["end_date"] = DateTime.Now.AddDays(30).ToString("yyyy-MM-dd"), ["user_center_url"] = n == "open_member" ? Page("member_pay") : "" }));
 
                 // 注册与登录
                 case "getCode":
@@ -194,8 +196,8 @@ namespace EvriVio.Stubs.FontService
                     Auth(f).Activate = Need(f, "activate");
                     return null;
                 case "sendLocalFonts":
-                    Auth(f);
-                    return new JObject { ["fonts"] = new JArray(JArray.Parse(HttpUtility.UrlDecode(Need(f, "font_info"), Encoding.UTF8)).Select(x => new JObject { ["font_id"] = LocalFontId(x) })) };
+                    u = Auth(f);
+                    return new JObject { ["fonts"] = new JArray(JArray.Parse(HttpUtility.UrlDecode(Need(f, "font_info"), Encoding.UTF8)).Select(x => new JObject { ["font_id"] = LocalFontId(u, x) })) };
                 case "discern":
                     {
                         // 记下这次识别，补齐结果凭 unique_id 上报
@@ -245,7 +247,9 @@ namespace EvriVio.Stubs.FontService
                 case "deleteLike":
                     {
                         u = Auth(f);
-                        int fontId = Font(Int(Need(f, "font_id"))).Value<int>("fontid");
+                        int fontId = Int(Need(f, "font_id"));
+                        // 目录中的字体，或用户自己的本地字体（sendLocalFonts 给的 id）
+                        if (!u.Local.ContainsKey(fontId)) Font(fontId);
                         // addLike 给出字体应在的全部标签（"" 即不在任何标签），deleteLike 给出要移出的标签
                         List<Collect> given = (name == "addLike" ? f["collect_id"] ?? "" : Need(f, "collect_id")).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(id => OwnTag(u, id)).ToList();
                         foreach (Collect tag in name == "addLike" ? Tags(u).ToList() : given)
@@ -262,7 +266,7 @@ namespace EvriVio.Stubs.FontService
                         // 不给页码时答全部字体
                         int page = string.IsNullOrEmpty(f["page"]) ? 0 : Math.Max(1, Int(f["page"]));
                         JObject info = CollectJson(tag);
-                        info["fonts"] = FontsJson(page == 0 ? tag.Fonts : tag.Fonts.Skip((page - 1) * PageSize).Take(PageSize));
+                        info["fonts"] = TagFontsJson(tag.Owner, page == 0 ? tag.Fonts : tag.Fonts.Skip((page - 1) * PageSize).Take(PageSize));
                         info["page_count"] = (tag.Fonts.Count + PageSize - 1) / PageSize;
                         return new JObject { ["tag_info"] = new JArray(info) };
                     }
@@ -292,7 +296,8 @@ namespace EvriVio.Stubs.FontService
                     }
                 case "getMyPublishCollect":
                     u = Auth(f);
-                    return new JObject { ["collection"] = new JArray(_collects.Where(c => c.Owner == u && c.Published).Select(CollectJson)) };
+                    // 用户有字体的标签都可发布：pubCollect 之前 is_publish 为 "0"（草稿）
+                    return new JObject { ["collection"] = new JArray(Tags(u).Where(c => c.Fonts.Count > 0 || c.Published).Select(CollectJson)) };
                 case "getCollectList":
                     {
                         List<Collect> list = _collects.Where(c => c.Published && c.IsEncrypt != "1").OrderByDescending(c => c.Visits).ToList();
@@ -565,8 +570,8 @@ namespace EvriVio.Stubs.FontService
                 ["email"] = "", ["head"] = BaseUrl + "/files/img/head" + u.Uid + ".png", ["is_agree"] = u.IsAgree, ["type"] = "1", ["is_first"] = "0",
                 ["myinfo_url"] = Page("myinfo"), ["update_pwd_url"] = Page("update_pwd"), ["shop_url"] = Page("shop"), ["my_order"] = Page("my_order"),
                 ["vip_type"] = u.VipType, ["vip_company"] = u.VipType == "evip" ? _catalogue["enterprise"]["company"] : "", ["expire"] = 30,
-                // 新用户：在此注册的；老用户：服务原有的（QQ 用户）。会员购买页只是一张普通页面，买不成
-                ["trial_type"] = u.OpenId == null ? 1 : 2, ["zjw_user_buy"] = Page("member_buy")
+                // 新用户：在此注册的；老用户：服务原有的（QQ 用户）。会员购买页与升级页只是普通页面，买不成
+                ["trial_type"] = u.OpenId == null ? 1 : 2, ["zjw_user_buy"] = Page("member_buy"), ["vip_url"] = Page("vip_upgrade")
             };
         }
 
@@ -619,13 +624,25 @@ namespace EvriVio.Stubs.FontService
 
         /// <summary>A local font's id: the catalogue's when its PostScript name is there, else one kept for its MD5, above 2000000 as
         /// the client's upload (MyFontViewModel.GetFontsToBeUpload) expects of a user's own fonts.</summary>
-        private int LocalFontId(JToken font)
+        private int LocalFontId(User u, JToken font)
         {
             JObject known = _fonts.FirstOrDefault(x => (string)x["ps_name"] == (string)font["ps_name"]);
             if (known != null) return (int)known["fontid"];
             string key = (string)font["md5"] ?? (string)font["ps_name"] ?? "";
             if (!_localFonts.ContainsKey(key)) _localFonts[key] = 2000000 + _localFonts.Count + 1;
+            u.Local[_localFonts[key]] = font;
             return _localFonts[key];
+        }
+
+        /// <summary>A tag's fonts as LanvaVex reads them: the catalogue's, and the owner's own local fonts with their name, PostScript
+        /// name, MD5 and upload status (0 not uploaded, 1 uploading, 2 uploaded).</summary>
+        private JArray TagFontsJson(User u, IEnumerable<int> ids)
+        {
+            return new JArray(ids.Select(id => !u.Local.TryGetValue(id, out JToken l) ? FontsJson(new[] { id }).FirstOrDefault() : new JObject
+            {
+                ["fontid"] = id, ["fontname"] = l["font_name"], ["ps_name"] = l["ps_name"], ["md5"] = l["md5"],
+                ["status"] = u.Uploaded.Contains(id) ? 2 : u.Uploading.Contains(id) ? 1 : 0
+            }).Where(x => x != null));
         }
 
         // The salts ALiYunOssUpload (004) appends to secret_key for the key and iv; the service must use the same values.

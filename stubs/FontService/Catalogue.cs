@@ -195,17 +195,17 @@ namespace EvriVio.Stubs.FontService
             return _fonts.Where(f => ((string)f["tags"]).Split(',').Contains(tagId)).Select(f => (int)f["fontid"]);
         }
 
-        /// <summary>The featured-first file: for each tab, its three hottest fonts.</summary>
+        /// <summary>The featured-first file: for each tab, its three hottest fonts, in recommend (the ids ScreeningKeyValuePair.GetRecommendIds
+        /// puts first) and in recommend_font.</summary>
         private JObject Recommend()
         {
             return new JObject
             {
                 ["version"] = _catalogue["version"],
-                ["data"] = new JArray(Conditions()["show_list"].Select(t => new JObject
+                ["data"] = new JArray(Conditions()["show_list"].Select(t =>
                 {
-                    ["tagid"] = t["tagid"],
-                    ["recommend"] = "1",
-                    ["recommend_font"] = string.Join(",", FontsWithTag((string)t["tagid"]).OrderBy(id => (int)Font(id)["heat"]).Take(3))
+                    string ids = string.Join(",", FontsWithTag((string)t["tagid"]).OrderBy(id => (int)Font(id)["heat"]).Take(3));
+                    return new JObject { ["tagid"] = t["tagid"], ["recommend"] = ids, ["recommend_font"] = ids };
                 }))
             };
         }

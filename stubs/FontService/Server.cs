@@ -84,7 +84,7 @@ namespace EvriVio.Stubs.FontService
                     if (file == null)
                         Reply(context, 404, "text/plain", Encoding.UTF8.GetBytes("not found"));
                     else
-                        Reply(context, 200, path.EndsWith(".png") ? "image/png" : "application/octet-stream", file);
+                        Reply(context, 200, path.EndsWith(".png") ? "image/png" : path.StartsWith("/pages/") ? "text/html; charset=utf-8" : "application/octet-stream", file);
                 }
             }
             catch (Exception ex)

@@ -21,7 +21,7 @@ namespace EvriVio.Tests
     public class FontUploadTests
     {
         [Fact]
-        public void APassUploadsTheQueuedLocalFontAndReportsItUploaded()
+        public void APassUploadsTheTaggedLocalFontAndItsTagAnswersItUploaded()
         {
             Assert.NotNull(ProxyTests.Service);
             string phone = "13600000001";
@@ -32,8 +32,8 @@ namespace EvriVio.Tests
             string token = FontPlusUser.GetInstance().Token;
             UserCache.SaveUserInfoToCache(new UserCache { Token = token, AutoLogin = true }, true);
 
-            // A local font given its id and recorded in LocalSysDB as LanvaVex.GetFontId does (LanvaVex needs WPF), then
-            // queued as My fonts' upload queues it.
+            // A local font given its id and recorded in LocalSysDB as LanvaVex.GetFontId does (LanvaVex needs WPF), put into a
+            // tag, then queued as My fonts' upload (GetFontsToBeUpload) queues the tagged local fonts not yet uploaded.
             string name = "UploadSans-" + Guid.NewGuid().ToString("N");
             string path = TTFParserTests.WriteFont(Path.Combine(Path.GetTempPath(), name + ".ttf"), (4, 0x409, name), (6, 0x409, name));
             string md5 = ValnoNix.GetMD5HashFromFile(path);
@@ -48,9 +48,14 @@ namespace EvriVio.Tests
             row["font_path"] = path;
             dt.Rows.Add(row);
             LocalSysDB.InsertData(dt);
-            FontTagService.StartUploadFlow(fontId.ToString());
+            string tag = JObject.Parse(FontTagService.FontTagCreate(token, "本地").Data.ToString())["id"].ToString();
+            FontTagService.AddFontToSelfFontTag(token, fontId, tag);
+            JToken font = JObject.Parse(Proxy.GetFontTagDetail(token, tag, ""))["tag_info"][0]["fonts"].Single();
+            Assert.Equal(new object[] { fontId, name, md5, 0 }, new object[] { (int)font["fontid"], (string)font["ps_name"], (string)font["md5"], (int)font["status"] });
+            FontTagService.StartUploadFlow(font["fontid"].ToString());
 
             Assert.Equal(1, Uploader.Pass());
+            Assert.Equal(2, (int)JObject.Parse(Proxy.GetFontTagDetail(token, tag, ""))["tag_info"][0]["fonts"][0]["status"]);
             Assert.Contains(fontId, JObject.Parse(Proxy.GetUserUploadedFonts(token))["fonts"].Select(t => (int)t));
             Assert.False(FontTagService.HasUploadingFont());
             Assert.Equal(0, CloudSynchronizationConfig.GetInstance().HasUploadFlow);
