@@ -194,8 +194,7 @@ namespace EvriVio.GeneralTools.StaticMethod
             {
                 RegistryKey defaultCurrentUser = Registry.CurrentUser;
                 // LogPixels under Control Panel\Desktop is tried first; WindowMetrics\AppliedDPI
-                // is read only when the Desktop key itself is missing, not when it lacks
-                // LogPixels.
+                // is read when the Desktop key is missing or lacks LogPixels.
                 RegistryKey optionalRegistryKey = defaultCurrentUser.OpenSubKey("Control Panel\\Desktop");
                 if (optionalRegistryKey != null)
                 {
@@ -206,8 +205,9 @@ namespace EvriVio.GeneralTools.StaticMethod
                         localDpi = float.Parse(getValue.ToString());
                     }
                     optionalRegistryKey.Close();
+                    if (getValue == null) optionalRegistryKey = null;
                 }
-                else
+                if (optionalRegistryKey == null)
                 {
                     optionalRegistryKey = defaultCurrentUser.OpenSubKey("Control Panel\\Desktop\\WindowMetrics");
                     if (optionalRegistryKey != null)
