@@ -110,6 +110,7 @@ namespace EvriVio.GeneralTools.StaticMethod
                 toImage.SaveAdd(encoderParam);
             }
 
+            fromImage.Dispose();
             return ms;
         }
 
@@ -235,9 +236,9 @@ namespace EvriVio.GeneralTools.StaticMethod
                     else if (bByteArray[0] == 0x42 && bByteArray[1] == 0x4D)
                     {
                         // BMP stores its file size little-endian at bytes 2-5; each byte is
-                        // hex-formatted without zero padding, so bytes 0x36 0x00 0x0C 0x00 give
-                        // "0c036" instead of "000c0036".
-                        string sTemp = Convert.ToString(bByteArray[5], 16) + Convert.ToString(bByteArray[4], 16) + Convert.ToString(bByteArray[3], 16) + Convert.ToString(bByteArray[2], 16);
+                        // hex-formatted with zero padding, so bytes 0x36 0x00 0x0C 0x00 give
+                        // "000c0036".
+                        string sTemp = bByteArray[5].ToString("x2") + bByteArray[4].ToString("x2") + bByteArray[3].ToString("x2") + bByteArray[2].ToString("x2");
                         int x = (Convert.ToInt32("0x" + sTemp, 16));
                         // The file counts as complete when the size in the header is not larger
                         // than the bytes present.
@@ -259,6 +260,7 @@ namespace EvriVio.GeneralTools.StaticMethod
                                 {
                                     if (bByteArray[i] == 0x3B && bByteArray[i - 1] == 0x00)
                                         return true;
+                                    break;
                                 }
                             }
                         }
@@ -308,7 +310,7 @@ namespace EvriVio.GeneralTools.StaticMethod
             try
             {
                 //启用二进制阅读器读取数据 
-                BinaryReader r = new BinaryReader(ms);
+                BinaryReader r = new BinaryReader(ms, System.Text.Encoding.UTF8, true);
                 try
                 {
                     // Reads from the current position; if the stream is not at 0, fewer bytes than
@@ -330,7 +332,7 @@ namespace EvriVio.GeneralTools.StaticMethod
                     }
                     else if (bByteArray[0] == 0x42 && bByteArray[1] == 0x4D)
                     {
-                        string sTemp = Convert.ToString(bByteArray[5], 16) + Convert.ToString(bByteArray[4], 16) + Convert.ToString(bByteArray[3], 16) + Convert.ToString(bByteArray[2], 16);
+                        string sTemp = bByteArray[5].ToString("x2") + bByteArray[4].ToString("x2") + bByteArray[3].ToString("x2") + bByteArray[2].ToString("x2");
                         int x = (Convert.ToInt32("0x" + sTemp, 16));
                         if (x <= bByteArray.Length)
                             return true;
@@ -347,6 +349,7 @@ namespace EvriVio.GeneralTools.StaticMethod
                                 {
                                     if (bByteArray[i] == 0x3B && bByteArray[i - 1] == 0x00)
                                         return true;
+                                    break;
                                 }
                             }
                         }
@@ -368,8 +371,8 @@ namespace EvriVio.GeneralTools.StaticMethod
                 catch { }
                 finally
                 {
-                    // Position is reset so callers can reuse the stream, but closing the reader
-                    // also closes ms.
+                    // Position is reset so callers can reuse the stream; closing the reader
+                    // leaves ms open.
                     ms.Position = 0;
                     if (r != null)
                         r.Close();

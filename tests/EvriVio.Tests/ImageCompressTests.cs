@@ -42,5 +42,17 @@ namespace EvriVio.Tests
             Assert.False(ImageCompress.IsCompletedImage(new MemoryStream(bytes, 0, bytes.Length - 12)));
             File.Delete(path);
         }
+
+        [Fact]
+        public void IsCompletedImageRejectsABmpCutShortOfTheSizeInItsHeader()
+        {
+            // 256 x 256 at 24 bits: 196662 bytes, 0x00030036, whose size bytes 00 and 03 are below 0x10
+            var ms = new MemoryStream();
+            using (var bitmap = new Bitmap(256, 256, PixelFormat.Format24bppRgb))
+                bitmap.Save(ms, ImageFormat.Bmp);
+            var bytes = ms.ToArray();
+            Assert.True(ImageCompress.IsCompletedImage(new MemoryStream(bytes)));
+            Assert.False(ImageCompress.IsCompletedImage(new MemoryStream(bytes, 0, 100000)));
+        }
     }
 }
