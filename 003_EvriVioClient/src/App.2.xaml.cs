@@ -78,9 +78,12 @@ namespace EvriVio.Client
                 catch { }
             });
 
-            // Logging and the usage report run off the UI thread. Their failures are swallowed so
-            // reporting cannot raise a second crash.
-            ThreadPool.UnsafeQueueUserWorkItem((object o) => a(), null);
+            // Logging and the usage report run off the UI thread, or inline on a hidden start that
+            // exits at once. Their failures are swallowed so reporting cannot raise a second crash.
+            if (OnHideWindow())
+                a();
+            else
+                ThreadPool.UnsafeQueueUserWorkItem((object o) => a(), null);
 
             // A hidden boot-time start ends without showing the error report window.
             if (!OnHideWindow())
@@ -103,7 +106,10 @@ namespace EvriVio.Client
                 catch { }
             });
 
-            ThreadPool.UnsafeQueueUserWorkItem((object o) => a(), null);
+            if (OnHideWindow())
+                a();
+            else
+                ThreadPool.UnsafeQueueUserWorkItem((object o) => a(), null);
 
             if (!OnHideWindow())
                 ErrorSubmissionWindow.Show(Encrypt.CreateMD5UniqueID(StaticMethod.HardwareVersion.GetDiskDrivePNPDeviceID()));
