@@ -65,8 +65,8 @@ namespace EvriVio.Client
         /// <param name="e"></param>
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            // Logging and the usage report run on the thread pool so the error window is not held
-            // up. The empty catch keeps a failure there from raising a second crash.
+            // Logging and the usage report run before the error window is shown and the process
+            // exits. The empty catch keeps a failure there from raising a second crash.
             WaitCallback work = (a) =>
             {
                 try
@@ -81,7 +81,7 @@ namespace EvriVio.Client
 
                 }
             };
-            ThreadPool.UnsafeQueueUserWorkItem(work, null);
+            work(null);
             //loading时如果隐藏程序，则不弹窗
             if (!OnHideWindow())
                 ErrorSubmissionWindow.Show(Encrypt.CreateMD5UniqueID(HardwareVersion.GetDiskDrivePNPDeviceID()));
@@ -120,7 +120,7 @@ namespace EvriVio.Client
 
                 }
             };
-            ThreadPool.UnsafeQueueUserWorkItem(work, null);
+            work(null);
             //进入程序后
             if (!OnHideWindow())
             {
