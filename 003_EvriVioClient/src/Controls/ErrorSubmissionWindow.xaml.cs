@@ -52,10 +52,11 @@ namespace EvriVio.Client.Controls
             ErrorSubmissionWindow window = new ErrorSubmissionWindow();
             window.Owner = App.ActiveWindow;
             window.Message = message;
-            // The mask turns on before the modal ShowDialog; button_yes_Click turns it off after
-            // Close.
+            // The mask turns on before the modal ShowDialog and turns off once the dialog closes,
+            // however it is closed.
             Messenger.Default.Send<bool>(true, MessageToken.ShowWindowMask);
             window.ShowDialog();
+            Messenger.Default.Send<bool>(false, MessageToken.ShowWindowMask);
         }
 
         public string Message
