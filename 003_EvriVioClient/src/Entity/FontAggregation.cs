@@ -450,14 +450,16 @@ namespace EvriVio.Client.Entity
             var result = SelfMessageBox.Show("确认取消关注？", SelfMessageBox.MessageBoxType.YesAndNo);
             if (result == true)
             {
-                // Any failure of the service call is swallowed, so the local removal, log entry
-                // and message below still run even if the server did not record the unfollow.
+                // If the service call fails, the local removal, log entry and message below are
+                // skipped, so the client keeps showing the collection as followed.
                 try
                 {
                     AggregationService.AggregationConcern(FontPlusUser.GetInstance().Token, AggregationId, "0");
                 }
                 catch
-                { }
+                {
+                    return;
+                }
 
                 // The detail page is cleared only when one is attached to this aggregation.
                 if (DetailPage != null)
