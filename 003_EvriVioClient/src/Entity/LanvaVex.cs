@@ -1145,16 +1145,13 @@ namespace EvriVio.Client.Entity
                     EvriVio.FontLogic.Utils.LoggerHelper.WriteBehavior(FontLogic.Utils.InfoBehavior.LocalAlternative, "系统字体替换", FontName, FontPsName, "");
                     FontPlusUser.GetInstance().CurrentFont = -1;
                     totalTime = Convert.ToInt64(DateTime.Now.Subtract(tempLastTime).TotalMilliseconds);
-                    if (!IsFreeFont)
+                    Task.Factory.StartNew(() =>
                     {
-                        Task.Factory.StartNew(() =>
-                        {
-                            SpeedOfProgress = 10;
-                            System.Threading.Thread.Sleep(2000);
-                            IsChangingFont = false;
-                            FontUsed(point);
-                        });
-                    }
+                        SpeedOfProgress = 10;
+                        System.Threading.Thread.Sleep(2000);
+                        IsChangingFont = false;
+                        FontUsed(point);
+                    });
                     WaitCallback callback = new WaitCallback((object a) =>
                     {
                         try
