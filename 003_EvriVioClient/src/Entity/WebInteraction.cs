@@ -183,9 +183,10 @@ namespace EvriVio.Client.Entity
                     }
 
                     fontClassDict[fontClass.SortName].UnActivateList.Add(fontClass);
-                    // A fontid repeated in the table makes Add throw, and the whole collation is
-                    // abandoned and logged.
-                    fidToValue.Add(fontClass.Fontid, fontClass.SortName);
+                    // When a fontid appears in several rows, only the first row's sort_name is
+                    // kept, following the table's sort order.
+                    if (!fidToValue.ContainsKey(fontClass.Fontid))
+                        fidToValue.Add(fontClass.Fontid, fontClass.SortName);
                 }
 
                 for (int i = 0; i < webFontList.Count; i++)
