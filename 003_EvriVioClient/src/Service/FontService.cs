@@ -19,6 +19,8 @@ namespace EvriVio.Client.Service
     /// </summary>
     public class FontService
     {
+        private static readonly object imageQueueLocker = new object();
+
         /// <summary>
         /// 查找本地的图片
         /// </summary>
@@ -57,11 +59,14 @@ namespace EvriVio.Client.Service
                 {
                     object locker = new object();
 
-                    FontPlusUser.GetInstance().ImagePath.Enqueue(imagepath);
-                    if (FontPlusUser.GetInstance().ImagePath.Count == 1)
+                    lock (imageQueueLocker)
                     {
-                        WaitCallback callback = (w) => DownloadImage(needretry);
-                        ThreadPool.QueueUserWorkItem(callback);
+                        FontPlusUser.GetInstance().ImagePath.Enqueue(imagepath);
+                        if (FontPlusUser.GetInstance().ImagePath.Count == 1)
+                        {
+                            WaitCallback callback = (w) => DownloadImage(needretry);
+                            ThreadPool.QueueUserWorkItem(callback);
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -84,9 +89,9 @@ namespace EvriVio.Client.Service
                     object locker = new object();
                     if (!FontPlusUser.GetInstance().ImagePath.TryDequeue(out imagepath))
                         break;
-                    if (string.IsNullOrEmpty(imagepath)) return;
+                    if (string.IsNullOrEmpty(imagepath)) continue;
                     string localpath = Path.Combine(LocalTemp.GetImagePath(), LocalTemp.GetFileNameFromUrl(imagepath));//取得文件路径
-                    if (File.Exists(localpath)) return;
+                    if (File.Exists(localpath)) continue;
                     var stream = new MemoryStream();
                     if (needretry)
                         stream = HttpUtils.HttpDownloadToMemoryStream(imagepath, FontPlusUser.GetInstance().WebStaticResourcesUrl);
@@ -110,9 +115,12 @@ namespace EvriVio.Client.Service
             catch (Exception ex)
             {
                 // WebExceptions are dropped without logging. Other errors are logged with the
-                // token and the URL that failed, and either kind ends the loop.
+                // token and the URL that failed. Either kind ends this loop, and a new worker takes
+                // any items still queued.
                 if (!ex.GetType().Equals(typeof(System.Net.WebException)))
                     LoggerHelper.WriteError(ex.ToString(), "从下载队列读取出错", "主程序", ErrorLevel.Debug, FontPlusUser.GetInstance().Token, imagepath);
+                if (FontPlusUser.GetInstance().ImagePath.Count != 0)
+                    ThreadPool.QueueUserWorkItem((w) => DownloadImage(needretry));
             }
         }
 
