@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -341,6 +342,9 @@ namespace EvriVio.Client.UIInteraction
             }
         }
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         ///     Bitmap转BitmapSource
         /// </summary>
@@ -350,14 +354,21 @@ namespace EvriVio.Client.UIInteraction
         {
             // Returns null if the conversion throws.
             BitmapSource bs;
+            var hBitmap = IntPtr.Zero;
             try
             {
-                bs = Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
+                hBitmap = bmp.GetHbitmap();
+                bs = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
                     BitmapSizeOptions.FromEmptyOptions());
             }
             catch
             {
                 bs = null;
+            }
+            finally
+            {
+                if (hBitmap != IntPtr.Zero)
+                    DeleteObject(hBitmap);
             }
 
 
@@ -374,6 +385,7 @@ namespace EvriVio.Client.UIInteraction
             // Get Bitmap from System.Drawing.Image to MemoryStream;
             var ms = new MemoryStream();
             bitmap.Save(ms, ImageFormat.Png);
+            ms.Seek(0, SeekOrigin.Begin);
 
             // MemoryStream to BitmapImage;
             var bImage = new BitmapImage();
