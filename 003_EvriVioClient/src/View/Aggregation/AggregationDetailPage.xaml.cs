@@ -33,11 +33,9 @@ namespace EvriVio.Client.View.Aggregation
                 {
                     var callback = new System.Threading.WaitCallback(a =>
                     {
-                        // A pool thread has no synchronization context of its own. Installing the
-                        // dispatcher's context makes the Post below run on the UI thread.
-                        System.Threading.SynchronizationContext.SetSynchronizationContext(
-                            new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
-                        System.Threading.SynchronizationContext.Current.Post(pl =>
+                        // A pool thread has no synchronization context of its own. Posting through
+                        // the dispatcher's context makes the work below run on the UI thread.
+                        new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher).Post(pl =>
                         {
                             // This is checked when the posted work runs, so an unloaded page skips
                             // the refresh.
