@@ -32,7 +32,7 @@ namespace EvriVio.Client.View
             // Every finished navigation is inspected, redirects included; only a page whose body
             // carries the Parameter attribute ends the login.
             _web.WebBrowser.LoadCompleted += webBrowser_LoadCompleted;
-            _url = "http://auth.example/index.php/ThirdBind/thirdLogin/type/qq/platform/ziku/register_type/pc/source_type/client";
+            _url = "https://auth.example/index.php/ThirdBind/thirdLogin/type/qq/platform/ziku/register_type/pc/source_type/client";
         }
 
         /// <summary>
