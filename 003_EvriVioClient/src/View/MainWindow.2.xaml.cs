@@ -1145,7 +1145,7 @@ namespace EvriVio.Client.View
                 animagion.DecelerationRatio = 1;
                 animagion.Completed += (sender, e) =>
                 {
-                    this.BeginAnimation(Canvas.TopProperty, null);
+                    this.BeginAnimation(TopProperty, null);
                     this.BeginAnimation(LeftProperty, null);
                     _currentScreenBoundary.IsFalshGoing = false;
                 };
@@ -1156,7 +1156,7 @@ namespace EvriVio.Client.View
                         this.BeginAnimation(LeftProperty, animagion);
                         break;
                     case ScreenBoundary.ScreenBoundaryType.Top:
-                        this.BeginAnimation(Canvas.TopProperty, animagion);
+                        this.BeginAnimation(TopProperty, animagion);
                         break;
                     default:
                         throw new Exception("异常数据");
@@ -1164,7 +1164,7 @@ namespace EvriVio.Client.View
             }
             catch (Exception ex)
             {
-                this.BeginAnimation(Canvas.TopProperty, null);
+                this.BeginAnimation(TopProperty, null);
                 this.BeginAnimation(LeftProperty, null);
                 _currentScreenBoundary.IsFalshGoing = false;
                 ShowWindow(_currentScreenBoundary.BoundaryType, false);
