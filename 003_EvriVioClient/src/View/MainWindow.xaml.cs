@@ -820,7 +820,7 @@ namespace EvriVio.Client.View
                 top.DecelerationRatio = 1;
                 top.Completed += (object sender, EventArgs e) =>
                 {
-                    this.BeginAnimation(Canvas.TopProperty, null);
+                    this.BeginAnimation(Window.TopProperty, null);
                     this.BeginAnimation(Window.LeftProperty, null);
                     _currentScreenBoundary.IsFalshGoing = false;
                 };
@@ -842,7 +842,7 @@ namespace EvriVio.Client.View
             }
             catch (Exception ex)
             {
-                this.BeginAnimation(Canvas.TopProperty, null);
+                this.BeginAnimation(Window.TopProperty, null);
                 this.BeginAnimation(Window.LeftProperty, null);
                 _currentScreenBoundary.IsFalshGoing = false;
                 ShowWindow(_currentScreenBoundary.BoundaryType, false);
