@@ -50,6 +50,8 @@ namespace EvriVio.Client.View.Member
                           new Action(
                                 delegate()
                                 {
+                                  try
+                                  {
                                     Stream stream = HttpUtils.HttpDownloadToStream(popup_url);
                                     MemoryStream ms = new MemoryStream();
                                     // Re-encoding through System.Drawing to PNG hands ImageCache
@@ -58,6 +60,12 @@ namespace EvriVio.Client.View.Member
                                     Bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                                     img.Source = ImageCache.GetImageFromStream(ms);
                                     this.Visibility = System.Windows.Visibility.Visible;
+                                  }
+                                  catch
+                                  {
+                                    // If the image cannot be loaded, the window is still made visible, without an image.
+                                    this.Visibility = System.Windows.Visibility.Visible;
+                                  }
                                 }), null);  //这里都是要执行的内容  
 
                         }
