@@ -23,7 +23,7 @@ namespace EvriVio.Client.View.Member
         public LoginOrigin LoginOrigin { get; set; } = LoginOrigin.Default;
 
         /// <summary>
-        /// This constructor is the only one that subscribes to CloseActivateWindow.
+        /// Both constructors subscribe to CloseActivateWindow.
         /// </summary>
         public OldUserMemberActivityWindow()
         {
@@ -44,7 +44,7 @@ namespace EvriVio.Client.View.Member
         }
 
         /// <summary>
-        /// Windows built here do not react to CloseActivateWindow, and ShowOldUserMemberActivity
+        /// Windows built here react to CloseActivateWindow, and ShowOldUserMemberActivity
         /// always uses this constructor.
         /// </summary>
         public OldUserMemberActivityWindow(LoginOrigin origin)
@@ -54,6 +54,11 @@ namespace EvriVio.Client.View.Member
             this.Loaded += OldUserMemberActivityWindow_Loaded;
 
             LoginOrigin = origin;
+
+            Messenger.Default.Register<object>(this, MessageToken.CloseActivateWindow, (sender) =>
+            {
+                this.Close();
+            });
         }
 
         private void OldUserMemberActivityWindow_Loaded(object sender, RoutedEventArgs e)
