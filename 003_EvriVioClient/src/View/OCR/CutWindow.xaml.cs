@@ -454,6 +454,8 @@ namespace EvriVio.Client.View.OCR
             // 150×75 pixels. Both dimensions use DpiX.
             int width = Convert.ToInt32(imgBorder.ActualWidth * (graphics.DpiX / 96));
             int height = Convert.ToInt32(imgBorder.ActualHeight * (graphics.DpiX / 96));
+            if (width <= 0 || height <= 0)
+                return;
             // A zero width or height here makes the Bitmap constructor throw ArgumentException.
             var image = new System.Drawing.Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image))
