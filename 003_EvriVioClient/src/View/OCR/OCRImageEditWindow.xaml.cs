@@ -710,7 +710,7 @@ namespace EvriVio.Client.View.OCR
                     {
                         LoggerHelper.WriteError(ex.ToString(), "图片旋转错误", "图片编辑", ErrorLevel.general, "", "");
                     }
-                });
+                }).Wait();
             }
             catch (Exception ex)
             {
