@@ -25,9 +25,14 @@ namespace EvriVio.Client.View.OCR
             set { SetValue(_resultFont, value); }
         }
         /// <summary>
-        /// The default is null and no change callback is registered. The constructor copies this
-        /// default into DataContext, so setting ResultFont later leaves DataContext as it was.
+        /// The default is null. The constructor copies this default into DataContext, and a change
+        /// callback copies each later value of ResultFont into DataContext.
         /// </summary>
-        private static readonly DependencyProperty _resultFont = DependencyProperty.Register("ResultFont", typeof(LanvaVex), typeof(OCRResultFontUserControl), new PropertyMetadata(null));
+        private static readonly DependencyProperty _resultFont = DependencyProperty.Register("ResultFont", typeof(LanvaVex), typeof(OCRResultFontUserControl), new PropertyMetadata(null, OnResultFontChanged));
+
+        private static void OnResultFontChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((OCRResultFontUserControl)d).DataContext = e.NewValue;
+        }
     }
 }
