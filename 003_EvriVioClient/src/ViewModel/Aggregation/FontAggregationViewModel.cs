@@ -13,6 +13,7 @@ using NSoup.Nodes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows;
 
@@ -55,18 +56,30 @@ namespace EvriVio.Client.ViewModel.Aggregation
         {
             void showValue(object a)
             {
-                // The pool thread gets a dispatcher context, so the Post below runs the load on
-                // the UI thread, where FontList may be changed.
+                // The pool thread gets a dispatcher context, so the Post below applies the result
+                // on the UI thread, where FontList may be changed.
                 System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
+
+                string strFonts = null;
+                Exception fetchError = null;
+                try
+                {
+                    strFonts = AggregationService.GetFontsOfAggregation(AggregationId);
+                }
+                catch (Exception ex)
+                {
+                    fetchError = ex;
+                }
 
                 System.Threading.SynchronizationContext.Current.Post(pl =>
                 {
                     try
                     {
-                        // Clearing comes before the fetch, so a failed first load leaves the list
-                        // empty.
+                        // Clearing comes before the fetch result is checked, so a failed first
+                        // load leaves the list empty.
                         FontList.Clear();
-                        string strFonts = AggregationService.GetFontsOfAggregation(AggregationId);
+                        if (fetchError != null)
+                            ExceptionDispatchInfo.Capture(fetchError).Throw();
                         List<LanvaVex> lstFonts = JsonConvert.DeserializeObject<List<LanvaVex>>(strFonts);
                         Add(lstFonts);
                         DisplayAreaChanging();
@@ -148,23 +161,34 @@ namespace EvriVio.Client.ViewModel.Aggregation
             {
                 SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
 
+                string strFonts = null;
+                Exception fetchError = null;
+                try
+                {
+                    // A change to a font not in this list is ignored and triggers no fetch.
+                    if (!System.Windows.Application.Current.Dispatcher.Invoke(() => this.FontList.FirstOrDefault(f => f.FontId == fontid) != null))
+                        return;
+                    strFonts = AggregationService.GetFontsOfAggregation(AggregationId);
+                }
+                catch (Exception ex)
+                {
+                    fetchError = ex;
+                }
+
                 SynchronizationContext.Current.Post((pl) =>
                 {
                     try
                     {
-                        // A change to a font not in this list is ignored and triggers no fetch.
-                        if (this.FontList.FirstOrDefault(f => f.FontId == fontid) != null)
-                        {
-                            string strFonts = AggregationService.GetFontsOfAggregation(AggregationId);
-                            List<LanvaVex> lstFonts = JsonConvert.DeserializeObject<List<LanvaVex>>(strFonts);
+                        if (fetchError != null)
+                            ExceptionDispatchInfo.Capture(fetchError).Throw();
+                        List<LanvaVex> lstFonts = JsonConvert.DeserializeObject<List<LanvaVex>>(strFonts);
 
-                            // Clearing follows the fetch and parse, so a failed reload keeps the
-                            // old list.
-                            FontList.Clear();
+                        // Clearing follows the fetch and parse, so a failed reload keeps the
+                        // old list.
+                        FontList.Clear();
 
-                            Add(lstFonts);
-                            DisplayAreaChanging();
-                        }
+                        Add(lstFonts);
+                        DisplayAreaChanging();
                     }
                     catch (Exception ex)
                     {
