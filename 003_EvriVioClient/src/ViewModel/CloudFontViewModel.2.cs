@@ -35,6 +35,7 @@ namespace EvriVio.Client.ViewModel
                  {
                      SearchData();
                  });
+                 this.IsUserLogin = true;
              });
             Messenger.Default.Register<object>(this, MessageToken.UserLogout, delegate (object sender)
             {
@@ -167,6 +168,9 @@ namespace EvriVio.Client.ViewModel
 
         private SearchCriteria _searchCriteria = null;
 
+        private readonly object _searchLock = new object();
+        private readonly object _conditionLock = new object();
+
 
         /// <summary>
         /// 数据查找服务
@@ -183,6 +187,8 @@ namespace EvriVio.Client.ViewModel
                     // SynchronizationContext.Current.Post runs on the UI thread. SearchDefaultFont
                     // is called from this thread and relies on the same context.
                     SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
+                    lock (_searchLock)
+                    {
                     try
                     {
                         DataTable dt = new DataTable();
@@ -220,6 +226,7 @@ namespace EvriVio.Client.ViewModel
                     catch (Exception ex)
                     {
                         LoggerHelper.WriteError(ex.ToString(), "字体图片显示错误", "字体展示", ErrorLevel.ERROR);
+                    }
                     }
                 });
                 // SearchData returns at once. The query and the UI update happen later.
@@ -352,7 +359,7 @@ namespace EvriVio.Client.ViewModel
                         {
                             IsScreeningShow = false;
                             ResetScreen();
-                            RemoveTagIfExist();
+                            lock (_conditionLock) RemoveTagIfExist();
                             CombinationSQL();
                         }
                     };
@@ -435,6 +442,7 @@ namespace EvriVio.Client.ViewModel
                     SearchMode = SearchMode.Accurate
                 };
 
+                lock (_conditionLock)
                 try
                 {
 
@@ -518,7 +526,7 @@ namespace EvriVio.Client.ViewModel
             IsScreeningShow = false;
             ResetScreen();
             Condition.TabList[0].IsChecked = true;
-            RemoveTagIfExist();
+            lock (_conditionLock) RemoveTagIfExist();
             CombinationSQL();
         }
     }
