@@ -268,6 +268,9 @@ namespace EvriVio.Client.ViewModel
 
         #region 字体查找
         private SearchCriteria _searchCriteria = null;
+        private readonly object _conditionLock = new object();
+        private readonly object _searchLock = new object();
+        private int _searchVersion = 0;
 
         private void ClearPage()
         {
@@ -316,12 +319,15 @@ namespace EvriVio.Client.ViewModel
         {
             try
             {
+                int version = Interlocked.Increment(ref _searchVersion);
                 WaitCallback waitCallback = (e) =>
                 {
                     //解决众测字体下载无法回调,此方法让此次线程的消息处理线程与界面主线程形成上下文 modify by 2015-01-12
                     SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Application.Current.Dispatcher));
+                    lock (_searchLock)
                     try
                     {
+                        if (version != _searchVersion) return;
                         DataTable dt = new DataTable();
                         if (_searchCriteria == null)
                             _searchCriteria = new SearchCriteria();
@@ -423,6 +429,8 @@ namespace EvriVio.Client.ViewModel
                 SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Application.Current.Dispatcher));
                 SynchronizationContext.Current.Post((pl) =>
                 {
+                    lock (_conditionLock)
+                    {
                     _removeList.Clear();
                     Condition.CategoryList.Clear();
                     Condition.TabList.Clear();
@@ -488,7 +496,7 @@ namespace EvriVio.Client.ViewModel
                                 ResetScreen();
                                 // Must run before CombinationSQL, because it sets _selectedTabID,
                                 // which the query reads.
-                                RemoveTagIfExist();
+                                lock (_conditionLock) RemoveTagIfExist();
                                 CombinationSQL();
                                 if (tagid == "m5")
                                 {
@@ -511,6 +519,7 @@ namespace EvriVio.Client.ViewModel
                     FirstLoad = false;
                     CombinationSQL();
                     MemberPayTipsJust();
+                    }
                 }, null);
             };
             ThreadPool.QueueUserWorkItem(waitCallback);
@@ -579,6 +588,7 @@ namespace EvriVio.Client.ViewModel
             Task.Factory.StartNew(() =>
             {
                 SearchCriteria crit = new SearchCriteria() { SearchMode = SearchMode.SearchOld };
+                lock (_conditionLock)
                 try
                 {
                     SearchCriteria crit2 = null;
@@ -724,7 +734,7 @@ namespace EvriVio.Client.ViewModel
             ResetScreen();
             if (Condition.TabList.Count > 0)
                 Condition.TabList[0].IsChecked = true;
-            RemoveTagIfExist();
+            lock (_conditionLock) RemoveTagIfExist();
             // Tab 0 is checked before RemoveTagIfExist so that it becomes the selected tab.
             CombinationSQL();
         }
