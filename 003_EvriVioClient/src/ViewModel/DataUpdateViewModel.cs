@@ -129,10 +129,10 @@ namespace EvriVio.Client.ViewModel
 				condition = DataUpdateService.GetScreeningConditions();
 				if (!string.IsNullOrEmpty(condition))
 				{
-					Config.GetInstance().ScreenConditions = condition;
 					// JObject.Parse throws if the fetched text is not JSON, and the stored
 					// conditions are left as they were.
 					Config.GetInstance().TagVersion = JObject.Parse(condition)["tag_version"].ToString();
+					Config.GetInstance().ScreenConditions = condition;
 				}
 				else
 					condition = Config.GetInstance().ScreenConditions;
@@ -164,10 +164,12 @@ namespace EvriVio.Client.ViewModel
 					case "2":
 						// An exception here skips the version update below, so the next start asks
 						// for the full download again.
-						UpdateDbFile(dataInfo.data_url, dataInfo.data_md5);
-						// 全量下载
-						LoggerHelper.WriteBehavior(InfoBehavior.FullDownloadFontLib, "全量更新", Config.GetInstance().DataVersion);
-						Config.GetInstance().DataVersion = dataInfo.data_version;
+						if (UpdateDbFile(dataInfo.data_url, dataInfo.data_md5))
+						{
+							// 全量下载
+							LoggerHelper.WriteBehavior(InfoBehavior.FullDownloadFontLib, "全量更新", Config.GetInstance().DataVersion);
+							Config.GetInstance().DataVersion = dataInfo.data_version;
+						}
 						break;
 				}
 				//是否更新推荐位
