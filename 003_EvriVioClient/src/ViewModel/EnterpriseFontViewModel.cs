@@ -50,6 +50,8 @@ namespace EvriVio.Client.ViewModel
 
         private int _vipSelfConditionCount = 0;//个人的标签个数
 
+        private int _searchVersion = 0;//最近一次搜索的序号
+
         private WebInteraction _webInteraction = new WebInteraction();//web 交互类
 
         public EnterpriseFontViewModel()
@@ -224,6 +226,7 @@ namespace EvriVio.Client.ViewModel
         {
             try
             {
+                int version = Interlocked.Increment(ref _searchVersion);
                 WaitCallback callback = (state) =>
                 {
                     // Lets SynchronizationContext.Current.Post below marshal to the UI dispatcher
@@ -233,23 +236,26 @@ namespace EvriVio.Client.ViewModel
                     try
                     {
                         if (_searchCriteria == null) _searchCriteria = new SearchCriteria();
+                        SearchCriteria criteria = _searchCriteria;
                         //根据传入的条件获取字体数据
-                        if (IsPaid)
-                            _dt = LocalDB.GetFontDataByIds(_enterpriseData["font_ids"].ToString(), "fontid", _searchCriteria);
-                        else
-                            _dt = LocalDB.GetFontDataByIds(_enterpriseData["unfont_ids"].ToString(), "fontid", _searchCriteria);
+                        var dt = IsPaid
+                            ? LocalDB.GetFontDataByIds(_enterpriseData["font_ids"].ToString(), "fontid", criteria)
+                            : LocalDB.GetFontDataByIds(_enterpriseData["unfont_ids"].ToString(), "fontid", criteria);
 
                         // Both posts go to the same dispatcher in order, so the clear always runs
                         // before the rows are added.
                         SynchronizationContext.Current.Post(delegate (object pl)
                         {
+                            if (version != Volatile.Read(ref _searchVersion)) return;
                             FontList.Clear();
                         }, null);
 
                         SynchronizationContext.Current.Post(delegate (object pl)
                         {
+                            if (version != Volatile.Read(ref _searchVersion)) return;
                             try
                             {
+                                _dt = dt;
                                 if (_dt.Rows.Count > 0)
                                 {
                                     AddAll(_dt);
@@ -258,7 +264,7 @@ namespace EvriVio.Client.ViewModel
                                 // The "fonts"/"unfonts" entries come only from the JSON and cannot
                                 // be matched by tag conditions, so they are appended only when no
                                 // filter is active.
-                                if (string.IsNullOrEmpty(_searchCriteria.Conditions))
+                                if (string.IsNullOrEmpty(criteria.Conditions))
                                 {
                                     List<LanvaVex> font = new List<LanvaVex>();
                                     if (IsPaid)
