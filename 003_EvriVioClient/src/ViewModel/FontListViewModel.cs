@@ -141,9 +141,9 @@ namespace EvriVio.Client.ViewModel
         //把数据全部加载插入列表
         private void Add(DataTable dt, int start, int end)
         {
-            // Reads _dt, not the dt argument, so rows come from the current table.
-            if (_dt.Rows.Count == 0) return;
-            DataView dv = _dt.DefaultView;
+            // Reads the dt argument, so rows come from the passed table.
+            if (dt.Rows.Count == 0) return;
+            DataView dv = dt.DefaultView;
             end = end > dv.Count ? dv.Count : end;
             for (int i = start; i < end; i++)
             {
@@ -169,7 +169,9 @@ namespace EvriVio.Client.ViewModel
         {
             try
             {
-                return dr1["sort_name"].ToString() == dr2["sort_name"].ToString();
+                string name1 = dr1["sort_name"].ToString();
+                if (string.IsNullOrEmpty(name1)) return false;
+                return name1 == dr2["sort_name"].ToString();
             }
             catch
             {
@@ -193,11 +195,11 @@ namespace EvriVio.Client.ViewModel
         /// <returns></returns>
         protected bool CanMerge(DataTable dt, int start, int end)
         {
-            // Without sort_name no grouping is possible, so all rows are added as plain fonts and
-            // the caller must stop.
+            // Without sort_name no grouping is possible, so the rows in range are added as plain
+            // fonts and the caller must stop.
             if (!dt.Columns.Contains("sort_name"))
             {
-                Add(dt, 0, dt.Rows.Count);
+                Add(dt, start, end);
                 return false;
             }
             else
@@ -351,7 +353,7 @@ namespace EvriVio.Client.ViewModel
                 // dt.Rows[i] is read in table order while drs comes from the sorted view; every
                 // family member is gathered regardless of position.
                 DataRowView[] drs = dv.FindRows(new object[] { dt.Rows[i]["sort_name"].ToString() });
-                if (drs.Count() > 1)
+                if (drs.Count() > 1 && !string.IsNullOrEmpty(dt.Rows[i]["sort_name"].ToString()))
                 {
                     LanvaVex tFont = new LanvaVex() { CurrentFontType = FontType.FamilyFont };
                     foreach (var row in drs)
