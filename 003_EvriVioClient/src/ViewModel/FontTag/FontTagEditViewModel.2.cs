@@ -27,7 +27,7 @@ namespace EvriVio.Client.ViewModel.FontTag
 
         /// <summary>
         /// Set only by the SelfFontTag constructor; the rename branch writes the new name back into
-        /// it, so renaming through the (id, name) constructor would dereference null there.
+        /// it, or into the tag with the same id in SelfFontTagList when it is not set.
         /// </summary>
         private SelfFontTag _selfFontTag;
 
@@ -187,8 +187,10 @@ namespace EvriVio.Client.ViewModel.FontTag
                         msg = FontTagService.FontTagEdit(FontPlusUser.GetInstance().Token, FontTagName, _id);
                         if (msg.errcode == 0)
                         {
-                            _selfFontTag.FontTagName = FontTagName;
-                            LoggerHelper.WriteBehavior(InfoBehavior.TagChangeName, "标签编辑", _selfFontTag.FontTagName, "", "");
+                            var editedTag = _selfFontTag ?? FontPlusUser.GetInstance().SelfFontTagList.FirstOrDefault(f => f.FontTagId == _id);
+                            if (editedTag != null)
+                                editedTag.FontTagName = FontTagName;
+                            LoggerHelper.WriteBehavior(InfoBehavior.TagChangeName, "标签编辑", FontTagName, "", "");
                         }
                         else
                         {
