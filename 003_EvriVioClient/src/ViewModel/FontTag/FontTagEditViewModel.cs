@@ -47,6 +47,7 @@ namespace EvriVio.Client.ViewModel.FontTag
         {
             TitleName = "编辑标签";
             _id = id;
+            _selfFontTag = FontPlusUser.GetInstance().SelfFontTagList.Find(f => f.FontTagId == id) ?? new SelfFontTag { FontTagId = id, FontTagName = name };
             FontTagName = name;
             Confirm = new RelayCommand(EditOver);
             Cancel = new RelayCommand(() => { OnWindowClose?.Invoke(); });
