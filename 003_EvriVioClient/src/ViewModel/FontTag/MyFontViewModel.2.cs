@@ -600,9 +600,9 @@ namespace EvriVio.Client.ViewModel.FontTag
         public void LoadNextPage()
         {
             SelfFontTag fonttag = FontTagList.First(f => f.IsDefault == "9999");
-            // Paging stops once CurrentPage reaches TotalPage - 1. Example: 45 fonts at 20 per
+            // Paging stops once CurrentPage reaches TotalPage. Example: 45 fonts at 20 per
             // page give TotalPage 3, so pages 0, 1 and 2 are the only ones that can load.
-            if (fonttag.CurrentPage < fonttag.TotalPage - 1)
+            if (fonttag.CurrentPage < fonttag.TotalPage)
             {
                 try
                 {
@@ -642,12 +642,11 @@ namespace EvriVio.Client.ViewModel.FontTag
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // TotalPage is computed from FontTempList before FontTempList is replaced
-                        // with the user's local font list, so it reflects the list held before
-                        // this assignment. Example: with 0 entries and PageCount 20, Ceiling(0/20)
-                        // gives TotalPage 0.
-                        local.TotalPage = Convert.ToInt32(Math.Ceiling((double)local.FontTempList.Count / local.PageCount));
+                        // TotalPage is computed after FontTempList is pointed at the user's local
+                        // font list, so it reflects that list. Example: with 45 entries and
+                        // PageCount 20, Ceiling(45/20) gives TotalPage 3.
                         local.FontTempList = FontPlusUser.GetInstance().LocalFontList;
+                        local.TotalPage = Convert.ToInt32(Math.Ceiling((double)local.FontTempList.Count / local.PageCount));
 
                         int start = local.CurrentPage * local.PageCount;
                         int end = (local.CurrentPage + 1) * local.PageCount > local.FontTempList.Count ? local.FontTempList.Count : (local.CurrentPage + 1) * local.PageCount;
@@ -681,9 +680,9 @@ namespace EvriVio.Client.ViewModel.FontTag
             FontTagList.Add(local);
             Task.Factory.StartNew(() => {
                 // The same ordering as in RefreshLocalFont applies here: the page total is taken
-                // from the tag's FontTempList before it is replaced with the local font list.
-                local.TotalPage = Convert.ToInt32(Math.Ceiling((double)local.FontTempList.Count / local.PageCount));
+                // from the tag's FontTempList after it is set to the local font list.
                 local.FontTempList = FontPlusUser.GetInstance().LocalFontList;
+                local.TotalPage = Convert.ToInt32(Math.Ceiling((double)local.FontTempList.Count / local.PageCount));
                 int start = local.CurrentPage * local.PageCount;
                 int end = (local.CurrentPage + 1) * local.PageCount > local.FontTempList.Count ? local.FontTempList.Count : (local.CurrentPage + 1) * local.PageCount;
                 LoadNextPage(start, end, local, local.FontTempList);
@@ -781,11 +780,21 @@ namespace EvriVio.Client.ViewModel.FontTag
             Task.Factory.StartNew(() => {
                 WaitCallback wait = new WaitCallback((domlList) =>
                 {
-                    // This lookup and the service call run on a pool thread, outside the try block
-                    // below, so their exceptions are not logged there.
-                    SelfFontTag fonttag = FontTagList.First(f => f.IsDefault == "998");
+                    // This lookup and the service call run on a pool thread, so their exceptions
+                    // are caught here.
+                    SelfFontTag fonttag;
+                    List<LanvaVex> list;
+                    try
+                    {
+                        fonttag = FontTagList.First(f => f.IsDefault == "998");
 
-                    List<LanvaVex> list = FontTagService.GetUserRecentlyFont(FontPlusUser.GetInstance().Token);
+                        list = FontTagService.GetUserRecentlyFont(FontPlusUser.GetInstance().Token);
+                    }
+                    catch (Exception ex)
+                    {
+                        if (!ex.GetType().Equals(typeof(WebException))) LoggerHelper.WriteError(ex.ToString(), "获取最近常用字体失败", "我的字库", ErrorLevel.Information, FontPlusUser.GetInstance().Token, "");
+                        return;
+                    }
                     System.Threading.SynchronizationContext.SetSynchronizationContext(new
                   DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
                     SynchronizationContext.Current.Post(pl =>
