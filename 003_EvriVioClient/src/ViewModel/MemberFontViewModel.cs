@@ -38,6 +38,7 @@ namespace EvriVio.Client.ViewModel
         /// for about two minutes after the immediate refresh.
         /// </summary>
         int _memberRefreshTimes = 6;
+        private readonly object _searchLock = new object();
 
         public MemberFontViewModel() {
             VMType = FontListVMType.Member;
@@ -152,6 +153,9 @@ namespace EvriVio.Client.ViewModel
                     // UI thread. SearchDefaultFont relies on this context, so it may only be
                     // called from here.
                     SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
+                    // One search posts all its work before the next starts, so their posts do not interleave.
+                    lock (_searchLock)
+                    {
                     try
                     {
                         DataTable dt = new DataTable();
@@ -206,6 +210,7 @@ namespace EvriVio.Client.ViewModel
                     catch (Exception ex)
                     {
                         LoggerHelper.WriteError(ex.ToString(), "字体图片显示错误", "字体展示", ErrorLevel.Default);
+                    }
                     }
                 };
                 ThreadPool.QueueUserWorkItem(searchData);
