@@ -86,8 +86,7 @@ namespace EvriVio.Client.ViewModel.OCR
                 {
 
                     Stream stream = HttpUtils.HttpDownloadToStream(_ocrUrl);
-                    // Any response ends polling. An empty body returns here without calling
-                    // OnResult.
+                    // Any response ends polling. An empty body reports 0.
                     _ocrTimer.Stop();
                     StreamReader reader = new StreamReader(stream, Encoding.UTF8);
                     msg = reader.ReadToEnd();
@@ -97,6 +96,7 @@ namespace EvriVio.Client.ViewModel.OCR
                     {
                         stream.Close();
                         reader.Close();
+                        OnResult?.Invoke(0);
                         return;
                     }
 
@@ -125,10 +125,12 @@ namespace EvriVio.Client.ViewModel.OCR
                     {
                         LoggerHelper.WriteError(ex.ToString(), "图片识别错误", "图片识别", ErrorLevel.一般);
                     }
+                    _ocrTimer.Stop();
+                    OnResult?.Invoke(-1);
+                    return;
                 }
 
-                // When the download failed, msg is still empty. Newtonsoft returns null for it,
-                // which reports 0.
+                // A null or empty font list reports 0.
                 var fonts = JsonConvert.DeserializeObject<List<OCRFont>>(msg);
                 if (fonts == null || fonts.Count == 0)
                 {
