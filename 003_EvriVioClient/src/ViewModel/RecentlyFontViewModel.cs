@@ -84,9 +84,8 @@ namespace EvriVio.Client.ViewModel
                 var copy_logs = LoggerHelper.Read(LogType.UserUsed, InfoBehavior.FontCopy);
                 copy_logs.ForEach(l => { usedLogs.Add(l); });
                 // One log per PostScript name (Parameter2), then the newest 50. The survivor per
-                // name is the first in read order, not necessarily the newest, so the time
-                // ordering applies to those survivors.
-                usedLogs = usedLogs.ToLookup(p => p.Parameter2).Select(l => l.First()).OrderByDescending(f => f.Time).Take(50).ToList();
+                // name is its newest log, so the time ordering uses each name's latest use.
+                usedLogs = usedLogs.ToLookup(p => p.Parameter2).Select(l => l.OrderByDescending(f => f.Time).First()).OrderByDescending(f => f.Time).Take(50).ToList();
 
                 var psNames = usedLogs.Select(l=>l.Parameter2).ToList();
 
@@ -144,12 +143,15 @@ namespace EvriVio.Client.ViewModel
                 if (recentlyFontInfos.Rows.Count > 0)
                 {
                     var view = recentlyFontInfos.DefaultView;
-                    // At most 10 top-up rows are added on top of the local fonts, so the result
-                    // can hold up to 19 fonts, for example 9 local plus 10 top-up.
-                    int count = view.Count > 10 ? 10 : view.Count;
-                    for (int i = 0; i < count; i++)
+                    // Top-up rows fill only the shortfall to 10 and skip fonts already listed.
+                    int count = view.Count;
+                    for (int i = 0; i < count && fonts.Count < 10; i++)
                     {
-                        fonts.Add(LanvaVex.Converter(view[i].Row));
+                        var topUpFont = LanvaVex.Converter(view[i].Row);
+                        if (!fonts.Any(f => f.FontId == topUpFont.FontId || f.FontPsName == topUpFont.FontPsName))
+                        {
+                            fonts.Add(topUpFont);
+                        }
                     }
                 }
     
@@ -166,7 +168,7 @@ namespace EvriVio.Client.ViewModel
 
         /// <summary>
         /// A list that is already filled is only redrawn, not reloaded. Loading runs on a pool
-        /// thread but posts all work to the WPF dispatcher, because FontList is bound to the UI.
+        /// thread and posts the list updates to the WPF dispatcher, because FontList is bound to the UI.
         /// </summary>
         public void Init()
         {
@@ -179,7 +181,6 @@ namespace EvriVio.Client.ViewModel
                 (a) =>
                 {
                     System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
-                    System.Threading.SynchronizationContext.Current.Post((pl) =>
                     {
                         try
                         {
@@ -187,7 +188,7 @@ namespace EvriVio.Client.ViewModel
 
                             //read(mouseDown 点击字库展开字体、word中应用到PreviewItems中的字体)
                             var usedLogs = LoggerHelper.Read(LogType.UserUsed, InfoBehavior.AriseFontPreview);
-                            // Same per-name reduction as in GetRecentlyFont, but keeps up to 200
+                            // One log per name, the first in read order; keeps up to 200
                             // names and reads only preview logs, not copy logs.
                             usedLogs = usedLogs.ToLookup(p => p.Parameter2).Select(l => l.First()).OrderByDescending(f => f.Time).Take(200).ToList();
                             var psNames = usedLogs.Select(l => l.Parameter2).ToList();
@@ -214,11 +215,7 @@ namespace EvriVio.Client.ViewModel
 
                             // Server data is fetched only when neither the usage logs nor the
                             // stored id list matched any local font.
-                            if (recentlyFontInfos.Rows.Count > 0)
-                            {
-                                MergeFamilyFont(recentlyFontInfos, true);
-                            }
-                            else
+                            if (recentlyFontInfos.Rows.Count == 0)
                             {
                                 ///去服务端获取
                                 FontPlusUser.GetInstance().UserRecentlyFontList = LoginService.GetUserLatestFont(FontPlusUser.GetInstance().Token);
@@ -227,26 +224,40 @@ namespace EvriVio.Client.ViewModel
                                     recentlyFontInfos = LocalDB.GetFontDataByIds(FontPlusUser.GetInstance().UserRecentlyFontList, "fontid");
                                     if (recentlyFontInfos.Rows.Count > 0)
                                     {
-                                        MergeFamilyFont(recentlyFontInfos, true);
                                         LoggerHelper.WriteBehavior(InfoBehavior.RecentlyCommonUse, "获取最近常用字体", FontPlusUser.GetInstance().UserRecentlyFontList);
                                     }
                                 }
                             }
 
-                            // A single family entry is expanded automatically so its member fonts
-                            // show without an extra click.
-                            if (FontList.Count == 1 && FontList[0].CurrentFontType == FontType.FamilyFont)
+                            System.Threading.SynchronizationContext.Current.Post((pl) =>
                             {
-                                FontList[0].FontFamilyIsExpanded = true;
-                                FontExpand(FontList[0]);
-                            }                            
-                            DisplayAreaChanging();
+                                try
+                                {
+                                    if (recentlyFontInfos.Rows.Count > 0)
+                                    {
+                                        MergeFamilyFont(recentlyFontInfos, true);
+                                    }
+
+                                    // A single family entry is expanded automatically so its member fonts
+                                    // show without an extra click.
+                                    if (FontList.Count == 1 && FontList[0].CurrentFontType == FontType.FamilyFont)
+                                    {
+                                        FontList[0].FontFamilyIsExpanded = true;
+                                        FontExpand(FontList[0]);
+                                    }
+                                    DisplayAreaChanging();
+                                }
+                                catch (System.Exception ex)
+                                {
+                                    FontLogic.Utils.LoggerHelper.WriteError(ex.ToString(), "获取最近常用字体失败", "最近常用", ErrorLevel.Normal, FontPlusUser.GetInstance().Token);
+                                }
+                            }, null);
                         }
                         catch (System.Exception ex)
                         {
                             FontLogic.Utils.LoggerHelper.WriteError(ex.ToString(), "获取最近常用字体失败", "最近常用", ErrorLevel.Normal, FontPlusUser.GetInstance().Token);
                         }
-                    }, null);
+                    }
                 });
             System.Threading.ThreadPool.UnsafeQueueUserWorkItem(initData, null);
         }
