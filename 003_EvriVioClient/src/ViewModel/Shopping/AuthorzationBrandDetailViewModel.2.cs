@@ -147,12 +147,21 @@ namespace EvriVio.Client.ViewModel.Shopping
                     SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
                     SynchronizationContext.Current.Post(pl =>
                     {
-                        BitmapImage bi = new BitmapImage();
-                        ImageCache.LoadLocalImageSource(Brand.BrandImageUrl, ref bi);
-                        Brand.CoverImage = bi;
-                        if (FontService.IsLocalImageExist(Brand.BrandImageUrl, false))
+                        try
                         {
-                            _timer.Stop();
+                            BitmapImage bi = new BitmapImage();
+                            ImageCache.LoadLocalImageSource(Brand.BrandImageUrl, ref bi);
+                            Brand.CoverImage = bi;
+                            if (FontService.IsLocalImageExist(Brand.BrandImageUrl, false))
+                            {
+                                _timer.Stop();
+                            }
+                        }
+                        catch (Exception exp)
+                        {
+                            LoggerHelper.WriteError("授权类型详情页UI渲染问题" + exp.ToString(),
+                            "授权类型错误", "字体商城",
+                            ErrorLevel.General, FontPlusUser.GetInstance().Token, "");
                         }
 
                     }, null);
