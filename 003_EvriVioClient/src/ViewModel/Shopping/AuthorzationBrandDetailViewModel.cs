@@ -158,6 +158,8 @@ namespace EvriVio.Client.ViewModel.Shopping
                          System.Windows.Application.Current.Dispatcher));
                     System.Threading.SynchronizationContext.Current.Post(pl =>
                     {
+                        try
+                        {
                         BitmapImage tempImg = new System.Windows.Media.Imaging.BitmapImage();
                     
                         ImageCache.LoadLocalImageSource(Brand.BrandImageUrl, ref tempImg);
@@ -166,6 +168,8 @@ namespace EvriVio.Client.ViewModel.Shopping
                         {
                             _timer.Stop();
                         }
+                        }
+                        catch { }
 
 
                     }, null);
