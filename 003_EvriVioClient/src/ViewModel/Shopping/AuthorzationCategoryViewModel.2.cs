@@ -23,6 +23,7 @@ namespace EvriVio.Client.ViewModel.Shopping
             Init();
             _timer.Interval = 5000;
             _timer.Elapsed += Timer_Elapsed;
+            _timer.Start();
         }
 
         private System.Timers.Timer _timer = new System.Timers.Timer();
@@ -71,6 +72,8 @@ namespace EvriVio.Client.ViewModel.Shopping
                     SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
                     SynchronizationContext.Current.Post(pl =>
                     {
+                        try
+                        {
                         bool exist = true;
                         for (int i = 0; i < CategoryList.Count; i++)
                         {
@@ -86,6 +89,8 @@ namespace EvriVio.Client.ViewModel.Shopping
                         {
                             _timer.Stop();
                         }
+                        }
+                        catch { }
 
                     }, null);
                 });
