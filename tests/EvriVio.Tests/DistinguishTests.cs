@@ -52,8 +52,10 @@ namespace EvriVio.Tests
             File.Delete(path);
         }
 
-        [Fact]
-        public void PptFontCollectionIsFoundThroughCurrentUserAndPersistDirectory()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)] // the document is the entry's second persist id, not its seed
+        public void PptFontCollectionIsFoundThroughCurrentUserAndPersistDirectory(int docPersistId)
         {
             var fonts = new[] { "Breeze Sans", "远山宋体" };
             int persist = 0;
@@ -68,8 +70,11 @@ namespace EvriVio.Tests
                 rec(15, 0x7D5, 76 * fonts.Length);
                 foreach (var f in fonts) { rec(0, 0xFB7, 68); w.Write(Encoding.Unicode.GetBytes(f.PadRight(32, '\0'))); w.Write(0); }
                 persist = (int)w.BaseStream.Position;
-                rec(0, 0x1772, 8); w.Write(0x00100001); w.Write(8); // persist id 1 at offset 8
-                rec(0, 0xFF5, 28); w.Write(0L); w.Write(0); w.Write(persist); w.Write(1); w.Write(0L); // UserEditAtom
+                // one entry from persist id 1, whose id docPersistId is at offset 8 and the ids before it at 0
+                rec(0, 0x1772, 4 + 4 * docPersistId); w.Write(docPersistId << 20 | 1);
+                for (int id = 1; id < docPersistId; id++) w.Write(0);
+                w.Write(8);
+                rec(0, 0xFF5, 28); w.Write(0L); w.Write(0); w.Write(persist); w.Write(docPersistId); w.Write(0L); // UserEditAtom
             });
             // CurrentUserAtom pointing at the UserEditAtom, the last 36 bytes of the document stream
             var user = Le(w => { w.Write(0x0FF60000); w.Write(24); w.Write(20); w.Write(unchecked((int)0xE391C05F)); w.Write(doc.Length - 36); w.Write(0); w.Write(3); w.Write(8); });

@@ -33,6 +33,7 @@ namespace EvriVio.FontLogic.Distinguish
             long totalpos = stream.Position;
 
             List<long> offsets = new List<long>();
+            long docPersistId = Convert.ToInt64(docPersistIdRef, 16);
 
             while (stream.Position - totalpos < totalLength)
             {
@@ -41,11 +42,11 @@ namespace EvriVio.FontLogic.Distinguish
                 long persistIdSeed = Convert.ToInt64(uiHex.Substring(3, 5), 16);
                 long cPersist = Convert.ToInt64(uiHex.Substring(0, 3), 16);
 
-                if (persistIdSeed.ToString("X8").PadLeft(8, '0') == docPersistIdRef.PadLeft(8, '0'))
+                for (var i = 0; i < cPersist; i++)
                 {
-                    for (var i = 0; i < cPersist; i++)
+                    long lOffset = ReadInt(stream);
+                    if (persistIdSeed + i == docPersistId)
                     {
-                        long lOffset = ReadInt(stream);
                         offsets.Add(lOffset);
                     }
                 }
