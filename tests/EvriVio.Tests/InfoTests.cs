@@ -1,4 +1,6 @@
 using EvriVio.FontLogic.Info;
+using System;
+using System.IO;
 using Xunit;
 
 namespace EvriVio.Tests
@@ -18,6 +20,16 @@ namespace EvriVio.Tests
             cache = UserCache.GetUser();
             Assert.Equal("", cache.LoingPassword);
             Assert.True(cache.IsLoggedOut);
+        }
+
+        [Fact]
+        public void AnUnreadableCloudSynchronizationFileStartsAnew()
+        {
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CloudSynchronizationConfig.xml"), "<Configuration><LocalFontTimeStamp>");
+            var config = new CloudSynchronizationConfig();
+            Assert.Equal(new DateTime(1900, 1, 1).ToString("yyyy-MM-dd hh:mm:ss"), config.LocalFontTimeStamp);
+            config.LocalFontTimeStamp = "2026-12-14 06:00:00";
+            Assert.Equal("2026-12-14 06:00:00", new CloudSynchronizationConfig().LocalFontTimeStamp);
         }
     }
 }

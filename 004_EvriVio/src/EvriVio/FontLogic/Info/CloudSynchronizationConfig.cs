@@ -35,8 +35,8 @@ namespace EvriVio.FontLogic.Info
             }
             else
             {
-                // An unreadable file is deleted; _xmlDoc is then left empty with no root, so
-                // DocumentElement is null until the file is created again.
+                // An unreadable file is deleted and replaced with an empty document holding only
+                // the Configuration root.
                 try
                 {
                     xdoc.Load(_filePath);
@@ -46,6 +46,14 @@ namespace EvriVio.FontLogic.Info
                     try
                     {
                         File.Delete(_filePath);
+                    }
+                    catch { }
+                    xdoc = new XmlDocument();
+                    xdoc.AppendChild(xdoc.CreateXmlDeclaration("1.0", "UTF-8", ""));
+                    xdoc.AppendChild(xdoc.CreateElement("Configuration"));
+                    try
+                    {
+                        xdoc.Save(_filePath);
                     }
                     catch { }
                 }
