@@ -35,7 +35,7 @@ namespace EvriVio.FontLogic.Intraction
                 objStreamWriter.WriteLine("        if (t.selected)");
                 objStreamWriter.WriteLine("        {");
                 objStreamWriter.WriteLine("            var sec = t.textSelection;");
-                objStreamWriter.WriteLine("            if (sec[0].contents.length > 0)");
+                objStreamWriter.WriteLine("            if (sec.length > 0 && sec[0].contents.length > 0)");
                 objStreamWriter.WriteLine("            {");
                 // A non-empty character selection in a selected frame gets the font and ends the
                 // loop; otherwise the whole frame's text gets it.
