@@ -93,11 +93,13 @@ namespace EvriVio.FontLogic.Intraction
                 sw.WriteLine("                    break;");
                 sw.WriteLine("            }");
                 sw.WriteLine("        }");
-                // No document open means the script writes nothing, which the caller reports as
-                // success.
+                // No selection, or no document open, is written to the result file as an error.
                 sw.WriteLine("        else{");
                 sw.WriteLine("            WriteMsgToFile(\"没选中文本\");");
                 sw.WriteLine("        }");
+                sw.WriteLine("    }");
+                sw.WriteLine("    else{");
+                sw.WriteLine("        WriteMsgToFile(\"没有打开文档\");");
                 sw.WriteLine("    }");
                 sw.WriteLine("}");
                 sw.Close();
