@@ -3,6 +3,7 @@ using Model;
 using Newtonsoft.Json;
 using Service;
 using System;
+using System.Linq;
 
 namespace greenTextCsharpSdk {
     public class TextScan
@@ -34,6 +35,11 @@ namespace greenTextCsharpSdk {
             //string 转 json
             AliYunGreenResult result = JsonConvert.DeserializeObject<AliYunGreenResult>(textScanResponseStr);
 
+            if (result == null || result.Data == null || !result.Data.Any()
+                    || result.Data[0].Results == null || !result.Data[0].Results.Any())
+            {
+                return default(AliYunSuggestion);
+            }
             return result.Data[0].Results[0].Suggestion;
         }
     }
