@@ -133,8 +133,8 @@ namespace EvriVio.Client.ViewModel
                 cond = DataUpdateService.GetScreeningConditions();
                 if (!string.IsNullOrEmpty(cond))
                 {
-                    Config.GetInstance().ScreenConditions = cond;
                     Config.GetInstance().TagVersion = JObject.Parse(cond)["tag_version"].ToString();
+                    Config.GetInstance().ScreenConditions = cond;
                 }
                 else
                     cond = Config.GetInstance().ScreenConditions;
@@ -164,9 +164,11 @@ namespace EvriVio.Client.ViewModel
                 case "1":
                     break;
                 case "2":
-                    UpdateDbFile(dInfo.data_url, dInfo.data_md5);//全量更新
-                    LoggerHelper.WriteBehavior(InfoBehavior.AllUpdate, "全量更新", Config.GetInstance().DataVersion, "", "");
-                    Config.GetInstance().DataVersion = dInfo.data_version;
+                    if (UpdateDbFile(dInfo.data_url, dInfo.data_md5))//全量更新
+                    {
+                        LoggerHelper.WriteBehavior(InfoBehavior.AllUpdate, "全量更新", Config.GetInstance().DataVersion, "", "");
+                        Config.GetInstance().DataVersion = dInfo.data_version;
+                    }
                     ProgressValue++;
                     break;
             }
