@@ -42,8 +42,7 @@ namespace EvriVio.Client.View
                     // returned.
                     System.Threading.WaitCallback run = new System.Threading.WaitCallback(delegate(object a)
                     {
-                        System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
-                        System.Threading.SynchronizationContext.Current.Post(delegate(object pl)
+                        new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher).Post(delegate(object pl)
                         {
                             // Checked when the post runs, not when the message arrives, because
                             // the page can unload in between.

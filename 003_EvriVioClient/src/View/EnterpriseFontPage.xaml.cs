@@ -53,8 +53,7 @@ namespace EvriVio.Client.View
 						// asynchronously. The view model may raise these notifications from a
 						// background thread, and UI elements must only be touched on the
 						// dispatcher thread.
-						System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
-						System.Threading.SynchronizationContext.Current.Post((pl) =>
+						new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher).Post((pl) =>
 						{
 							// The refresh runs only while the page is shown; a page that is not
 							// loaded picks up changes on its next Loaded.

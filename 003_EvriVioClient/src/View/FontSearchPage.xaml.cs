@@ -60,11 +60,9 @@ namespace EvriVio.Client.View
                 //更改页面数据绑定
                 ThreadPool.UnsafeQueueUserWorkItem(new WaitCallback(a =>
                 {
-                    // The pool thread only installs a dispatcher context so Post can queue the
-                    // body onto the UI thread. The body always runs there, after the current
-                    // handler returns. The same pattern recurs below.
-                    SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(Application.Current.Dispatcher));
-                    SynchronizationContext.Current.Post(pl =>
+                    // The pool thread only posts the body through a dispatcher context, so the
+                    // body always runs on the UI thread, after the current handler returns.
+                    new System.Windows.Threading.DispatcherSynchronizationContext(Application.Current.Dispatcher).Post(pl =>
                     {
                         if (this.IsLoaded)
                             vm.RefreshFontCollection();

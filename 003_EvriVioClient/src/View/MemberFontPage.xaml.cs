@@ -51,8 +51,7 @@ namespace EvriVio.Client.View
                     // checked at that later moment.
                     ThreadPool.UnsafeQueueUserWorkItem(new WaitCallback((a) =>
                     {
-                        SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Application.Current.Dispatcher));
-                        SynchronizationContext.Current.Post(pl =>
+                        new DispatcherSynchronizationContext(Application.Current.Dispatcher).Post(pl =>
                         {
                             if (this.IsLoaded)
                                 vm.RefreshFontCollection();

@@ -41,8 +41,7 @@ namespace EvriVio.Client.View
                     // returned.
                     WaitCallback task = (a) =>
                     {
-                        System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
-                        System.Threading.SynchronizationContext.Current.Post(pl =>
+                        new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher).Post(pl =>
                         {
                             if (IsLoaded)
                                 vm.RefreshFontCollection();

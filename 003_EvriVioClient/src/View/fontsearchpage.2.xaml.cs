@@ -52,8 +52,7 @@ namespace EvriVio.Client.View
                 // below use the same pattern.
                 System.Threading.ThreadPool.UnsafeQueueUserWorkItem(new WaitCallback((a) =>
                 {
-                    System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher));
-                    System.Threading.SynchronizationContext.Current.Post(new SendOrPostCallback((pl) =>
+                    new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher).Post(new SendOrPostCallback((pl) =>
                     {
                         // Registrations stay active while the page is not loaded, so the work is
                         // skipped then.

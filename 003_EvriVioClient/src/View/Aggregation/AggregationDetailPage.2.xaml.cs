@@ -57,8 +57,7 @@ namespace EvriVio.Client.View.Aggregation
                         // refresh runs later on the UI thread.
                         WaitCallback work = (a) =>
                         {
-                            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Application.Current.Dispatcher));
-                            SynchronizationContext.Current.Post(new SendOrPostCallback(
+                            new DispatcherSynchronizationContext(Application.Current.Dispatcher).Post(new SendOrPostCallback(
                                 (pl) =>
                                 {
                                     // IsLoaded is read when the posted call runs, so a page

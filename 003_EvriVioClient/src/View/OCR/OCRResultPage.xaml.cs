@@ -32,7 +32,7 @@ namespace EvriVio.Client.View.OCR
             // The refresh is queued to the thread pool and then posted to the application
             // dispatcher. It runs later on the UI thread, and only if the page is still loaded.
             // Errors while queuing are swallowed.
-            Messenger.Default.Register<int>(this, MessageToken.ChangeFontCollected, (fontId) => { try { System.Threading.ThreadPool.UnsafeQueueUserWorkItem(new System.Threading.WaitCallback((a) => { System.Threading.SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Application.Current.Dispatcher)); System.Threading.SynchronizationContext.Current.Post(new System.Threading.SendOrPostCallback((pl) => { if (this.IsLoaded) vm.DisplayAreaChanging(); }), null); }), null); } catch { } });//字体收藏，预览状态修改
+            Messenger.Default.Register<int>(this, MessageToken.ChangeFontCollected, (fontId) => { try { System.Threading.ThreadPool.UnsafeQueueUserWorkItem(new System.Threading.WaitCallback((a) => { new DispatcherSynchronizationContext(Application.Current.Dispatcher).Post(new System.Threading.SendOrPostCallback((pl) => { if (this.IsLoaded) vm.DisplayAreaChanging(); }), null); }), null); } catch { } });//字体收藏，预览状态修改
 
             this.pageBottom.FontSizeChanged += (fontsize) =>
             {
