@@ -963,7 +963,7 @@ namespace EvriVio.Client.ViewModel.FontTag
         {
             // Appends the local tag's next page.
             SelfFontTag fonttag = this.FontTagList.First(f => f.IsDefault == "9999");
-            if (fonttag.CurrentPage < fonttag.TotalPage - 1)
+            if (fonttag.CurrentPage < fonttag.TotalPage)
             {
 
                 try
@@ -1013,8 +1013,8 @@ namespace EvriVio.Client.ViewModel.FontTag
                     //根据当前状态显示
                     Task.Factory.StartNew(() =>
                     {
-                        local.TotalPage = Convert.ToInt32(Math.Ceiling((double)local.FontTempList.Count / (double)local.PageCount));
                         local.FontTempList = FontPlusUser.GetInstance().LocalFontList;
+                        local.TotalPage = Convert.ToInt32(Math.Ceiling((double)local.FontTempList.Count / (double)local.PageCount));
                         int start = local.CurrentPage * local.PageCount;
                         int end = ((local.CurrentPage + 1) * local.PageCount > local.FontTempList.Count) ? local.FontTempList.Count : (local.CurrentPage + 1) * local.PageCount;
                         LoadNextPage(start, end, local, local.FontTempList);
