@@ -28,6 +28,7 @@ namespace EvriVio.Client.ViewModel.Shopping
             Init();
             _timer.Interval = 5000;
             _timer.Elapsed += Timer_Elapsed;
+            _timer.Start();
         }       
 
         public ObservableCollection<AuthorzationCategory> CategoryList { get; } = new ObservableCollection<AuthorzationCategory>();
@@ -82,6 +83,8 @@ namespace EvriVio.Client.ViewModel.Shopping
                          System.Windows.Application.Current.Dispatcher));
                     System.Threading.SynchronizationContext.Current.Post(pl =>
                     {
+                        try
+                        {
                         bool allSucceed = true;
                         for (int j = 0; j < CategoryList.Count; j++)
                         {
@@ -97,6 +100,8 @@ namespace EvriVio.Client.ViewModel.Shopping
                         {
                             _timer.Stop();
                         }
+                        }
+                        catch { }
 
                     }, null);
                 };
