@@ -17,6 +17,7 @@ namespace EvriVio.Client.View
         public FongAggregationMessageWindow()
         {
             InitializeComponent();
+            this.Closed += (s, e) => GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<bool>(false, MessageToken.ShowWindowMask);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

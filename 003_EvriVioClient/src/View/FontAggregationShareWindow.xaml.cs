@@ -68,12 +68,13 @@ namespace EvriVio.Client.View
         }
 
         /// <summary>
-        /// Dims the owner while open. Only the close button lifts the mask, because sharing leaves
-        /// this window open.
+        /// Dims the owner while open. Closing the window, however it is closed, lifts the mask;
+        /// sharing leaves this window open.
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<bool>(true, MessageToken.ShowWindowMask);
+            this.Closed += (s, args) => GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<bool>(false, MessageToken.ShowWindowMask);
         }
     }
 }

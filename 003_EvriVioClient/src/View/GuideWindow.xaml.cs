@@ -18,6 +18,7 @@ namespace EvriVio.Client.View
         public GuideWindow()
         {
             InitializeComponent();
+            Closed += (s, e) => Messenger.Default.Send<bool>(false, MessageToken.ShowWindowMask);
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)

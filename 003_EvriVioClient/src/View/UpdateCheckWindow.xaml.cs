@@ -36,6 +36,7 @@ namespace EvriVio.Client.View
             // Removes only this window's object-typed registrations, which is the one made in the
             // constructor.
             Messenger.Default.Unregister<object>(this);
+            Messenger.Default.Send(false, MessageToken.ShowWindowMask);
         }
 
 

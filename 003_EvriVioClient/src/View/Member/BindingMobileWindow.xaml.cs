@@ -28,6 +28,7 @@ namespace EvriVio.Client.View.Member
             vm = new LoginViewModel(LoginOrigin.Mobile);
             InitializeComponent();
             this.DataContext = vm;
+            this.Closed += (s, e) => Messenger.Default.Send<Boolean>(false, MessageToken.ShowWindowMask);
             // The result becomes DialogResult, and showActivity decides whether the activity popup
             // follows the close.
             vm.OnWindowClose += (result, showActivity) =>

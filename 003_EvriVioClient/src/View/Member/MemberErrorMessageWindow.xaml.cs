@@ -60,6 +60,7 @@ namespace EvriVio.Client.View.Member
             wooo.Owner = App.ActiveWindow;
             wooo.Message = message;
             Messenger.Default.Send<Boolean>(true, MessageToken.ShowWindowMask);
+            wooo.Closed += (s, e) => Messenger.Default.Send<Boolean>(false, MessageToken.ShowWindowMask);
            
            return wooo.ShowDialog();
         }

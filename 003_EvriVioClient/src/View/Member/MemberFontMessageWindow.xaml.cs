@@ -94,6 +94,7 @@ namespace EvriVio.Client.View.Member
             MemberFontMessageWindow wooo = new MemberFontMessageWindow();
             wooo.Owner = App.ActiveWindow;
             wooo.ShowDialog();
+            Messenger.Default.Send<Boolean>(false, MessageToken.ShowWindowMask);
             // Returns false only when DialogResult holds false; null or true both give true.
             if (wooo.DialogResult == false && wooo.DialogResult.HasValue)
                 return false;

@@ -50,6 +50,7 @@ namespace EvriVio.Client.View.Member
         {            
             base.OnClosed(e);
             Messenger.Default.Unregister<Object>(this);
+            Messenger.Default.Send<Boolean>(false, MessageToken.ShowWindowMask);
         }
 
         void MemberMessageWindow_Loaded(object sender, RoutedEventArgs e)

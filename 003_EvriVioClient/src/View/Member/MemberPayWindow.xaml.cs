@@ -128,6 +128,7 @@ namespace EvriVio.Client.View.Member
                 var uc = new MemberPayWindow();
 
                 uc.ShowDialog();
+                Messenger.Default.Send(false, MessageToken.ShowWindowMask);
             }
         }
 

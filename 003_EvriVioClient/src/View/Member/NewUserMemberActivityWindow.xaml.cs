@@ -116,6 +116,7 @@ namespace EvriVio.Client.View.Member
             NewUserMemberActivityWindow window = new NewUserMemberActivityWindow();
             window.Owner = App.ActiveWindow;
             window.ShowDialog();
+            Messenger.Default.Send<bool>(false, MessageToken.ShowWindowMask);
         }
     }
 }

@@ -169,6 +169,7 @@ namespace EvriVio.Client.View.Member
             OldUserMemberActivityWindow window = new OldUserMemberActivityWindow(origin);
             window.Owner = App.ActiveWindow;
             window.ShowDialog();
+            Messenger.Default.Send<bool>(false, MessageToken.ShowWindowMask);
         }
     }
 }
