@@ -264,7 +264,7 @@ namespace EvriVio.Client.View
 			}
 			else
 			{
-				if (!vm.IsLoadError())
+				if (!vm.IsDataLoaded())
 				{
 					RefreshData();
 				}

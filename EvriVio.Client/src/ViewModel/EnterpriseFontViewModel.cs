@@ -762,7 +762,7 @@ namespace EvriVio.Client.ViewModel
         /// 如果获取数据失败，那么返回false
         /// </summary>
         /// <returns></returns>
-        public bool IsLoadError()
+        public bool IsDataLoaded()
         {
             // _enterpriseData is null only after Clear or when the response could not be parsed. A
             // response that parses but fails later still counts as loaded.
