@@ -176,6 +176,17 @@ namespace EvriVio.FontLogic.Distinguish
             return 512 + _standardSecotrLength * sid;
         }
 
+        /// <summary>
+        /// File position of a byte offset within the stream whose sector chain starts at sid: the
+        /// chain is followed, since a stream's sectors need not lie one after another.
+        /// </summary>
+        protected long GetStartPositionOfTotal(long sid, long offset)
+        {
+            for (long i = offset / _standardSecotrLength; i > 0; i--)
+                sid = _satIDList[(int)sid];
+            return GetStartPositionOfTotal(sid) + offset % _standardSecotrLength;
+        }
+
 
         /// <summary>
         /// 获取SAT扇区链

@@ -177,10 +177,10 @@ namespace EvriVio.FontLogic.Distinguish
 
             long pos = GetStartPositionOfTotal(directoryEntry.SectorID);
 
-            //求PersistDirectoryAtom的真实offset
+            // Only the offset check below reads pdirOffsetInFile; the seeks follow the sector chain.
             long pdirOffsetInFile = pos + offset;
 
-            stream.Seek(pdirOffsetInFile, SeekOrigin.Begin);
+            stream.Seek(GetStartPositionOfTotal(directoryEntry.SectorID, offset), SeekOrigin.Begin);
 
             //读入头
             RecordHeader recordheader = new RecordHeader();
@@ -206,9 +206,9 @@ namespace EvriVio.FontLogic.Distinguish
                 int cPersist = ReadShort(stream);
                 stream.Position += 2; //cptlastslideview  例如不改变页数的样式调整等
                 long pIdRef = ReadInt(stream);
-                long start = ReadPersisDirectoryAtom(stream, pos + offsetPersistDirectory, docPersistIdRef);
+                long start = ReadPersisDirectoryAtom(stream, GetStartPositionOfTotal(directoryEntry.SectorID, offsetPersistDirectory), docPersistIdRef);
 
-                ReadDocumentContainer(stream, pos + start);
+                ReadDocumentContainer(stream, GetStartPositionOfTotal(directoryEntry.SectorID, start));
             }
             else
             {

@@ -741,7 +741,7 @@ namespace EvriVio.FontLogic.Distinguish
             stream.Position += 22; 
             //Color mode data
             long indexPaletteLenth =ReadInt(stream);
-            stream.Position += indexPaletteLenth * 2;
+            stream.Position += indexPaletteLenth;
 
             //Image resource length
             long imageResourcesLength =ReadInt(stream);
@@ -800,7 +800,7 @@ namespace EvriVio.FontLogic.Distinguish
 
             //Color mode data
             int tmp = ReadInt(stream);
-            stream.Position += tmp * 2;
+            stream.Position += tmp;
             //Image resource
             long imageResourceLen = ReadInt(stream);
             long startInformationPosition = stream.Position;
@@ -1049,8 +1049,8 @@ namespace EvriVio.FontLogic.Distinguish
 
             //Color mode data
             int tmp = reader.ReadInt32();
-            CheckLength(reader.BaseStream, (long)tmp * 2);
-            reader.ReadBytes(tmp * 2);
+            CheckLength(reader.BaseStream, tmp);
+            reader.ReadBytes(tmp);
             //Image resource
             long imageResourceLen = reader.ReadInt32();
             if (imageResourceLen > 0)
