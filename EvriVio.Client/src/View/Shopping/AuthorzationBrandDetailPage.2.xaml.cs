@@ -23,6 +23,7 @@ namespace EvriVio.Client.View.Shopping
             this.DataContext = vm;
             // Detail data loads only after the page is loaded, not in the constructor.
             this.Loaded += new RoutedEventHandler(AuthorzationBrandPage_Loaded);
+            this.Unloaded += (s, e) => vm.Cleanup();
         }
 
         private void AuthorzationBrandPage_Loaded(object sender, RoutedEventArgs e)

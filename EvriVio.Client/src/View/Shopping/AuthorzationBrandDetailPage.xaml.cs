@@ -19,6 +19,7 @@ namespace EvriVio.Client.View.Shopping
             vm = new AuthorzationBrandDetailViewModel(authorzation);
             this.DataContext = vm;
             this.Loaded += new RoutedEventHandler(AuthorzationBrandPage_Loaded);
+            this.Unloaded += (s, e) => vm.Cleanup();
         }
 
         /// <summary>

@@ -20,14 +20,16 @@ namespace EvriVio.Client.View.Shopping
             vm = new AuthorzationCategoryViewModel();
             this.DataContext = vm;
             this.Loaded += new RoutedEventHandler(AuthorzationCategoryPage_Loaded);
+            this.Unloaded += (s, e) => vm.Cleanup();
         }
 
         /// <summary>
-        /// Nothing is loaded here. The category data is set up by the view model's constructor or
-        /// bindings.
+        /// The category data is set up by the view model's constructor or bindings. Here only the
+        /// cover reload resumes after the page was away.
         /// </summary>
         private void AuthorzationCategoryPage_Loaded(object sender, RoutedEventArgs e)
         {
+            vm.Resume();
            
         }
 

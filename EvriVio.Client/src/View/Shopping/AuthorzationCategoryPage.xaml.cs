@@ -16,10 +16,12 @@ namespace EvriVio.Client.View.Shopping
             vm = new AuthorzationCategoryViewModel();
             this.DataContext = vm;
             this.Loaded += new RoutedEventHandler(AuthorzationCategoryPage_Loaded);
+            this.Unloaded += (s, e) => vm.Cleanup();
         }
 
         private void AuthorzationCategoryPage_Loaded(object sender, RoutedEventArgs e)
         {
+            vm.Resume();
            
         }
 

@@ -136,7 +136,8 @@ namespace EvriVio.Client.ViewModel.Shopping
 
         /// <summary>
         /// System.Timers fires on a pool thread. The BitmapImage is therefore built and assigned
-        /// through the WPF dispatcher. Polling stops once the cover image exists locally.
+        /// through the WPF dispatcher. Polling stops once the cover image exists locally, or when
+        /// the page unloads.
         /// </summary>
         private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -173,8 +174,8 @@ namespace EvriVio.Client.ViewModel.Shopping
         }
 
         /// <summary>
-        /// Loads the cover once when a URL is set. The timer keeps retrying until the image exists
-        /// locally.
+        /// Loads the cover once when a URL is set, and only then starts the timer, which retries
+        /// until the image exists locally or the page unloads.
         /// </summary>
         public void Init()
         {
@@ -201,7 +202,17 @@ namespace EvriVio.Client.ViewModel.Shopping
                 }, null);
             });
             ThreadPool.UnsafeQueueUserWorkItem(wb, null);
-            _timer.Start();
+            if (!string.IsNullOrEmpty(Brand.BrandImageUrl)) _timer.Start();
+        }
+
+        /// <summary>
+        /// The page calls this when it unloads, so the cover reload does not go on, or keep this
+        /// view model alive, after the user has left; Init starts it again when the page loads.
+        /// </summary>
+        public override void Cleanup()
+        {
+            _timer.Stop();
+            base.Cleanup();
         }
 
     }

@@ -144,8 +144,9 @@ namespace EvriVio.Client.ViewModel.Shopping
 
         /// <summary>
         /// Runs on a thread-pool thread. The image work is posted to the UI dispatcher because the
-        /// BitmapImage and the bound CoverImage belong to the UI thread. The timer stops only once
-        /// the image file exists locally; until then the cover is reloaded on every tick.
+        /// BitmapImage and the bound CoverImage belong to the UI thread. The timer stops once the
+        /// image file exists locally, or when the page unloads; until then the cover is reloaded
+        /// on every tick.
         /// </summary>
         private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -180,7 +181,8 @@ namespace EvriVio.Client.ViewModel.Shopping
         }
 
         /// <summary>
-        /// Loads whatever image is cached now, skipping an empty URL, then starts the retry timer.
+        /// Loads whatever image is cached now, skipping an empty URL, then starts the retry timer
+        /// when there is a URL to retry.
         /// </summary>
         public void Init()
         {
@@ -210,7 +212,17 @@ namespace EvriVio.Client.ViewModel.Shopping
                 }, null);
             };
             ThreadPool.UnsafeQueueUserWorkItem(workThread, null);
-            _timer.Start();
+            if (!string.IsNullOrEmpty(Brand.BrandImageUrl)) _timer.Start();
+        }
+
+        /// <summary>
+        /// The page calls this when it unloads, so the cover reload does not go on, or keep this
+        /// view model alive, after the user has left; Init starts it again when the page loads.
+        /// </summary>
+        public override void Cleanup()
+        {
+            _timer.Stop();
+            base.Cleanup();
         }    
         
     }

@@ -59,8 +59,8 @@ namespace EvriVio.Client.ViewModel.Shopping
         }
 
         /// <summary>
-        /// Polling stops only when every category image exists locally. One missing image keeps all
-        /// of them reloading. An empty list stops on the first tick.
+        /// Polling stops when every category image exists locally, or when the page unloads. One
+        /// missing image keeps all of them reloading. An empty list stops on the first tick.
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -97,6 +97,21 @@ namespace EvriVio.Client.ViewModel.Shopping
                 ThreadPool.UnsafeQueueUserWorkItem(wb, null);
             }
             catch { }
+        }
+
+        /// <summary>
+        /// The page calls Cleanup when it unloads and Resume when it loads again, so the cover
+        /// reload does not go on, or keep this view model alive, after the user has left.
+        /// </summary>
+        public override void Cleanup()
+        {
+            _timer.Stop();
+            base.Cleanup();
+        }
+
+        public void Resume()
+        {
+            _timer.Start();
         }
 
         /// <summary>

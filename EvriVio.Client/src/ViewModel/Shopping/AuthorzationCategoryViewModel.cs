@@ -69,8 +69,8 @@ namespace EvriVio.Client.ViewModel.Shopping
         }
 
         /// <summary>
-        /// Reloads every category image on each tick. The timer stops only when all image files
-        /// exist locally, so one missing image keeps all of them reloading.
+        /// Reloads every category image on each tick. The timer stops when all image files exist
+        /// locally, so one missing image keeps all of them reloading, or when the page unloads.
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -109,6 +109,22 @@ namespace EvriVio.Client.ViewModel.Shopping
             }
             catch { }
         }
+
+        /// <summary>
+        /// The page calls Cleanup when it unloads and Resume when it loads again, so the cover
+        /// reload does not go on, or keep this view model alive, after the user has left.
+        /// </summary>
+        public override void Cleanup()
+        {
+            _timer.Stop();
+            base.Cleanup();
+        }
+
+        public void Resume()
+        {
+            _timer.Start();
+        }
+
         public void GoNext()
         {
             // Counts checked brands across all categories; a count of zero blocks the next step.
