@@ -808,6 +808,24 @@ namespace EvriVio.Client.ViewModel
                         if (!ex.GetType().Equals(typeof(System.Net.WebException)))
                             LoggerHelper.WriteError(ex.ToString(), "搜索合集错误", "字体搜索", ErrorLevel.General, "", "");
                     }
+                    // When the search finds nothing, the recommended collections are shown; the first
+                    // time, they are fetched here, off the dispatcher, so the window does not freeze.
+                    if (FontPlusUser.GetInstance().RecommendAggregationList.Count == 0)
+                    {
+                        try
+                        {
+                            if (string.IsNullOrEmpty(collection) || JsonConvert.DeserializeObject<List<FontAggregation>>(collection).Count == 0)
+                            {
+                                var collection1 = AggregationService.GetAggregationRecommendation();
+                                FontPlusUser.GetInstance().RecommendAggregationList = JsonConvert.DeserializeObject<List<FontAggregation>>(collection1);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            if (!ex.GetType().Equals(typeof(System.Net.WebException)))
+                                LoggerHelper.WriteError(ex.ToString(), "获取推荐合集错误", "字体搜索", ErrorLevel.General, "", "");
+                        }
+                    }
                     //对合集进行赋值
                     SynchronizationContext.Current.Post(pl =>
                     {
@@ -830,19 +848,6 @@ namespace EvriVio.Client.ViewModel
                         if (AggreList.Count == 0)
                         {
                             //显示推荐合集
-                            if (FontPlusUser.GetInstance().RecommendAggregationList.Count == 0)
-                            {
-                                try
-                                {
-                                    var collection1 = AggregationService.GetAggregationRecommendation();
-                                    FontPlusUser.GetInstance().RecommendAggregationList = JsonConvert.DeserializeObject<List<FontAggregation>>(collection1);
-                                }
-                                catch (Exception ex)
-                                {
-                                    if (!ex.GetType().Equals(typeof(System.Net.WebException)))
-                                        LoggerHelper.WriteError(ex.ToString(), "获取推荐合集错误", "字体搜索", ErrorLevel.General, "", "");
-                                }
-                            }
                             int count = FontPlusUser.GetInstance().RecommendAggregationList.Count > 20 ? 20 : FontPlusUser.GetInstance().RecommendAggregationList.Count;
                             for (var i = 0; i < count; i++)
                             {
