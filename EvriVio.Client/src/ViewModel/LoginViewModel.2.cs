@@ -227,7 +227,7 @@ namespace EvriVio.Client.ViewModel
             }
         }
 
-        static DispatcherTimer _timer = new DispatcherTimer();
+        private DispatcherTimer _timer = new DispatcherTimer();
 
 
         /// <summary>
