@@ -315,6 +315,8 @@ namespace EvriVio.Client.ViewModel
                         // posts matters.
                         SynchronizationContext.Current.Post(pl =>
                         {
+                            // A newer search has started: its results, not these, fill the list.
+                            if (keyword != _lastFontKeyword) return;
                             FontCount = dt.Rows.Count;
                             _dt = dt;
                             MergeFamilyFont(dt, false);
@@ -323,6 +325,7 @@ namespace EvriVio.Client.ViewModel
                         DataEmpty = false;
                         SynchronizationContext.Current.Post(pl =>
                         {
+                            if (keyword != _lastFontKeyword) return;
                             // LocalFontSearch reads _dt, which the previous post assigned; it
                             // skips local fonts whose ps_name already appears in the server
                             // results, so a font is not counted twice.
@@ -346,6 +349,7 @@ namespace EvriVio.Client.ViewModel
                         // fallback.
                         SynchronizationContext.Current.Post(pl =>
                         {
+                            if (keyword != _lastFontKeyword) return;
                             FontCount = LocalFontSearch(keyword);
                             if (FontCount > 0)
                             {
@@ -829,6 +833,8 @@ namespace EvriVio.Client.ViewModel
                     //对合集进行赋值
                     SynchronizationContext.Current.Post(pl =>
                     {
+                        // A newer search has started: its results, not these, fill the list.
+                        if (keyword != _lastAggreKeyword) return;
                         // Clearing again on the dispatcher guards against entries added between
                         // the first clear and this post.
                         if (AggreList.Count == 0)
