@@ -17,6 +17,7 @@ namespace EvriVio.Client.View
         public FongAggregationMessageWindow()
         {
             InitializeComponent();
+            this.Closed += (s, e) => GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<bool>(false, MessageToken.ShowWindowMask);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -27,7 +28,8 @@ namespace EvriVio.Client.View
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // Both buttons send false before closing, which pairs with this true.
+            // Both buttons send false before closing, which pairs with this true; so does any
+            // other close.
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<bool>(true, MessageToken.ShowWindowMask);
         }
 

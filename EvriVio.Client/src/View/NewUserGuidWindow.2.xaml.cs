@@ -41,6 +41,7 @@ namespace EvriVio.Client.View
         public NewUserGuidWindow()
         {
             InitializeComponent();
+            this.Closed += (s, e) => Messenger.Default.Send<bool>(false, Client.UIInteraction.MessageToken.ShowWindowMask);
             // _timer is static, so each instance adds Timer_Tick to the same timer; Button_Click
             // removes it again. A 100 ms interval gives ten frames a second.
             _timer.Interval = new TimeSpan(0, 0, 0, 0, 100);

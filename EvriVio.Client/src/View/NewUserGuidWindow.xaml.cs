@@ -56,6 +56,8 @@ namespace EvriVio.Client.View
             base.OnClosed(e);
 
             App.ActiveWindow = App.MainWindow;
+            // However the window closes (Alt+F4, CloseActivateWindow), the mask goes with it.
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<bool>(false, UIInteraction.MessageToken.ShowWindowMask);
 
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister<object>(this);
         }

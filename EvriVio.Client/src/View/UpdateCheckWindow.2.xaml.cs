@@ -18,6 +18,7 @@ namespace EvriVio.Client.View
         public UpdateCheckWindow()
         {
             InitializeComponent();
+            this.Closed += (s, e) => Messenger.Default.Send(false, MessageToken.ShowWindowMask);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -13,10 +13,10 @@ namespace EvriVio.Client.View
     public partial class UserProtocolWindow : Window
     {
         /// <summary>
-        /// The timer is static, so every window instance shares it. Each constructor adds a Tick
-        /// handler, and WindowClose removes it again.
+        /// Each window has its own timer, so a window closed without WindowClose (Alt+F4) leaves
+        /// no handler that stops a later window's countdown. WindowClose unhooks the handler.
         /// </summary>
-        private static DispatcherTimer _timer = new DispatcherTimer();
+        private DispatcherTimer _timer = new DispatcherTimer();
         private int _baseCount = 6;
         private string _token = "";
 

@@ -63,6 +63,9 @@ namespace EvriVio.Client.View.FontTag
 
         private void FontDel_Click(object sender, RoutedEventArgs e)
         {
+            // Fixed tags (local, recent) keep their fonts, as in the built copy.
+            if (!FontTag.CanSetting)
+                return;
             if (list.SelectedItem != null)
             {
                 LanvaVex font = list.SelectedItem as LanvaVex;
