@@ -182,9 +182,8 @@ namespace EvriVio.FontLogic.Distinguish
         /// </summary>
         protected long GetStartPositionOfTotal(long sid, long offset)
         {
-            for (long i = offset / _standardSecotrLength; i > 0; i--)
-                sid = _satIDList[(int)sid];
-            return GetStartPositionOfTotal(sid) + offset % _standardSecotrLength;
+            long sector = GetDirIDList(sid)[(int)(offset / _standardSecotrLength)];
+            return GetStartPositionOfTotal(sector) + offset % _standardSecotrLength;
         }
 
 
