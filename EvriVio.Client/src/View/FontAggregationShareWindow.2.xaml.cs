@@ -65,6 +65,8 @@ namespace EvriVio.Client.View
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<bool>(true, MessageToken.ShowWindowMask);
+            // Alt+F4 closes without Button_Click, so the mask is lifted on Closed as well.
+            this.Closed += (s, args) => Messenger.Default.Send<bool>(false, MessageToken.ShowWindowMask);
         }
         #endregion
     }

@@ -173,7 +173,10 @@ namespace EvriVio.Client.View.FontTag
                     // during the call.
                     ThreadPool.UnsafeQueueUserWorkItem(new WaitCallback(a=> 
                     {
-                        FontTagService.RemoveFontFromUploadedList(font.FontId.ToString());
+                        // A failed removal (network or server error) is logged here and leaves the
+                        // local lists as they are; thrown on this pool thread it would end the process.
+                        try { FontTagService.RemoveFontFromUploadedList(font.FontId.ToString()); }
+                        catch (Exception ex) { LoggerHelper.WriteError(ex.ToString(), "删除已上传字体错误", "我的字库", ErrorLevel.Info, FontPlusUser.GetInstance().Token, ""); return; }
                         // A dispatcher context is installed on this pool thread so that Post below
                         // runs on the UI thread, where FontList, bound to the list box, may be
                         // changed.
@@ -208,7 +211,7 @@ namespace EvriVio.Client.View.FontTag
                 catch (Exception exc)
                 {
                     // Only exceptions thrown on this thread reach here, meaning the confirmation
-                    // and the queueing. Errors inside the queued work do not.
+                    // and the queueing; the queued removal logs its own failure.
                     LoggerHelper.WriteError(exc.ToString(), "删除已上传字体错误", "我的字库", ErrorLevel.Info, FontPlusUser.GetInstance().Token, "");
                 }
             }
