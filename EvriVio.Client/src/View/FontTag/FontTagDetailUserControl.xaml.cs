@@ -174,9 +174,17 @@ namespace EvriVio.Client.View.FontTag
                     ThreadPool.UnsafeQueueUserWorkItem(new WaitCallback(a=> 
                     {
                         // A failed removal (network or server error) is logged here and leaves the
-                        // local lists as they are; thrown on this pool thread it would end the process.
-                        try { FontTagService.RemoveFontFromUploadedList(font.FontId.ToString()); }
-                        catch (Exception ex) { LoggerHelper.WriteError(ex.ToString(), "删除已上传字体错误", "我的字库", ErrorLevel.Info, FontPlusUser.GetInstance().Token, ""); return; }
+                        // local lists as they are; thrown on this pool thread it would end the
+                        // process.
+                        try
+                        {
+                            FontTagService.RemoveFontFromUploadedList(font.FontId.ToString());
+                        }
+                        catch (Exception ex)
+                        {
+                            LoggerHelper.WriteError(ex.ToString(), "删除已上传字体错误", "我的字库", ErrorLevel.Info, FontPlusUser.GetInstance().Token, "");
+                            return;
+                        }
                         // A dispatcher context is installed on this pool thread so that Post below
                         // runs on the UI thread, where FontList, bound to the list box, may be
                         // changed.
